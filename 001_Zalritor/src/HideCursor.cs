@@ -1,0 +1,14 @@
+/*
+ * Locks the cursor to the centre of the game view and hides it at Start.
+ */
+using Martian.QA;
+using UnityEngine;
+
+public class HideCursor : MonoBehaviour
+{
+    private void Start()
+    {
+        Cursor.lockState = CursorLockMode.Locked;
+        Cursor.visible = false;
+    }
+}

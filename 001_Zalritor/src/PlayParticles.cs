@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class PlayParticles : MonoBehaviour
+{
+	void Start()
+	{
+		GetComponent<ParticleSystem>().Play();
+	}
+}

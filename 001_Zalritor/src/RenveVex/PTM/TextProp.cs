@@ -1,0 +1,22 @@
+/*
+ * Serializable record pairing a text string with its display color and display time.
+ */
+using UnityEngine;
+
+namespace RenveVex.PTM
+{
+	[System.Serializable]
+	internal class TextProp
+	{
+		public string textString;
+		public Color textColor;
+		public float displayTime;
+
+		public TextProp(string newString, Color newColor, float newTime)
+		{
+			textString = newString;
+			textColor = newColor;
+			displayTime = newTime;
+		}
+	}
+}

@@ -1,0 +1,15 @@
+/*
+ * Holds inspector settings only: a prefab, a count and per-axis random rotation values, with no
+ * behaviour of its own.
+ */
+using UnityEngine;
+
+[ExecuteInEditMode]
+public class TerrainRand : MonoBehaviour
+{
+    public int count = 1000;
+    public GameObject prefab;
+    public float randomRotationX;
+    public float randomRotationY;
+    public float randomRotationZ;
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+using Zalritor;
+using UnityEngine.UI;
+
+
+namespace Zalritor
+{
+    public class ShowAd : MonoBehaviour
+    {
+    }
+}

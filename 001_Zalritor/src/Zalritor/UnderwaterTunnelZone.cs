@@ -1,0 +1,26 @@
+using UnityEngine;
+
+namespace Zalritor // UnderwaterTunnelZone
+{
+    public class UnderwaterTunnelZone : MonoBehaviour
+    {
+        void OnTriggerStay(Collider other)
+        {
+            PlayerEntity e = other.transform.root.GetComponent<PlayerEntity>();
+
+            if (e)
+            {
+                e.insideUnderwaterTunnel = true;
+            }
+        }
+        void OnTriggerExit(Collider other)
+        {
+            PlayerEntity e = other.transform.root.GetComponent<PlayerEntity>();
+
+            if (e)
+            {
+                e.insideUnderwaterTunnel = false;
+            }
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using UnityEngine;
+
+namespace Zalritor
+{
+    public class WallReverse : MonoBehaviour
+    {
+        public Transform pointAt;
+
+        void OnTriggerEnter(Collider col)
+        {
+            Vector3 difDist = (pointAt.position - col.transform.position).normalized;
+            difDist.y = 0f;
+            PlayerEntity pentity = col.transform.root.GetComponent<PlayerEntity>();
+            if (pentity)
+            {
+                if (pentity.player.isClient || pentity.player.isBot)
+                {
+                    pentity.tf.LookAt(pointAt.position);
+                    pentity.rb.linearVelocity = 130f * difDist;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using Photon;
+
+namespace Zalritor
+{
+    public class mgNetBall : Photon.PhotonMonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,49 @@
+/*
+ * Three binders, for float, integer and bool values, each push a value into the animator parameter
+ * whose hash the base class computed, using the matching Animator setter.
+ */
+using UnityEngine;
+
+namespace SOA
+{
+
+    public class AnimatorFloatBinder : AnimatorParamBinderBase
+    {
+        [SerializeField] FloatVar source;
+        /// <summary>
+        /// Does nothing when no animator is assigned, so an unset reference fails quietly instead
+        /// of throwing.
+        /// </summary>
+        void Set(float v)
+        {
+            if (animator != null)
+            {
+                animator.SetFloat(hash, v);
+            }
+        }
+    }
+
+    public class AnimatorIntBinder : AnimatorParamBinderBase
+    {
+        [SerializeField] IntVar source;
+        void Set(int v)
+        {
+            if (animator != null)
+            {
+                animator.SetInteger(hash, v);
+            }
+        }
+    }
+
+    public class AnimatorBoolBinder : AnimatorParamBinderBase
+    {
+        [SerializeField] BoolVar source;
+        void Set(bool v)
+        {
+            if (animator != null)
+            {
+                animator.SetBool(hash, v);
+            }
+        }
+    }
+}
