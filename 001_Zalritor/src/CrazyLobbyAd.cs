@@ -45,6 +45,10 @@ public class CrazyLobbyAd : MonoBehaviour
         onAdCompleted.Invoke();
     }
 
+}
+
+namespace Zalritor
+{
     public enum Publisher
     {
         None,
@@ -54,5 +58,4 @@ public class CrazyLobbyAd : MonoBehaviour
         Y8,
         GameDistribution
     }
-
 }

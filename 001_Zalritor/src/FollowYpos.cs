@@ -15,6 +15,6 @@ class FollowYpos : MonoBehaviour
 	}
 	
 	void LateUpdate () {
-		tf.localPosition = new Vector3(tf.position.x, followObj.position.y + difY + yOffset, tf.position.z);
+		tf.position = new Vector3(tf.position.x, followObj.position.y + difY + yOffset, tf.position.z);
 	}
 }

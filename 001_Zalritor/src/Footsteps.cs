@@ -42,7 +42,7 @@ public class Footsteps : MonoBehaviour {
 
 
     /// <summary>
-    /// Looked up on the root object in Start; doSound reads isAlive, isClimbing, isOnWater and
+    /// Looked up on the root object in Start; doSound reads isAlive, onLadder, isOnWater and
     /// controller from it.
     /// </summary>
     mgSoldier soldier;
@@ -56,7 +56,7 @@ public class Footsteps : MonoBehaviour {
   
     public void doSound() {
         if (soldier.isAlive) {
-            if (!soldier.isClimbing) {
+            if (!soldier.onLadder) {
                 // Water takes priority over the surface material; with no water clips it falls
                 // through to the ground check below.
                 if (soldier.isOnWater ) {

@@ -1,7 +1,6 @@
 /*
  * Locks the cursor to the centre of the game view and hides it at Start.
  */
-using Martian.QA;
 using UnityEngine;
 
 public class HideCursor : MonoBehaviour

@@ -2,7 +2,6 @@
  * Keeps this object's capsule collider shaped like otherCapsule by copying center, radius and
  * height at Start and on every physics step; otherCapsule must be assigned.
  */
-using Martian.Core;
 using UnityEngine;
 
 public class MatchCapsule : MonoBehaviour

@@ -1,9 +1,8 @@
 /*
  * Detaches from its parent, then follows targetRB's pose each physics step, either snapping or
- * easing, and finally shifts by offsetPos along its own axes. delayStart puts off the detach and
+ * easing, shifted by offsetPos along its own axes. delayStart puts off the detach and
  * the following by 0.01 seconds.
  */
-using Martian.Core;
 using UnityEngine;
 
 public class SmoothFollowRB : MonoBehaviour
@@ -44,15 +43,14 @@ public class SmoothFollowRB : MonoBehaviour
         {
             tf.position = targetRB.position;
             tf.rotation = targetRB.rotation;
+            tf.Translate(offsetPos);
         }
         else
         {
             // moveRate and rotateRate are fractions per step: 1 matches the target at once, and
-            // 0.1 closes a tenth of the gap.
-            tf.position = Vector3.Lerp(tf.position, targetRB.position, moveRate);
+            // 0.1 closes a tenth of the gap to the target shifted by offsetPos.
             tf.rotation = Quaternion.Slerp(tf.rotation, targetRB.rotation, rotateRate);
+            tf.position = Vector3.Lerp(tf.position, targetRB.position + tf.rotation * offsetPos, moveRate);
         }
-
-        tf.Translate(offsetPos);
     }
 }

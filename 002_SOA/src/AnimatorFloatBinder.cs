@@ -10,6 +10,15 @@ namespace SOA
     public class AnimatorFloatBinder : AnimatorParamBinderBase
     {
         [SerializeField] FloatVar source;
+        void OnEnable()
+        {
+            source.OnValueChanged += Set;
+            Set(source.Value);
+        }
+        void OnDisable()
+        {
+            source.OnValueChanged -= Set;
+        }
         /// <summary>
         /// Does nothing when no animator is assigned, so an unset reference fails quietly instead
         /// of throwing.
@@ -26,6 +35,15 @@ namespace SOA
     public class AnimatorIntBinder : AnimatorParamBinderBase
     {
         [SerializeField] IntVar source;
+        void OnEnable()
+        {
+            source.OnValueChanged += Set;
+            Set(source.Value);
+        }
+        void OnDisable()
+        {
+            source.OnValueChanged -= Set;
+        }
         void Set(int v)
         {
             if (animator != null)
@@ -38,6 +56,15 @@ namespace SOA
     public class AnimatorBoolBinder : AnimatorParamBinderBase
     {
         [SerializeField] BoolVar source;
+        void OnEnable()
+        {
+            source.OnValueChanged += Set;
+            Set(source.Value);
+        }
+        void OnDisable()
+        {
+            source.OnValueChanged -= Set;
+        }
         void Set(bool v)
         {
             if (animator != null)

@@ -6,13 +6,12 @@ using System.Threading.Tasks;
 using ExitGames.Client.Photon;
 using Zalritor.Net;
 using Zalritor.Net.Colyseus.Wire;
-using Martian.SOA;
+using SOA;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using SoaIntVar = Martian.SOA.IntVar;
+using SoaIntVar = SOA.IntVar;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 using Colyseus;
-using Colyseus.Schema;
 
 namespace Zalritor.Net.Colyseus
 {
@@ -22,7 +21,7 @@ namespace Zalritor.Net.Colyseus
     /// 
     /// A PhotonView-shaped object is reconstructed locally for each
     /// Spawn message from the server: GameObject instantiated from the
-    /// shared prefab registry, attached <see cref="PhotonView"/> with
+    /// shared prefab registry (else Resources), attached <see cref="PhotonView"/> with
     /// matching viewID + ownerId, dispatched via
     /// <c>SendMessage("OnPhotonInstantiate", PhotonMessageInfo)</c> so
     /// existing MonoBehaviours run their normal init path. Outbound
@@ -114,7 +113,7 @@ namespace Zalritor.Net.Colyseus
 
         public void Disconnect()
         {
-            _room?.Leave();
+            if (_room != null) LeaveRoom();
             _connected = false;
             _connecting = false;
             DispatchPunMessage("OnDisconnectedFromPhoton");
@@ -421,7 +420,7 @@ namespace Zalritor.Net.Colyseus
                 yield break;
             }
             _room = joinTask.Result;
-            _currentRoom.Name = _room.Name;
+            _currentRoom.Name = _room.Id;
             _currentRoom.MaxPlayers = options?.MaxPlayers ?? 16;
             // Forward initial custom props the caller asked for at creation.
             if (options?.CustomRoomProperties != null)
@@ -464,6 +463,7 @@ namespace Zalritor.Net.Colyseus
             room.OnLeave += code =>
             {
                 Log($"room.OnLeave code={code}");
+                if (_room != room) return;   // left on purpose, or an older room closing late
                 _room = null;
                 _viewsById.Clear();
                 _pendingLocalViews.Clear();
@@ -542,6 +542,9 @@ namespace Zalritor.Net.Colyseus
         {
             var r = JObject.FromObject(dict).ToObject<RpcIn>();
             if (!_viewsById.TryGetValue(r.viewId, out var pv) || pv == null)
+                pv = r.viewId > 0 && r.viewId < 1000   // scene views (ids 1-999) are found in the scene
+                    ? Array.Find(UnityEngine.Object.FindObjectsOfType<PhotonView>(), v => v.viewID == r.viewId) : null;
+            if (pv == null)
             {
                 LogWarn($"rpc miss viewId={r.viewId} method={r.methodName} (likely race; dropping)");
                 return;
@@ -611,9 +614,10 @@ namespace Zalritor.Net.Colyseus
                 && TryRebindLocalView(viewId, prefabName))
                 return;
             var prefab = _prefabs != null ? _prefabs.Resolve(prefabName) : null;
+            if (prefab == null) prefab = Resources.Load<GameObject>(prefabName);
             if (prefab == null)
             {
-                LogWarn($"spawn skipped: no prefab '{prefabName}' in registry (viewId={viewId})");
+                LogWarn($"spawn skipped: no prefab '{prefabName}' in registry AND Resources (viewId={viewId})");
                 return;
             }
             var go = UnityEngine.Object.Instantiate(prefab, pos, rot);

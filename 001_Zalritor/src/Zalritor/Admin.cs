@@ -1,8 +1,4 @@
 using UnityEngine;
-using Zalritor.Net.Photon;
-
-using Martian.Tags;
-using Martian.Entities.Specs;
 
 namespace Zalritor
 {

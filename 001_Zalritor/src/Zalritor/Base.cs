@@ -1,5 +1,5 @@
 using UnityEngine;
-using TeamName = Martian.TeamName;
+using TeamName = Zalritor.TeamName;
 
 namespace Zalritor
 {

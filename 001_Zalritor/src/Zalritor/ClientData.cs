@@ -1,5 +1,5 @@
 using UnityEngine;
-using Martian.Core.Keys;
+using Zalritor.Core.Keys;
 
 namespace Zalritor {
 	public class ClientData {

@@ -11,7 +11,7 @@ namespace Zalritor
 			combine (gameObject);
 		}
 
-		public static void combine(GameObject obj, bool mergeSubMeshes = true, bool useMatrices = true, bool hasLightmapData = false) {
+		public static void combine(GameObject obj, bool mergeSubMeshes = true, bool useMatrices = true, bool hasLightmapData = false, bool destroyOriginal = false) {
 			Transform parent = obj.transform;
 			if (parent.childCount == 0) { return; }
 
@@ -40,7 +40,8 @@ namespace Zalritor
 			for (int i = 0; i < combineMeshFilters.Count; i++) {
 				combine [i].mesh = combineMeshFilters [i].sharedMesh;
 				combine [i].transform = combineMeshFilters [i].transform.localToWorldMatrix;
-				combineMeshFilters[i].gameObject.SetActive (false);
+				if (destroyOriginal && combineMeshFilters[i].gameObject != obj) { Destroy (combineMeshFilters[i].gameObject); }
+				else { combineMeshFilters[i].gameObject.SetActive (false); }
 			}
 
 			parent.GetComponent<MeshFilter>().mesh = new Mesh();

@@ -1,10 +1,8 @@
-using Photon.Pun;
 using UnityEngine;
 using UnityEngine.Events;
 using System.Collections.Generic;
 using System.Linq;
 using ExitGames.Client.Photon;
-using static SoftwareNinjaPack;
 using Debug = UnityEngine.Debug;
 
 namespace Zalritor{

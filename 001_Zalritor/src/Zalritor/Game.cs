@@ -6,9 +6,8 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using CodeStage.AntiCheat.Detectors;
-using Martian.Core.Net;
+using Zalritor.Core.Net;
 using Zalritor;
-using Martian.QA;
 using SOA;
 
 namespace Zalritor {
@@ -916,7 +915,7 @@ namespace Zalritor {
 			return;
 		}
 		if(playMode == PlayMode.Race){
-			client.addXPearned(gameManager.getMyRankPointsEarned(client.rankWon));
+			client.addXPearned(gameManager.getMyRankPointsEarned(client.drivingCar.rankWon));
 			print ("-- RACE MODE -->>> saveClientXP  client.xpEarned:" + client.getXPearned());
 
 		}
@@ -1383,7 +1382,7 @@ namespace Zalritor {
 		Cursor.visible = !( Cursor.lockState == CursorLockMode.Locked );
 
 		if(InputManager.s){
-			InputManager.s.curDevice = ( Cursor.visible ? InputManager.Device.Keyboard : InputManager.Device.Mouse );
+			InputManager.s.curDevice = ( Cursor.visible ? InputManager.Device.Keyboard : InputManager.Device.Gamepad );
 		}
 
 	}

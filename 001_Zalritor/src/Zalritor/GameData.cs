@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using SOA;
-using Martian.QA;
 using Synua.Core.SOA;
 using UnityEngine.SceneManagement;
 using Zalritor;

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using System.Linq;
 using Photon;
 using UnityEngine.Events;
-using Martian.QA;
+using Zalritor.QA;
 
 
 namespace Zalritor {
@@ -132,7 +132,7 @@ namespace Zalritor {
 		}
 
 
-		public virtual void updateCarInfo(PlayerEntity _car) {
+		public virtual void updateCarInfo(mgCar _car) {
 		}
 
 		public void playerKilledEnemy(Player enemyKilled) {

@@ -207,7 +207,7 @@ namespace Zalritor {
                         g.startTimeRaceCountdown = PhotonNetwork.time;
                         if (g.startTimeRaceCountdown > 0) {
                             print ("__NEW startTime:" +g.startTimeRaceCountdown);
-                            ((ExitGames.Client.Photon.Hashtable) PhotonNetwork.room.CustomProperties)["startTime"] = g.startTimeRaceCountdown;
+                            ((ExitGames.Client.Photon.Hashtable) PhotonNetwork.room.CustomProperties)["startTimeRaceCountdown"] = g.startTimeRaceCountdown;
                             PhotonNetwork.room.SetCustomProperties(PhotonNetwork.room.CustomProperties);
                         }
                     }
@@ -317,7 +317,7 @@ namespace Zalritor {
             carInfoScript.actorID = photonID;
             print ("createCarInfoFor: photonID="+carInfoObj.GetComponent<CarInfo>().actorID);
         }
-        public void updateCarInfo(mgCar _car) {
+        public override void updateCarInfo(mgCar _car) {
             print ("========= updateCarInfo ============"+_car.player.actorID);
             int actorID=_car.player.actorID;
             CarInfo carInfo=getCarByActorID(actorID);

@@ -1,11 +1,10 @@
-using Martian.Core.Keys;
+using Zalritor.Core.Keys;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
-using UnityEngine.Playables;
 using System;
 
 namespace Zalritor

@@ -1,10 +1,6 @@
 using UnityEngine;
-using RTCSP.Spline;
-using ModIO.UI;
 using UnityEngine.EventSystems;
-using TMPro;
 using System.Collections.Generic;
-using P2PSecrets;
 
 namespace Zalritor
 {

@@ -4,10 +4,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Networking;
-using Martian.Core.Math;
 using UnityEngine.SceneManagement;
 using Zalritor;
-using Martian.Core.Keys;
+using Zalritor.Core.Keys;
 
 namespace Zalritor
 {

@@ -1,8 +1,6 @@
-using DarkTonic.MasterAudio;
 using Zalritor;
-using Martian.Core.Keys;
+using Zalritor.Core.Keys;
 using UnityEngine;
-using Server = Martian.AppEvents.Server;
 
 namespace Zalritor
 {
@@ -100,8 +98,8 @@ namespace Zalritor
 
 			print (Game.rankCount+". rankWonBot:"+rankWonPhotonID);
 			mgCar rankWonCarName = g.getPlayerWithPhotonID(rankWonPhotonID).drivingCar;
-			rankWonCarName.player.rankWon = Game.rankCount;
-			rankWonCarName.player.rankWonElapsedTime = g.elapsedTime;
+			rankWonCarName.rankWon = Game.rankCount;
+			rankWonCarName.rankWonElapsedTime = g.elapsedTime;
 
 			g.gameManager.updateCarInfo (rankWonCarName);
 

@@ -1,10 +1,6 @@
-using DarkTonic.MasterAudio;
 using Zalritor;
-using Martian.Core.Keys;
 using System;
 using UnityEngine;
-using NetPs = Martian.NetPlayerSettings;
-using Server = Martian.AppEvents.Server;
 
 namespace Zalritor
 {

@@ -18,6 +18,7 @@ namespace Zalritor {
             s = this;
             Game.s.paths = this;
             points = new List<Point> ();
+            foreach (Transform t in transform) addPoint(t.position, t.rotation);
         }
         public void showPaths() {
             foreach (Point point in points) {

@@ -3,7 +3,7 @@ using UnityEngine.AI;
 using System;
 using UnityEngine.Events;
 using System.Linq;
-using Martian.Core.Math;
+using Zalritor.Core.Math;
 
 
 namespace Zalritor {
@@ -486,7 +486,7 @@ namespace Zalritor {
 						spawnTF.localRotation = g.client.tf.localRotation;
 					}
 					else {
-						Transform spawnTrans = player.teamNameEnum == TeamName.Blue ? Base.blue.spawnPos : Base.red.spawnPos;
+						Vector3 spawnTrans = player.teamNameEnum == TeamName.Blue ? Base.blue.spawnPos : Base.red.spawnPos;
 						spawnTF.match(gotoBestSpawnPoint(spawnTrans));
 					}
 				}

@@ -12,7 +12,7 @@ namespace Zalritor
     {
         Player player;
         int prevFrame;
-        bool isRecording;
+        bool isRecording => GameManager.s.isRecording;
 
         void Awake()
         {

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using P2T;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 
@@ -1161,7 +1160,7 @@ namespace Zalritor
 				
 				string wrongWayMsg = "WRONG WAY!";
 				if( g.lastInformMsg != wrongWayMsg ) {
-					g.inform( wrongWayMsg, 0.5f, Color.red );
+					g.StartCoroutine( g.inform( wrongWayMsg, 0.5f, Color.red, false ) );
 				}
 			}
 			
@@ -1451,7 +1450,7 @@ namespace Zalritor
 						}
                     }
 
-                    if ( jumpTurboFX && PhotonViewExtensions.GetActive(jumpTurboFX) != usingTurboJump ) {
+                    if ( jumpTurboFX && mgExtensions.GetActive(jumpTurboFX) != usingTurboJump ) {
                         jumpTurboFX.SetActive(usingTurboJump);
                     }
 				}

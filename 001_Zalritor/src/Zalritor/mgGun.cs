@@ -4,7 +4,6 @@ using Photon;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using System.Linq;
-using UFPS.Interfaces;
 
 namespace Zalritor
 {

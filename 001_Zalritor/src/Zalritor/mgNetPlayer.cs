@@ -2,22 +2,14 @@ using System;
 using System.Linq;
 using UnityEngine;
 using System.Collections;
-using LuaInterface;
-using Cue = LuaInterface.LuaCSFunction;
-using ExitGames.Client.Photon.Chat;
 using UnityEngine.Video;
 using UnityEngine.UI;
 
 using Hashtable = ExitGames.Client.Photon.Hashtable;
-using MFramework;
 using Zalritor;
-using Martian.QA;
-using MFramework.Network;
-using Synuabridge.Soa.Generate.Mtw.Milsim;
+using Zalritor.QA;
 using UnityEngine.SceneManagement;
-using MartyUtils;
-using Assets.MartianUtils;
-using Martian.Core.Keys;
+using Zalritor.Core.Keys;
 
 namespace Zalritor
 {
@@ -481,7 +473,7 @@ namespace Zalritor
         }
 
         [PunRPC]
-        void RPCrankWon(string rankWonCarName,double elapsedTime)
+        void RPCrankWon(int rankWonCarName,double elapsedTime)
         {
             print("MasterClient=> RPCrankWon: " + rankWonCarName + " ... elapsedTime:" + elapsedTime);
 

@@ -142,6 +142,11 @@ namespace Zalritor
             pentity = GetComponent<PlayerEntity>();
             tf = pentity.tf;
             rb = pentity.rb;
+            carSound = GetComponent<CarSound>();
+            wheelCols = GetComponentsInChildren<WheelCollider>();
+            superWheels = GetComponentsInChildren<SuperWheel>();
+            buoyStruct = GetComponentInChildren<BuoyantStructure>();
+            pentity.OnPlayerInserted.AddListener(() => pushUprightIfFlipped = pentity.player.isClient || pentity.player.isBot);
         }
 
         void jump(bool fromGround)
@@ -151,7 +156,7 @@ namespace Zalritor
             {
                 force *= 30;
                 cJumpFrames = 0;
-                carSound.jump();
+                carSound?.jump();
                 rb.angularVelocity = new Vector3(0, 0, 0);
                 cJumpLock = 10;
             }
@@ -187,7 +192,7 @@ namespace Zalritor
                         if (pressingJump)
                         {
                             pressingJump = false;
-                            carSound.stopJump();
+                            carSound?.stopJump();
                         }
                     }
                     else
@@ -220,7 +225,7 @@ namespace Zalritor
                             else
                             {
                                 pressingJump = false;
-                                carSound.stopJump();
+                                carSound?.stopJump();
                             }
                         }
                     }
@@ -284,14 +289,14 @@ namespace Zalritor
                                 turboJuice = 0;
                                 if (turboActive)
                                 {
-                                    carSound.stopTurbo();
+                                    carSound?.stopTurbo();
                                 }
                             }
                         }
 
                         if (!turboActive && turboJuice > 20)
                         {
-                            carSound.startTurbo();
+                            carSound?.startTurbo();
                             pressingTurbo = true;
                             turboActive = true;
                         }
@@ -302,7 +307,7 @@ namespace Zalritor
                     {
                         if (pressingTurbo && turboActive)
                         {
-                            carSound.stopTurbo();
+                            carSound?.stopTurbo();
                         }
                         turboActive = false;
                         superTurboActive = false;
@@ -424,7 +429,7 @@ namespace Zalritor
                 {
                     if ((!g.hasPlanet && rb.linearVelocity.y < -10) || (g.hasPlanet && g.planet.tf.InverseTransformVector(rb.linearVelocity).y < -10))
                     {
-                        carSound.splash();
+                        carSound?.splash();
                         if (fx_splash) Instantiate(fx_splash, tf.position, Quaternion.identity);
                     }
                 }
