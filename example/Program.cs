@@ -57,6 +57,9 @@ namespace Zalritor.Example
             EngineHost.RegisterScene("Garage", Garage.Build);
             EngineHost.RegisterScene(Prefabs.MapName, Arena.Build);
             new Thread(ReadInput) { IsBackground = true }.Start();
+            var hands = new GameObject("[Hands]");
+            hands.AddComponent<Hands>();
+            UnityEngine.Object.DontDestroyOnLoad(hands);
             SceneManager.LoadScene("Lobby");
             Loop();
             EngineHost.Quit();
@@ -127,10 +130,15 @@ namespace Zalritor.Example
             string cmd = parts[0].ToLowerInvariant(), arg = parts.Length > 1 ? parts[1] : "";
             switch (cmd)
             {
-                case "click": return Click(Find(line.Substring(line.IndexOf(' ') + 1).Trim())) ? 0 : Fail("nothing to click there");
+                // The pointer and the keyboard act inside the next frame, as the EventSystem's Update does.
+                case "click":
+                    var name = line.Substring(line.IndexOf(' ') + 1).Trim();
+                    Hands.Next = () => { if (!Click(Find(name))) Fail("nothing to click there"); };
+                    return 1;
                 case "type":
-                    if (!EngineHost.TypeText(Find(arg), parts.Length > 2 ? parts[2] : "")) return Fail("not an active input field");
-                    return 0;
+                    string text = parts.Length > 2 ? parts[2] : "";
+                    Hands.Next = () => { if (!EngineHost.TypeText(Find(arg), text)) Fail("not an active input field"); };
+                    return 1;
                 case "wait": return Frames(arg);
                 case "key":
                     var keys = Keys(arg);
@@ -232,8 +240,7 @@ namespace Zalritor.Example
             static string At(Transform t) => $"({t.position.x:0}, {t.position.y:0}, {t.position.z:0})";
             foreach (var p in Game.s.getAllPlayers().Where(p => p && p.curEntity))
                 Out.WriteLine($"  (world) {(p.isClient ? "you" : p.isBot ? "bot" : "player")} {p.nickname} [{p.teamName}] at {At(p.curEntity.tf)} heading {p.curEntity.tf.eulerAngles.y:0}°"
-                    + (p.curEntity.flagAttached ? $" carrying flag-{p.curEntity.flagAttached.teamNameTxt}" : "")
-                    + (p.drivingCar ? $" DEBUG y={p.curEntity.tf.position.y:0.00} v={p.drivingCar.rb.linearVelocity} wog={p.drivingCar.wheelsOnGround} thr={p.drivingCar.throttle} eng={p.drivingCar.engineThrottle} frz={p.cFreezeMode} alive={p.drivingCar.isAlive} dev={InputManager.s.curDevice} wheels={string.Join(",", p.drivingCar.GetComponentsInChildren<WheelCollider>().Select(w => w.isGrounded + "@" + w.transform.position.y.ToString("0.00")))}" : ""));
+                    + (p.curEntity.flagAttached ? $" carrying flag-{p.curEntity.flagAttached.teamNameTxt}" : ""));
             foreach (var f in UnityEngine.Object.FindObjectsOfType<Flag>())
                 Out.WriteLine($"  (world) flag-{f.teamNameTxt} at {At(f.tf)}{(f.attachedToBase ? " (at base)" : "")}");
         }
@@ -252,5 +259,12 @@ namespace Zalritor.Example
             foreach (var (k, v) in now)
                 if (before == null || !before.TryGetValue(k, out var old) || old != v) Out.WriteLine($"  {k}: {v}");
         }
+    }
+
+    // The player's hands inside the frame loop: runs the pending click or typing in its Update.
+    class Hands : MonoBehaviour
+    {
+        public static Action Next;
+        void Update() { var a = Next; Next = null; a?.Invoke(); }
     }
 }

@@ -19,6 +19,7 @@ public class BoneAnim : MonoBehaviour {
 	void Start () {
 	  tf = transform;
 	  origRot = tf.rotation;
+	  prevRootPos = tf.root.position;
 	}
 	
 	void OnEnable () {

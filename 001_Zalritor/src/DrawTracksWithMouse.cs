@@ -41,6 +41,8 @@ public class DrawTracksWithMouse : MonoBehaviour
 
         drawMat = new Material(drawShader);
         drawMat.SetVector("_Color", Color.red);
+        BrushSize = _brushSize;
+        BrushPressure = _brushPressure;
 
         mudMat = GetComponent<MeshRenderer>().material;
         splatMap = new RenderTexture(1024, 1024, 0, RenderTextureFormat.ARGBFloat);

@@ -10,13 +10,13 @@ public class EnemyFinder : MonoBehaviour
 
     void Start()
     {
-        enemies = GameObject.FindGameObjectsWithTag("Enemy");
         cam = Camera.main;
         InvokeRepeating("findClosestEnemy", 0, findDelay);
     }
 
     public void findClosestEnemy()
     {
+        enemies = GameObject.FindGameObjectsWithTag("Enemy");
         float distSqr = float.MaxValue;
         Vector3 pos = cam.transform.position;
         GameObject closestNow = closestEnemy;

@@ -17,8 +17,19 @@ public class RewardAd : MonoBehaviour
         s = this;
     }
 
+    // asks the target publisher's SDK for a rewarded ad; with no ad network the ad fails
     public void startRewardAd()
     {
+        var publisher = Zalritor.GameData.s.settings.targetPublisher;
+        if (publisher == Zalritor.Publisher.Poki)
+        {
+            PokiUnitySDK.Instance.rewardedBreakCallBack = withReward => { if (withReward) adCompleted(); else adFailed(); };
+            PokiUnitySDK.Instance.rewardedBreak();
+        }
+        else if (publisher == Zalritor.Publisher.CrazyGames)
+            CrazyGames.CrazySDK.Ad.RequestAd(CrazyGames.CrazyAdType.Rewarded, null, error => adFailed(), adCompleted);
+        else
+            adFailed();
     }
 
 

@@ -14,9 +14,10 @@ namespace Zalritor.Example
         {
             var (cam, data, game, events) = Lobby.Common(true);
             cam.transform.position = new Vector3(0, 40, -160);
+            Go("eventCam", cam).Add<Camera>(); // the camera CarCam shows the winning base with
             var ground = Root("Ground");
             ground.layer = LayerMask.NameToLayer("Ground");
-            ground.Add<BoxCollider>(c => { c.size = new Vector3(400, 1, 400); c.center = new Vector3(0, -0.5f, 0); });
+            ground.Add<BoxCollider>(c => { c.size = new Vector3(1000, 1, 1000); c.center = new Vector3(0, -0.5f, 0); });
 
             var flagSpawns = Root("FlagSpawns");
             Go("spawn1", flagSpawns).At(0, 1, -100);
@@ -33,11 +34,13 @@ namespace Zalritor.Example
                 m.cam = cam.GetComponent<Camera>();
             });
             game.Add<PhotonView>(v => v.viewID = 1);
+            game.Add<Optimizer>();
 
             var canvas = Root("CanvasGame");
             canvas.Add<Canvas>();
             Hud(canvas);
             Results(canvas);
+            Pause(canvas);
             Lobby.Chat(canvas);
             var tools = Root("Tools");
             tools.Add<Framerate>();
@@ -119,6 +122,38 @@ namespace Zalritor.Example
             g.Add<CarDash>(d => d.turboSlider = Go("TurboSlider", g).Add<Slider>());
             Txt(g, "TurboJuiceTxt");
             return g;
+        }
+
+        // The pause menu (Esc): continue, switch team, self-destruct, steering, back to the lobby; its graphics and
+        // report panels sit on the same object (the graphics button is off, and with it graphics control).
+        static void Pause(GameObject canvas)
+        {
+            var g = Go("PauseMenu", canvas);
+            var graphics = g.Add<GraphicsPanel>();
+            graphics.panel = Panel(g, "graphicsPanel", false);
+            graphics.toggleBtnsContainer = Go("toggles", graphics.panel).transform;
+            graphics.slidersContainer = Go("sliders", graphics.panel).transform;
+            graphics.btnContinue = Btn(graphics.panel, "btnGraphicsDone", "Done");
+            var report = g.Add<ReportPanel>();
+            report.panel = Panel(g, "reportPanel", false);
+            report.selectPlayerPanel = Panel(report.panel, "selectPlayer");
+            report.confirmPanel = Panel(report.panel, "confirm");
+            report.btnsContainer = Go("players", report.panel).transform;
+            report.btnCancel = Btn(report.panel, "btnReportCancel", "Cancel");
+            var p = g.Add<PauseMenuPanel>();
+            p.btnsPanel = Panel(g, "btnsPanel"); // active at load: Awake reads its buttons' texts
+            p.btnContinue = Btn(p.btnsPanel, "btnContinue", "Continue");
+            p.btnGraphics = Btn(p.btnsPanel, "btnGraphics", "Graphics");
+            p.btnGraphics.gameObject.SetActive(false);
+            p.btnSwitchTeam = Btn(p.btnsPanel, "btnSwitchTeam", "Switch Team");
+            p.btnSelfDestruct = Btn(p.btnsPanel, "btnSelfDestruct", "Self Destruct");
+            p.btnSteeringInvert = Btn(p.btnsPanel, "btnSteeringInvert", "Steering Normal");
+            p.btnLobby = Btn(p.btnsPanel, "btnLobby", "Back To Lobby");
+            p.playerInfoPanel = Panel(g, "playerInfoPanel", false);
+            p.tLevel = Txt(p.playerInfoPanel, "tLevel");
+            p.tXP = Txt(p.playerInfoPanel, "tXP");
+            p.tNeed = Txt(p.playerInfoPanel, "tNeed");
+            p.slider_XP = Go("slider_XP", p.playerInfoPanel).Add<Slider>();
         }
 
         static void Results(GameObject canvas)

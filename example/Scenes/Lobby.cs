@@ -117,6 +117,7 @@ namespace Zalritor.Example
             s.loadingObj = Panel(g, "loading", false);
             Txt(s.loadingObj, "Text", "Loading...");
             s.bBack = Btn(g, "bBack", "Logout");
+            s.bBack.gameObject.SetActive(false); // shown while connected
             s.bQuit = Btn(g, "bQuit", "Quit");
             s.bFullscreen = Btn(g, "bFullscreen", "Fullscreen");
             s.ResolutionD = Go("ResolutionD", g).Add<Dropdown>(d => d.captionText = Txt(d.gameObject, "Label"));

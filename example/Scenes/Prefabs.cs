@@ -58,6 +58,8 @@ namespace Zalritor.Example
             foreach (var n in new[] { "Text_Rank", "Text_Name", "Text_XP", "Text_Level" }) Txt(LeaderBtn, n);
 
             MsgBtn = Root("MsgBtn");
+            MsgBtn.Add<Image>();
+            MsgBtn.Add<Button>();
             var msg = MsgBtn.Add<MsgBtn>();
             Txt(MsgBtn, "Msg");
             msg.inputField = Field(MsgBtn, "MsgField");

@@ -22,6 +22,7 @@ namespace Zalritor
         void Start()
         {
             openBtn.gameObject.SetActive(false);
+            phpLogin.s.OnBecameLogged.AddListener(checkOffer);
         }
 
         void checkOffer()
@@ -43,7 +44,7 @@ namespace Zalritor
                 return;
 
             loginIsQualified = true;
-            earnTxt = openBtn.GetComponentInChildren<Text>();
+            earnTxt = openBtn.GetComponentInChildren<Text>(true);
             earnXP = 5000 + phpLogin.curLevel * 75;
             earnTxt.text = "EARN " + earnXP.Commas() + " XP";
             offerDescriptionText.text = "Watch an Ad for " + earnXP.Commas() + " XP?";

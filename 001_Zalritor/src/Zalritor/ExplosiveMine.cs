@@ -51,7 +51,7 @@ public class ExplosiveMine : MonoBehaviour {
 		projID++;
 		id = projID;
 
-		player.init(false,id,id,g.client.teamName,1,false);
+		player.init(false,id,id,g.client.teamName,1,true);
 		player.isBot = true;
 
 
@@ -80,6 +80,7 @@ public class ExplosiveMine : MonoBehaviour {
 
 		launchTime = Time.time;
 
+		startCheckingAreaEnemies();
 	}
 
 
@@ -87,7 +88,7 @@ public class ExplosiveMine : MonoBehaviour {
 
 
 	public void startCheckingAreaEnemies() {
-		mgProj.fire(player,null,false);
+		mgProj.fire(player,gameObject,false);
 
 		isCheckingArea = true;
 	}

@@ -42,7 +42,7 @@ public class Gun : MonoBehaviour {
         Quaternion rot = Quaternion.LookRotation(cam.transform.position + ray.direction * 1000 - tf.position, getLocalRotAxis(tf,rotateObjAxis));
 
         rotateObj.transform.rotation = Quaternion.Slerp(tf.rotation,rot, speedRot * Time.deltaTime);
-        rotateObj.transform.localEulerAngles = new Vector3( tf.localEulerAngles.x, tf.localEulerAngles.y, 0);
+        rotateObj.transform.localEulerAngles = new Vector3( rotateObj.transform.localEulerAngles.x, rotateObj.transform.localEulerAngles.y, 0);
 
     }
 

@@ -24,6 +24,10 @@ namespace Zalritor
            {
                createGunsFromSettings();
            }
+           else
+           {
+               foreach (var gun in gunContainer.guns) gun.init(soldier);
+           }
 
            currentGunID = -1;
             changeGun(0);

@@ -19,10 +19,10 @@ namespace Zalritor {
 		}
 		void OnCollisionEnter (Collision col)
 		{
-			if (col.gameObject.tag=="projectile"){
+			if (col.transform.root.tag=="Bullet"){
 				print ("ROCKET HIT!");
-				mgGun proj = col.gameObject.GetComponent<mgGun>();
-				if (proj.pentity.player.isClient)
+				mgProjectile proj = col.transform.root.GetComponent<mgProjectile>();
+				if (proj.player.isClient)
 					explode ();
 			}
 		}

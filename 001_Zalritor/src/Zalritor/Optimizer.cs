@@ -183,7 +183,7 @@ namespace Zalritor
                     {
                         print("curQualitySettingsLevel=" + curQualitySettingsLevel + " which is greater than minAcceptableQualityLevel: " + minAcceptableQualityLevel + "  so Decreasing");
                         QualitySettings.DecreaseLevel();
-                        QualitySettings.shadowDistance = shadowDistances[curQualitySettingsLevel];
+                        QualitySettings.shadowDistance = shadowDistances[QualitySettings.GetQualityLevel()];
                     }
                 }
                 else if (dif > 9) // too fast
@@ -191,7 +191,7 @@ namespace Zalritor
                     if (curQualitySettingsLevel < maxQualitySettingsLevel)
                     {
                         QualitySettings.IncreaseLevel();
-                        QualitySettings.shadowDistance = shadowDistances[curQualitySettingsLevel];
+                        QualitySettings.shadowDistance = shadowDistances[QualitySettings.GetQualityLevel()];
                     }
                 }
 

@@ -145,11 +145,11 @@ namespace Zalritor
 
             foreach (Player pl in players) {
 
-                if (pl == this) thisIndex = index;
-
                 if (pl.teamNameEnum == teamNameEnum) {
                     index++;
                 }
+
+                if (pl == this) thisIndex = index;
             }
 
             totalTeammates = index;

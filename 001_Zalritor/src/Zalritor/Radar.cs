@@ -68,7 +68,7 @@ namespace Zalritor
 
 		public void setVisible( bool b )
 		{
-			print( "Radar: setVisible: " + b );
+			gameObject.SetActive( b );
 		}
 	}
 }

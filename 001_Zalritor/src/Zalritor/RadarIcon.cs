@@ -36,7 +36,7 @@ namespace Zalritor
 		{
 			if(followTF == null) return;
 			var rot = camTF.rotation;
-			camTF.LookAt( camTF.position + camTF.forward.newY( camTF.position.y ) );
+			camTF.LookAt( camTF.position + camTF.forward.newY( 0 ) );
 
 			var pos = camTF.InverseTransformPoint( followTF.position );
 

@@ -19,7 +19,7 @@ namespace Zalritor
         // Start is called before the first frame update
         void Start()
         {
-            var pubId = Publisher.None;
+            var pubId = GameData.s.settings.targetPublisher;
             foreach (var s in excludeSponsors) {    //see if we are in the EXCLUDE LIST
                 if (s == pubId) {
                     die();

@@ -1577,6 +1577,7 @@ namespace Zalritor
 				        } else {
                             turboJuice += Time.deltaTime * turboJuiceRechargeRate;
 				        }
+				        if( turboJuice > 100f ) { turboJuice = 100f; }
 					}
 				}
 				

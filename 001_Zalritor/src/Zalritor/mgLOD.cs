@@ -49,6 +49,8 @@ namespace Zalritor
                             forceUpdate = true;
                             break;
                         }
+                        if (curModel == tf)
+                            continue; // hiding its own object would stop this loop for good
                         if (Vector3.Distance(curModel.position, camTf.position) > minDist + (curModel.GetComponent<Renderer>().bounds.extents.magnitude * curBias))
                         {
                             curModel.gameObject.SetActive(false);

@@ -236,6 +236,8 @@ public class phpLogin : MonoBehaviour
             endpointVar.Value = endpoint;
             roomNameVar.Value = roomName;
             useColyseusVar.SetValue(true);
+            NetworkProvider.Current = new Zalritor.Net.Colyseus.ColyseusProvider(endpointVar.Value,
+                Resources.Load<Zalritor.Net.Colyseus.NetworkPrefabRegistry>("Net/NetworkPrefabRegistry"), Resources.Load<SOA.IntVar>("Net/SendRate"));
             Debug.Log("[phpLogin] cutover→martian-rt endpoint=" + endpoint + " room=" + roomName);
             return;
         }

@@ -25,12 +25,15 @@ namespace Zalritor
 
     void init ()
     {
-
+      inited = true;
     }
 
+    // paints the garage car in this button's colour and keeps the choice
     void clicked ()
     {
-
+      PlayerPrefs.SetInt("CarColorID", colorID);
+      foreach (Renderer r in btn_garage_Arrow2.garageCar.GetComponentsInChildren<Renderer>())
+        r.material.color = btn.image.color;
     }
   }
 }

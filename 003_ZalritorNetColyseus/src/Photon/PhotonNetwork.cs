@@ -86,7 +86,7 @@ public class TypedLobby
 }
 
 public enum PhotonTargets { All, Others, MasterClient, AllBuffered, OthersBuffered, AllViaServer, AllBufferedViaServer }
-public enum ConnectionState { Disconnected, Connecting, Connected, Disconnecting, ConnectingToMasterserver, DisconnectingFromMasterserver }
+public enum ConnectionState { Disconnected, Connecting, Connected, ConnectingToMasterserver, DisconnectingFromMasterserver }
 public enum ClientState { Disconnected, Joined }
 public enum DisconnectCause { ServerTimeout }
-public enum CloudRegionCode { eu, us, asia, jp, au, usw, sa, cae, kr, none }
+public enum CloudRegionCode { eu, us, asia, jp, au, usw, sa, cae, kr }

@@ -54,8 +54,6 @@ public class PhotonStream
     }
 
     public bool isWriting { get; }
-    public bool isReading => !isWriting;
-    public int Count => data.Count;
 
     public void SendNext(object obj) { if (isWriting) data.Add(obj); }
     public object ReceiveNext() => !isWriting && readIndex < data.Count ? data[readIndex++] : null;

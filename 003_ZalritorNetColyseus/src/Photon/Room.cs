@@ -41,12 +41,11 @@ public class Room : RoomInfo
 
 public class PhotonPlayer
 {
-    public PhotonPlayer(int actorId, string name, bool isLocal) { ID = actorId; NickName = name; IsLocal = isLocal; }
+    public PhotonPlayer(int actorId, string name, bool isLocal) { ID = actorId; NickName = name; }
 
     public int ID { get; }
-    public string NickName { get; set; }
-    public string UserId { get; set; }
-    public bool IsLocal { get; }
+    public string NickName { get; }
+    public string UserId { get; }
     public bool IsMasterClient { get; set; }
     public Hashtable CustomProperties { get; } = new Hashtable();
     public Hashtable customProperties => CustomProperties;

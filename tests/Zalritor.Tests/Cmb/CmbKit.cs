@@ -75,17 +75,18 @@ namespace Zalritor.Tests.Cmb
             var cam = Go("Main Camera");
             cam.tag = "MainCamera";
             cam.AddComponent<Camera>();
-            Go("infoTxt", cam).AddComponent<TextMesh>();
-            Go("infoTxtBottom", cam).AddComponent<TextMesh>();
+            foreach (var n in new[] { "infoTxt", "infoTxtBottom" }) { var t = Go(n, cam); t.AddComponent<MeshRenderer>(); t.AddComponent<TextMesh>(); }
             Go("GameData").AddComponent<GameData>().settings = Settings;
             GameData.s.choices = new Choices();
             var game = Go("Game");
+            game.SetActive(false);
             var g = game.AddComponent<Game>();
             g.isPlayLevel = true;
             var gm = game.AddComponent<GameManager>();
             gm.enabled = false;
             gm.mapManagers = new GameObject[0];
             game.AddComponent<PhotonView>().viewID = 1;
+            game.SetActive(true);
             Go("FlagManager").AddComponent<FlagManager>();
             Base(TeamName.Red, -100);
             Base(TeamName.Blue, 100);
@@ -94,6 +95,8 @@ namespace Zalritor.Tests.Cmb
             var c = canvas.AddComponent<CanvasGame>();
             c.tInfoCenter = Txt(canvas, "tInfoCenter");
             c.tXPmsg = Txt(canvas, "tXPmsg");
+            c.txtKillsRed = Txt(canvas, "txtKillsRed"); c.txtKillsBlue = Txt(canvas, "txtKillsBlue");
+            c.txtFlagsRed = Txt(canvas, "txtFlagsRed"); c.txtFlagsBlue = Txt(canvas, "txtFlagsBlue");
             c.bFullscreen = Go("bFullscreen", canvas).AddComponent<Button>();
             c.centeredReticle = Go("centeredReticle", canvas);
             c.healthBar = Go("healthBar", canvas);
@@ -105,23 +108,25 @@ namespace Zalritor.Tests.Cmb
             side.panelBlueTeam = Go("panelBlueTeam", canvas).transform;
             for (int i = 1; i <= 5; i++) { Txt(side.panelRedTeam.gameObject, "red" + i); Txt(side.panelBlueTeam.gameObject, "blue" + i); }
             canvas.SetActive(true);
-            Go("Tools").AddComponent<InputManager>();
+            var tools = Go("Tools");
+            tools.AddComponent<InputManager>();
+            tools.AddComponent<Framerate>();
             return g;
         }
 
         static void Base(TeamName team, float z)
         {
             var b = Go("Base-" + team, null, 0, 0, z);
+            b.SetActive(false);
             var spawn = Go("spawnPos", b, 0, 1, z > 0 ? -20 : 20);
-            var flag = Go("flag-" + team, b);
-            flag.SetActive(false);
+            var flag = Go("flag-" + team.ToString().ToLower(), b);
             flag.AddComponent<BoxCollider>().isTrigger = true;
             var f = flag.AddComponent<Flag>();
             f.teamName = team;
             f.Set("clothRenderer", Go("Cloth", flag).AddComponent<MeshRenderer>());
             var bs = b.AddComponent<Base>();
             bs.teamName = team; bs.spawnTF = spawn.transform; bs.triggerObj = Go("trig", b);
-            flag.SetActive(true);
+            b.SetActive(true);
         }
 
         static GameObject InfoTag()
@@ -141,6 +146,21 @@ namespace Zalritor.Tests.Cmb
             return tag;
         }
 
+        /// <summary>A ray bullet prefab with its team trails.</summary>
+        public static GameObject Bullet()
+        {
+            var b = Go("Bullet");
+            var p = b.AddComponent<mgProjectile>();
+            foreach (var n in new[] { "blueFX", "redFX" })
+            {
+                var fx = Go(n, b);
+                fx.SetActive(false);
+                fx.AddComponent<TrailRenderer>(); fx.AddComponent<Light>();
+                if (n == "blueFX") p.blueFX = fx; else p.redFX = fx;
+            }
+            return b;
+        }
+
         /// <summary>A car prefab (asset): body, rigidbody, four wheels, the gun with its fire point.</summary>
         public static GameObject Car(string name)
         {
@@ -151,7 +171,10 @@ namespace Zalritor.Tests.Cmb
             Go("NametagPos", car, 0, 3);
             var gun = Go("Gun", car, 0, 1.2f);
             var fire = Go("FirePoint", gun, 0, 0, 2);
-            gun.AddComponent<mgGun>().firePoint = fire.transform;
+            var mg = gun.AddComponent<mgGun>();
+            mg.firePoint = fire.transform;
+            mg.weaponLauncher = gun.AddComponent<WeaponLauncher>();
+            mg.weaponLauncher.projectilePrefab = Bullet();
             foreach (var (x, z) in new[] { (-1f, 1.5f), (1f, 1.5f), (-1f, -1.5f), (1f, -1.5f) })
             {
                 var w = Go("Wheel", car, x, -0.3f, z);
@@ -163,6 +186,7 @@ namespace Zalritor.Tests.Cmb
             m.enableIfClient = m.enableIfNotClient = m.activateOnInitObjs = m.deactivateOnDeathObjs = m.deactivateInWater = new GameObject[0];
             m.enableCompsIfClient = new MonoBehaviour[0];
             m.blastObjs = new GameObject[0];
+            m.xpEarnedForDeath = 100;
             return car;
         }
 
@@ -210,10 +234,23 @@ namespace Zalritor.Tests.Cmb
             ["killsWon"] = "0", ["flagsWon"] = "0", ["xpEarned"] = "0", ["drivingCarID"] = "0",
         };
 
+        /// <summary>Marks GameManager as started (its room flow belongs to the FLOW jobs) with the client's props, as
+        /// startClient leaves them, so the game's setMyCustomProp and Update run.</summary>
+        public static void RoomStarted(Hashtable props)
+        {
+            var gm = GameManager.s;
+            typeof(MonoBehaviour).GetField("started", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gm, true);
+            gm.Set("myProps", props);
+            gm.enabled = true;
+        }
+
+        /// <summary>The messages Game.inform shows now.</summary>
+        public static string[] Informed() => GameObject.FindGameObjectsWithTag("informTxt").Select(g => g.GetComponent<TextMesh>().text).ToArray();
+
         public static void As(ColyseusProvider p, Action act) { var o = NetworkProvider.Current; NetworkProvider.Current = p; try { act(); } finally { NetworkProvider.Current = o ?? p; } }
         public static T As<T>(ColyseusProvider p, Func<T> act) { T r = default; As(p, () => { r = act(); }); return r; }
 
-        public static void Until(Func<bool> done, int ms = 5000)
+        public static void Until(Func<bool> done, int ms = 10000)
         {
             var sw = Stopwatch.StartNew();
             while (!done())

@@ -24,7 +24,6 @@ namespace Zalritor.Tests.Cmb
 
         public void Dispose()
         {
-            System.IO.File.WriteAllLines("/tmp/cmb_logs.txt", EngineHost.Logs);
             NetworkProvider.Current = null;
             PhotonNetwork.SendMonoMessageTargets = null;
             app.StopAsync(new CancellationTokenSource(200).Token).Wait();
@@ -35,15 +34,16 @@ namespace Zalritor.Tests.Cmb
         {
             Map();
             (a, b) = Room(url);
+            phpLogin.formNickname = "Ann";
             As(a, () => PhotonNetwork.player.SetCustomProperties(Props("red", 1, "Ann")));
             As(b, () => PhotonNetwork.player.SetCustomProperties(Props(teamB, 1, "Bob")));
             Until(() => a.GetPlayerById(2).CustomProperties["teamName"] != null);
             me = As(a, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null)).GetComponent<Player>();
             var bGo = As(b, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null));
-            try {
             Until(() => me.photonID > 0 && bGo.GetPhotonView().viewID > 0 && Player.players.Count == 2
                 && UnityEngine.Object.FindObjectsOfType<Ghost>().Length == 2);
-            } catch { throw new Exception($"{me.photonID} {bGo.GetPhotonView().viewID} {Player.players.Count} {UnityEngine.Object.FindObjectsOfType<Ghost>().Length}"); }
+            Game.s.gameState = GameState.Battle;
+            RoomStarted(Props("red", 1, "Ann"));
             other = Player.players.Single(p => p != me);
             otherOnB = bGo.GetComponent<Ghost>();
             meOnB = UnityEngine.Object.FindObjectsOfType<Ghost>().Single(x => x != otherOnB);
@@ -66,6 +66,40 @@ namespace Zalritor.Tests.Cmb
             Assert.True(other.isEnemy);
             Assert.Equal("Bob", other.nickname);
             Assert.Contains(other.gameObject, PhotonNetwork.SendMonoMessageTargets);
+        }
+    
+        // B's shot reaches A: A's machine applies it to its own car, announces the new health and, at 0, the kill.
+        [Fact]
+        public void CMB_6_DamageFromTheOtherPlayerKillsTheClientAndIsAnnounced()
+        {
+            EngineHost.Reset();
+            Spawn();
+            As(b, () => otherOnB.GetComponent<PhotonView>().RPC("RPCdoDamage", PhotonTargets.All, other.photonID, me.photonID, -40f, Vector3.zero));
+            Until(() => otherOnB.Heard.Contains($"newHealth:{me.photonID}:60"));
+            Assert.InRange(me.curEntity.health, 60, 60.5f);
+            As(b, () => otherOnB.GetComponent<PhotonView>().RPC("RPCdoDamage", PhotonTargets.All, other.photonID, me.photonID, -70f, Vector3.zero));
+            Until(() => otherOnB.Heard.Contains($"newKill:{other.photonID}:{me.photonID}"));
+            Assert.Equal(1, other.killsWon);
+            Assert.False(me.curEntity.isAlive);
+            Assert.Equal(1, me.deathsDone);
+            Assert.Contains("Ann was killed by Bob!", Informed());
+        }
+
+        // A's hit on B is sent to B's machine and not applied on A's; B's kill report gives A the kill and XP.
+        [Fact]
+        public void CMB_6_ClientHitGoesToTheVictimAndItsKillReportScores()
+        {
+            EngineHost.Reset();
+            Spawn();
+            Assert.Equal(-25f, me.doDamage(other.curEntity, -25f, Vector3.zero, PlayerEntity.InjuryCause.Projectile));
+            Until(() => meOnB.Heard.Contains($"doDamage:{me.photonID}:{other.photonID}:-25"));
+            Assert.Equal(100, other.curEntity.health);
+            As(b, () => otherOnB.GetComponent<PhotonView>().RPC("RPCnewHealth", PhotonTargets.All, other.photonID, 0f));
+            As(b, () => otherOnB.GetComponent<PhotonView>().RPC("RPCnewKill", PhotonTargets.All, me.photonID, other.photonID));
+            Until(() => me.killsWon == 1);
+            Assert.False(other.curEntity.isAlive);
+            Assert.True(me.xpEarned > 0);
+            Assert.Equal("1", PhotonNetwork.player.CustomProperties["killsWon"]);
         }
     }
 }

@@ -65,7 +65,7 @@ namespace Zalritor.Tests.Misc
             var sf = Add<SmoothFollowRB>("sf"); sf.targetRB = rb; sf.moveRate = 0.5f; sf.offsetPos = Vector3.up;
             var fx = Add<MatchScaleFX>("fx"); fx.matchTF = t; fx.light = fx.gameObject.AddComponent<Light>(); fx.light.range = 5; fx.tfs = new[] { orig };
             var rel = Add<RelativeWorldPos>("rel"); rel.transform.localPosition = Vector3.right;
-            root.AddComponent<Zalritor.PlayerEntity>();
+            root.AddComponent<Zalritor.PlayerEntity>().enabled = false;
             var joints = new[] { M.Go("j0"), M.Go("j1"), M.Go("j2") };
             Add<Zalritor.Antennae>("ant").jointObjs = joints;
             root.SetActive(true);
@@ -91,7 +91,26 @@ namespace Zalritor.Tests.Misc
             Near(t.position + t.up, sf.transform.position);
             Assert.Equal((10f, Vector3.one * 2), (fx.light.range, orig.localScale));
             Near(new Vector3(1, 1, 0), rel.transform.position);
-            Assert.Equal((Vector3.zero, Vector3.left), (joints[0].transform.position, joints[1].transform.position));
+            Assert.Equal((Vector3.zero, -Vector3.right), (joints[0].transform.position, joints[1].transform.position));
+            M.NoErrors();
+        }
+    
+        [Fact]
+        public void MISC_6_BonesAimAndSwayWithTheRoot()
+        {
+            EngineHost.Reset();
+            var root = M.Go("root", false); root.transform.position = new Vector3(100, 0, 0);
+            var aim = M.Go("aim", true, root.transform).AddComponent<BoneAim>(); aim.amount = 0.5f;
+            var sway = M.Go("sway", true, root.transform).AddComponent<BoneAnim>();
+            root.SetActive(true);
+            aim.assignTarget(M.Go("t").transform); aim.target.position = new Vector3(110, 0, 0);
+            EngineHost.Step();
+            Assert.Equal(45f, Vector3.Angle(Vector3.forward, aim.transform.forward), 1);
+            Assert.Equal(Quaternion.identity, sway.transform.rotation);
+            for (int i = 0; i < 20; i++) { root.transform.position += Vector3.forward; EngineHost.Step(); }
+            Assert.NotEqual(Quaternion.identity, sway.transform.rotation);
+            sway.enabled = false;
+            Assert.Equal(Quaternion.identity, sway.transform.rotation);
             M.NoErrors();
         }
     }

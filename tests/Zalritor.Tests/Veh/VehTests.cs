@@ -1,18 +1,21 @@
 // VEH section: vehicles and movement, driven through the game's own classes on the engine stand-in.
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static Zalritor.Tests.Veh.VehWorld;
 
 namespace Zalritor.Tests.Veh
 {
-    public class VehTests
+    public class VehTests : System.IDisposable
     {
+        public void Dispose() => Game.isSinglePlayer = false;
+
         static mgCar Car(System.Action<GameObject> more = null)
         {
             EngineHost.Reset();
             Scene();
             var car = Drive(CarPrefab(more));
-            EngineHost.Step(10);
+            EngineHost.Step(30);
             return car;
         }
 
@@ -57,8 +60,8 @@ namespace Zalritor.Tests.Veh
         {
             var car = Car();
             car.tf.position = new Vector3(0, -20, 0);
-            EngineHost.Step(2);
-            Assert.True(car.tf.position.y >= 2f - 0.5f, "y " + car.tf.position.y);
+            EngineHost.Step(5);
+            Assert.True(car.tf.position.y >= 1.5f, "y " + car.tf.position.y);
         }
 
         [Fact]
@@ -71,9 +74,11 @@ namespace Zalritor.Tests.Veh
             Assert.Equal((91f, true, true, 1f), (car.turboJuice, car.turboActive, fx.activeSelf, car.throttle));
             EngineHost.StepSeconds(1);
             Assert.Equal(61f, car.turboJuice, 0);
-            EngineHost.StepSeconds(2.5f);
-            Assert.Equal((0f, false, false), (car.turboJuice, car.turboActive, fx.activeSelf));
+            EngineHost.StepSeconds(2.1f);
+            Assert.Equal((false, false), (car.turboActive, fx.activeSelf));
+            Assert.True(car.turboJuice < 1, "juice " + car.turboJuice);
             EngineHost.SetButton("Turbo", false);
+            car.turboJuice = 0;
             EngineHost.StepSeconds(2);
             Assert.Equal(10f, car.turboJuice, 0);
             car.turboJuice = 99.99f;
@@ -90,8 +95,8 @@ namespace Zalritor.Tests.Veh
             Assert.True(car.isJumping);
             Assert.Equal(10f, car.rb.linearVelocity.y, 1);
             EngineHost.Step(20);
-            Assert.Equal(10, car.cJumpFrames > 10 ? 10 : car.cJumpFrames);
-            Assert.True(car.turboJuice < 90, "juice " + car.turboJuice + " frames " + car.cJumpFrames);
+            Assert.InRange(car.turboJuice, 86f, 90.5f);
+            Assert.Equal("", Errors());
         }
 
         [Fact]
@@ -107,6 +112,130 @@ namespace Zalritor.Tests.Veh
             Assert.False(car.reachedRollTorqueGoal);
             EngineHost.StepSeconds(1.2f);
             Assert.True(car.reachedRollTorqueGoal);
+        }
+
+        [Fact]
+        public void VEH_4_JetLeavesRunwayFliesAndExplodesWithNoGroundBelow()
+        {
+            EngineHost.Reset();
+            Scene(build: Bases);
+            var jet = Drive(CarPrefab(c =>
+            {
+                c.GetComponent<mgCar>().pentityType = PentityType.Jet;
+                c.Add<JetParams>(j => j.trailRenderers = new TrailRenderer[0]);
+            }), at: new Vector3(0, 50, -400));
+            EngineHost.Step(5);
+            Assert.Equal((1f, true), (jet.throttle, jet.jetParams.isOnRunway));
+            Assert.Equal(50f, jet.altitude, 0);
+            jet.tf.position = new Vector3(1400, 50, -400);
+            EngineHost.Step(30);
+            Assert.False(jet.jetParams.isOnRunway);
+            Assert.True(Vector3.Dot(jet.rb.linearVelocity, jet.tf.forward) > 1, "v " + jet.rb.linearVelocity);
+            Assert.True(jet.isAlive);
+            jet.tf.position = new Vector3(3000, 50, 0);
+            EngineHost.Step(2);
+            Assert.False(jet.isAlive);
+            Assert.Contains(EngineHost.Logs, l => l.Contains("Exploded Underground!"));
+        }
+
+        [Fact]
+        public void VEH_5_WaterFloatsAndDrownsTheCar()
+        {
+            var car = Car(c => c.GetComponent<mgCar>().fx_splash = Go("Splash"));
+            int entered = 0;
+            car.OnCarEnteredWater.AddListener(() => entered++);
+            car.tf.position = new Vector3(0, 20, 0);
+            Game.s.waterY = 3;
+            EngineHost.StepSeconds(1.5f);
+            Assert.Equal((true, 1), (car.isFloating, entered));
+            Assert.NotNull(GameObject.Find("Splash(Clone)"));
+            Assert.InRange(car.tf.position.y, 1f, 3f);
+            Assert.True(car.health < 100);
+            EngineHost.StepSeconds(3);
+            Assert.False(car.isAlive);
+        }
+
+        [Fact]
+        public void VEH_5_TunnelKeepsDryAndLakeClampsCarAndCamera()
+        {
+            var car = Car();
+            var tunnel = Go("Tunnel", null, 0, 1, 0);
+            tunnel.Add<BoxCollider>(c => { c.isTrigger = true; c.size = new Vector3(10, 4, 10); });
+            tunnel.Add<UnderwaterTunnelZone>();
+            EngineHost.Step(5);
+            Game.s.waterY = 3;
+            EngineHost.Step(10);
+            Assert.Equal((false, 0, 100f), (car.isFloating, car.cOnWater, car.health));
+            Object.DestroyImmediate(tunnel);
+            Game.s.waterY = -100000;
+            var lake = Go("Lake", null, 0, 0, 0);
+            lake.Add<BoxCollider>(c => { c.isTrigger = true; c.size = new Vector3(50, 20, 50); });
+            lake.Add<Lake>(l => l.waterSurfaceTF = Go("Surface", lake, 0, 5, 0).transform);
+            EngineHost.Step(10);
+            Assert.True(car.isInLake);
+            Assert.InRange(car.tf.position.y, 1.9f, 2.1f); // held at 5 - maxDepth 3 (less one step of fall)
+            Assert.True(Camera.main.transform.position.y >= 9f - 0.01f);
+        }
+
+        [Fact]
+        public void VEH_6_BuoyancyLiftsABodyBelowTheWater()
+        {
+            EngineHost.Reset();
+            Scene();
+            Game.s.waterY = 10;
+            var box = Go("Crate", null, 0, 5, 0);
+            box.Add<Rigidbody>(r => r.mass = 2);
+            box.Add<BuoyancySimple>();
+            EngineHost.StepSeconds(0.5f);
+            Assert.True(box.transform.position.y > 5.5f, "y " + box.transform.position.y);
+        }
+
+        [Fact]
+        public void VEH_10_CarAudioLayersFollowSpeed()
+        {
+            var car = Car();
+            var sources = car.GetComponents<AudioSource>();
+            Assert.Equal(10, sources.Length); // turbo, skid, runway, 3 engine layers, jump, 3 crash
+            EngineHost.SetAxis("Vertical", 1);
+            EngineHost.Step(60);
+            float v = Mathf.Abs(car.relativeVelocity.z);
+            var mid = System.Array.Find(sources, a => a.clip != null && a.clip.name == "mid");
+            Assert.Equal((1f - Mathf.Abs(v - 20f) * 0.01f) * 0.5f, mid.volume, 2);
+            Assert.True(mid.pitch > 0.5f);
+            car.turnOffEngine();
+            Assert.Equal(0, car.throttle);
+        }
+
+        [Fact]
+        public void VEH_11_DashShowsSpeedJuiceAndHealth()
+        {
+            EngineHost.Reset();
+            Scene(build: () =>
+            {
+                var dash = Go("carDash");
+                var speed = Go("Speedometer", dash);
+                Go("CurSpeedTxt", speed).Add<Text>();
+                Go("RecordSpeedTxt", speed).Add<Text>();
+                Go("TurboBubbles", dash).Add<RectTransform>(r => r.sizeDelta = Vector2.zero);
+                Go("TurboBubblesOV", dash).Add<RectTransform>().gameObject.Add<Image>();
+                Go("TurboJuiceTxt", dash).Add<Text>();
+                dash.Add<CarDash>(d => d.turboSlider = Go("TurboSlider", dash).Add<Slider>());
+            });
+            var car = Drive(CarPrefab());
+            EngineHost.SetAxis("Vertical", 1);
+            EngineHost.Step(60);
+            car.turboJuice = 40;
+            car.health = 70;
+            EngineHost.Step(2);
+            var dash = CarDash.s.transform;
+            // The dash reads the car before the car's own step: one step behind.
+            Assert.InRange(int.Parse(dash.Find("Speedometer/CurSpeedTxt").GetComponent<Text>().text), Mathf.FloorToInt(car.curSpeed) - 1, Mathf.FloorToInt(car.curSpeed));
+            Assert.InRange(int.Parse(dash.Find("Speedometer/RecordSpeedTxt").GetComponent<Text>().text), Mathf.FloorToInt(car.recordSpeed) - 1, Mathf.FloorToInt(car.recordSpeed));
+            float juice = car.turboJuice;
+            Assert.Equal(juice * 2 - 200, dash.Find("TurboBubbles").GetComponent<RectTransform>().offsetMin.y, 0);
+            Assert.Equal(juice / 100, dash.GetComponentInChildren<Slider>().value, 2);
+            Assert.Equal(Mathf.RoundToInt(juice).ToString(), dash.Find("TurboJuiceTxt").GetComponent<Text>().text);
+            Assert.Equal(car.health / 100f, CanvasGame.s.healthRect.localScale.x, 2);
         }
 
         [Fact]

@@ -29,6 +29,20 @@ namespace Zalritor.Tests.Veh
         // Exceptions the engine caught in Unity messages (Unity logs them and goes on).
         public static string Errors() => string.Join("\n", EngineHost.Logs.FindAll(l => l.Contains("Exception")));
 
+        // A team base at z with its spawn point and aircraft carrier (the jets' runway).
+        public static void Bases()
+        {
+            foreach (var (team, z) in new[] { (TeamName.Red, -400f), (TeamName.Blue, 400f) })
+            {
+                var b = Go("BaseTeam-" + team.ToString().ToLower(), null, 0, 0, z);
+                Go("spawnPos", b, 0, 5, 0);
+                Go("Carrier", b).Add<AircraftCarrier>(c => c.teamName = team);
+                b.Add<Base>(x => x.teamName = team);
+            }
+        }
+
+        public static AudioClip Clip(string name) => AudioClip.Create(name, 44100, 1, 44100, false);
+
         public static object Get(object o, string field) => Field(o.GetType(), field).GetValue(o);
         public static void Set(object o, string field, object v) => Field(o.GetType(), field).SetValue(o, v);
         static FieldInfo Field(Type t, string name)
@@ -79,9 +93,14 @@ namespace Zalritor.Tests.Veh
                 tools.Add<DebriManager>(d => { d.skidChunkPrefab = chunk; d.totalSkidChunks = 4; });
                 var ground = Go("Ground", null, 0, -0.5f, 0);
                 ground.layer = GroundLayer;
-                ground.Add<BoxCollider>(c => c.size = new Vector3(1000, 1, 1000));
+                ground.Add<BoxCollider>(c => c.size = new Vector3(4000, 1, 4000));
+                // The pause menu, closed (driving reads only its isVisible; its panels are UI helpers' work).
+                var pause = Go("PauseMenu");
+                pause.SetActive(false);
+                PauseMenuPanel.s = pause.Add<PauseMenuPanel>();
                 build?.Invoke();
             });
+            Game.isSinglePlayer = true; // no room: kills stay local (the test class puts it back)
             UnityEngine.SceneManagement.SceneManager.LoadScene("VehMap");
             Game.s.gameState = GameState.Battle;
             return Game.s;
@@ -105,6 +124,7 @@ namespace Zalritor.Tests.Veh
                 w.Add<SuperWheel>();
                 wheels[i++] = new Offroad_Wheel { wheelCollider = wc, Steering = n.Contains("F") };
             }
+            var net = Go("NetSphere", car, 0, 0.5f, 0).Add<SphereCollider>(c => { c.isTrigger = true; c.radius = 1; });
             var body = Go("Body", car);
             Go("TurboFX", body).SetActive(false);
             var lights = Go("Lights", body);
@@ -117,10 +137,19 @@ namespace Zalritor.Tests.Veh
                 m.enableCompsIfClient = new MonoBehaviour[0];
                 m.blastObjs = new GameObject[0];
                 m.passengers = new System.Collections.Generic.List<Player>();
+                m.netSphereCol = net;
             });
             car.Add<OffroadCarController>(o => { o.Wheels = wheels; o.MotorPower = 100; });
             car.Add<Nametag>();
-            car.Add<CarSound>(c => { c.engineReg = new AudioClip[0]; c.engRegSpeed = new float[0]; });
+            car.Add<CarSound>(c =>
+            {
+                c.engineReg = new[] { Clip("idle"), Clip("mid"), Clip("high") };
+                c.engRegSpeed = new[] { 0f, 20f, 40f };
+                c.jumpSound = Clip("jump"); c.snd_Turbo = Clip("turbo"); c.snd_TurboOff = Clip("turboOff"); c.snd_Splash = Clip("splash");
+                c.skidSound_Dirt = c.skidSound_Street = c.skidSound_Snow = Clip("skid"); c.snd_Explode = Clip("explode");
+                c.crashSnd1 = Clip("crash1"); c.crashSnd2 = Clip("crash2"); c.crashSnd3 = Clip("crash3"); c.crashSnd4 = Clip("crash4");
+                c.crashSnd5 = Clip("crash5"); c.crashSnd6 = Clip("crash6"); c.crashSnd7 = Clip("crash7"); c.crashSnd8 = Clip("crash8"); c.crashSnd9 = Clip("crash9");
+            });
             car.Add<CarCam>(c => c.deathCam = new AnimationCurve());
             more?.Invoke(car);
             return car;

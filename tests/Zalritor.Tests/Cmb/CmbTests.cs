@@ -1,0 +1,156 @@
+// CMB jobs on one machine (single player): the map's objects from CmbKit, a client and an enemy player in cars,
+// driven by frames, contacts and the scripts' own calls.
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static Zalritor.Tests.Cmb.CmbKit;
+
+namespace Zalritor.Tests.Cmb
+{
+    public class CmbTests
+    {
+        Player me, enemy;
+
+        // The map with the client (red) at the origin and an enemy (blue) 30 ahead, both in cars.
+        void Start(bool withEnemy = true)
+        {
+            Map();
+            Game.isSinglePlayer = true;
+            Game.s.gameState = GameState.Battle;
+            me = NewPlayer("red", true, 1);
+            me.curEntity.tf.position = Vector3.zero;
+            if (withEnemy) { enemy = NewPlayer("blue", false, 2); enemy.curEntity.tf.position = new Vector3(0, 0, 30); }
+            EngineHost.Step();
+        }
+
+        static Player NewPlayer(string team, bool client, int id)
+        {
+            var p = new GameObject(client ? "Client" : "Other" + id).AddComponent<Player>();
+            p.init(client, id, id, team);
+            if (!client) Game.s.addOtherPlayer(p);
+            return p;
+        }
+
+        // A bullet root (tag "Bullet", as Lake.cs reads it) fired by the given player.
+        static mgProjectile BulletOf(Player p, Vector3 at)
+        {
+            var b = Object.Instantiate(EngineHost.MakeAsset(() => Bullet()), at, Quaternion.identity);
+            b.tag = "Bullet";
+            b.AddComponent<SphereCollider>();
+            var proj = b.GetComponent<mgProjectile>();
+            proj.player = p;
+            return proj;
+        }
+
+        [Fact]
+        public void CMB_13_ClientBulletOnTheHeartScoresAValentineAndMovesIt()
+        {
+            EngineHost.Reset();
+            Start(false);
+            var heart = Go("Heart", null, 0, 300, 800);
+            heart.AddComponent<SphereCollider>();
+            heart.AddComponent<Rigidbody>().useGravity = false;
+            var h = heart.AddComponent("Zalritor.Heart");
+            h.Set("detonator", EngineHost.MakeAsset(() => Go("Detonator")));
+            EngineHost.Step();
+            Assert.True(EngineHost.Contact(heart, BulletOf(me, heart.transform.position).gameObject));
+            EngineHost.Step();
+            Assert.Equal(50, me.xpEarned);
+            Assert.Equal("Valentine +50xp", CanvasGame.s.tXPmsg.text);
+            Assert.NotNull(GameObject.Find("Detonator(Clone)"));
+            Assert.False(heart);
+            var next = GameObject.Find("Heart(Clone)").transform.position;
+            Assert.InRange(next.z, 500, 1300);
+            Assert.InRange(next.y, 300, 500);
+        }
+
+        // A mine (a bot entity carrying its projectile) dropped by the client near the enemy.
+        static ExplosiveMine Mine(Vector3 at)
+        {
+            var m = Go("Mine", null, at.x, at.y, at.z);
+            m.SetActive(false);
+            m.AddComponent<Rigidbody>().isKinematic = true;
+            var pe = m.AddComponent<PlayerEntity>();
+            pe.enableIfClient = pe.enableIfNotClient = pe.activateOnInitObjs = pe.deactivateOnDeathObjs = pe.deactivateInWater = new GameObject[0];
+            pe.enableCompsIfClient = new MonoBehaviour[0];
+            m.AddComponent<Player>();
+            var proj = m.AddComponent<mgProjectile>();
+            proj.explodeDistThresh = 10; proj.life = 60;
+            proj.blueFX = Go("blueFX", m); proj.redFX = Go("redFX", m);
+            foreach (var fx in new[] { proj.blueFX, proj.redFX }) { fx.AddComponent<Light>(); fx.AddComponent<TrailRenderer>(); }
+            var mine = m.AddComponent<ExplosiveMine>();
+            m.AddComponent<BotBrain>();
+            mine.explosionObj = EngineHost.MakeAsset(() => Go("MineBlast"));
+            mine.hideOnExplodeObjs = new[] { Go("Body", m) };
+            Go("NametagPos", m);
+            Go("Gun", m).AddComponent<mgGun>().firePoint = m.transform;
+            mine.launchSounds = new AudioClip[0];
+            m.SetActive(true);
+            return mine;
+        }
+
+        // The container's guns woke before the soldier had its gun; Gunventory.init hands it on.
+        [Fact]
+        public void CMB_4_GunventoryHandsTheSoldiersGunToTheContainerGuns()
+        {
+            EngineHost.Reset();
+            Map();
+            var s = Go("Soldier");
+            s.SetActive(false);
+            s.AddComponent<Rigidbody>();
+            var soldier = s.AddComponent<mgSoldier>();
+            soldier.camHolderTF = Go("CamHolder", s).transform;
+            Go("Gun", s).AddComponent<mgGun>();
+            var box = Go("Guns", s);
+            Go("Rifle", box).AddComponent<TestGun>();
+            Go("Pistol", box).AddComponent<TestGun>();
+            var container = box.AddComponent<GunventoryContainer>();
+            var inv = Go("Gunventory", s).AddComponent<Gunventory>();
+            s.SetActive(true);
+            Assert.Null(container.guns[0].mgGun);                     // woke before the soldier had its gun
+            soldier.init();
+            inv.init(soldier, container);
+            Assert.All(container.guns, g => Assert.Same(soldier.gun, g.mgGun));
+            Assert.Same(container.guns[0], soldier.gun.curGunController);
+            inv.changeGun(1);
+            Assert.Equal(1, inv.currentGunID);
+            Assert.Same(container.guns[1], soldier.gun.curGunController);
+            Assert.Equal(new[] { false, true }, container.guns.Select(g => ((TestGun)g).equipped));
+        }
+
+        [Fact]
+        public void CMB_10_MineArmsAndBlowsUpNearAnEnemy()
+        {
+            EngineHost.Reset();
+            Start();
+            var mine = Mine(new Vector3(0, 0, 28));
+            EngineHost.StepSeconds(1);
+            Assert.True(mine.timeAlive > 0.9f);                      // armed: its projectile flies with it
+            Assert.Null(GameObject.Find("MineBlast(Clone)"));        // not within the first 2 s
+            EngineHost.StepSeconds(1.5f);
+            Assert.NotNull(GameObject.Find("MineBlast(Clone)"));
+            Assert.False(mine.hideOnExplodeObjs[0].activeSelf);
+            EngineHost.StepSeconds(16);
+            Assert.False(mine);
+        }
+    }
+
+    /// <summary>A container weapon (the kit's guns need the soldier's rig; this one only records being equipped).</summary>
+    public class TestGun : GunController
+    {
+        public bool equipped;
+        public override mgProjectile projectile => null;
+        public override bool isAiming { get; set; }
+        public override int totalAmmo { get; set; }
+        public override int currentAmmo { get; set; }
+        public override void equip(bool b) => equipped = b;
+        public override bool CanShoot() => true;
+        public override bool CanThrowGrenade() => true;
+        public override void SetMeleeMode(bool b) { }
+    }
+
+    static class GoExt
+    {
+        public static Component AddComponent(this GameObject g, string type) => g.AddComponent(typeof(Game).Assembly.GetType(type));
+    }
+}
