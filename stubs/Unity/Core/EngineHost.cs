@@ -46,6 +46,8 @@ namespace UnityEngine
             foreach (var s in sos) s.destroyed = true;
             foreach (var k in resources.Keys.ToList()) { var r = resources[k]; if (r.make != null) resources[k] = (r.make, null); }
             gos.Clear(); mbs.Clear(); sos.Clear(); cos.Clear(); invokes.Clear(); pendingDestroy.Clear(); starts.Clear();
+            Random.rng = new System.Random(1);
+            ResetPhysics();
             building = makingAsset = 0; inFrame = false; pendingLoad = -1; active = new SceneManagement.Scene("", -1);
             Time._time = Time._fixedTime = Time._levelLoadTime = Time._unscaled = 0; Time._delta = Time._unscaledDelta = 0;
             Time.inFixed = false; Time.frameCount = 0; Time.timeScale = 1f; Time.fixedDeltaTime = 0.02f; FrameDelta = 1f / 60f;

@@ -160,6 +160,7 @@ namespace Zalritor.Tests.Veh
         public static PlayerEntity Spawn(GameObject prefab, string team = "red", Vector3? at = null)
         {
             GameData.s.settings.carPrefabs = new[] { prefab };
+            Game.netOff = false;
             var p = Go("Player").Add<Player>();
             p.transform.position = at ?? new Vector3(0, 0.01f, 0);
             p.init(true, 1, 1, team, 1);
