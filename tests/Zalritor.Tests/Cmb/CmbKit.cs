@@ -111,6 +111,7 @@ namespace Zalritor.Tests.Cmb
             var tools = Go("Tools");
             tools.AddComponent<InputManager>();
             tools.AddComponent<Framerate>();
+            Go("BotManager").AddComponent<BotManager>();
             return g;
         }
 

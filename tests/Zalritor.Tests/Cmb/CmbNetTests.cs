@@ -32,6 +32,7 @@ namespace Zalritor.Tests.Cmb
         // A (red, the game's client) and B (blue) each spawn their player prefab, as GameManager.startClient does.
         void Spawn(string teamB = "blue")
         {
+            Player.players.RemoveAll(p => !p);   // players of earlier tests that never woke (no OnDestroy)
             Map();
             (a, b) = Room(url);
             phpLogin.formNickname = "Ann";

@@ -123,11 +123,13 @@ namespace Zalritor.Tests.Cmb
         {
             EngineHost.Reset();
             Start();
+            enemy.curEntity.rb.isKinematic = true;                   // the enemy waits beside the mine
             var mine = Mine(new Vector3(0, 0, 28));
-            EngineHost.StepSeconds(1);
-            Assert.True(mine.timeAlive > 0.9f);                      // armed: its projectile flies with it
-            Assert.Null(GameObject.Find("MineBlast(Clone)"));        // not within the first 2 s
-            EngineHost.StepSeconds(1.5f);
+            EngineHost.StepSeconds(2.2f);
+            Assert.True(mine.timeAlive > 2);                         // armed: its projectile flies with it
+            Assert.Null(GameObject.Find("MineBlast(Clone)"));        // while the enemy stays
+            enemy.curEntity.tf.position = new Vector3(0, 0, 45);     // and leaves
+            EngineHost.Step(2);
             Assert.NotNull(GameObject.Find("MineBlast(Clone)"));
             Assert.False(mine.hideOnExplodeObjs[0].activeSelf);
             EngineHost.StepSeconds(16);
