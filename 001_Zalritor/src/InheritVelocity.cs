@@ -1,5 +1,5 @@
 /*
- * Moves the object by vel each physics step along its own local axes and shrinks vel by friction
+ * Moves the object by vel (world space) each physics step and shrinks vel by friction
  * each step; init sets both values.
  */
 using UnityEngine;
@@ -24,6 +24,6 @@ public class InheritVelocity : MonoBehaviour
     {
         // With friction 0.95, speed falls to about 0.6 of its start after ten steps.
         vel *= friction;
-        tf.Translate(vel * Time.deltaTime);
+        tf.Translate(vel * Time.deltaTime, Space.World);
     }
 }

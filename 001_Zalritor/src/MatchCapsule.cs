@@ -1,6 +1,6 @@
 /*
- * Keeps this object's capsule collider shaped like otherCapsule by copying center, radius and
- * height at Start and on every physics step; otherCapsule must be assigned.
+ * Keeps capsule (this object's own when none is assigned) shaped like otherCapsule by copying center,
+ * radius and height at Start and on every physics step; otherCapsule must be assigned.
  */
 using UnityEngine;
 
@@ -12,7 +12,7 @@ public class MatchCapsule : MonoBehaviour
 
     void Start()
     {
-        capsule = GetComponent<CapsuleCollider>();
+        if (capsule == null) capsule = GetComponent<CapsuleCollider>();
         copyOtherCapsule();
     }
 

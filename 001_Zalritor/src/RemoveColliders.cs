@@ -1,6 +1,7 @@
 /*
  * Strips small colliders once at Awake: walks this transform and all its descendants depth-first
- * and destroys every collider whose world bounds diagonal is shorter than minSize.
+ * and destroys every collider whose world bounds diagonal is shorter than minSize (disabled colliders
+ * report zero bounds and are kept).
  */
 using UnityEngine;
 
@@ -26,7 +27,7 @@ public class RemoveColliders : MonoBehaviour
 
             // size is the bounds diagonal, so with minSize 5 a 2x2x2 box (squared length 12, under
             // 25) is removed and a 3x3x3 box (27) stays.
-            if (b.size.sqrMagnitude < sqrMinSize)
+            if (b.size != Vector3.zero && b.size.sqrMagnitude < sqrMinSize)
             {
                 Destroy(c);
             }

@@ -87,12 +87,13 @@ public class CarCam : MonoBehaviour
     }
 
     public void init() {
+        s = this;
+        Game.s.carCam = this;
         if (inited) {
             return;
         }
         inited = true;
 
-        s = this;
         cam = Camera.main;
         if (GameData.s.curMapInfo.overrideCamFOV > 0) {
             cam.fieldOfView = GameData.s.curMapInfo.overrideCamFOV;
@@ -103,7 +104,6 @@ public class CarCam : MonoBehaviour
         farClipPlane = cam.farClipPlane;
         car = GetComponent<mgCar>() ;
         g = Game.s;
-        g.carCam = this;
         if (GameData.s.settings.isSoccarGame) {
             soccarBall = FindObjectOfType<SoccarBall>();
         }
@@ -275,7 +275,6 @@ public class CarCam : MonoBehaviour
                 if (Mathf.Abs(camTF.position.y - goalPos.y) < 20) {
                     goalPos.y = Mathf.Lerp(camTF.position.y, goalPos.y, heightLerp * (1 + car.cJumpFrames));
                 }
-                goalPos.y = Mathf.Lerp(camTF.position.y, goalPos.y, heightLerp * (1 + car.cJumpFrames));
             }
         }
         

@@ -9,7 +9,7 @@ namespace Zalritor {
         public float minDistance = 1f;              // distance traveled before updating
         public float addVelocityPos = 0.05f;        // how much velocity moves the point in world space
         [SerializeField] float m_SlipLimit;
-        public static bool PlayingAudio = false;
+        public bool PlayingAudio = false;
         int indexShift = 0;
         int numMarks = 0;
         Mesh mesh = null;
@@ -60,6 +60,7 @@ namespace Zalritor {
                 if (!PlayingAudio)
                 {
                     wheelFX.PlayAudio();
+                    PlayingAudio = true;
                 }
             }
             else
@@ -67,6 +68,7 @@ namespace Zalritor {
                 if (PlayingAudio)
                 {
                     wheelFX.StopAudio();
+                    PlayingAudio = false;
                 }
                 wheelFX.EndSkidTrail();
             }

@@ -10,7 +10,7 @@ namespace Zalritor.Tests.Veh
     {
         public void Dispose() => Game.isSinglePlayer = false;
 
-        static mgCar Car(System.Action<GameObject> more = null)
+        internal static mgCar Car(System.Action<GameObject> more = null)
         {
             EngineHost.Reset();
             Scene();
