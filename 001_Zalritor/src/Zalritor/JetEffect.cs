@@ -1,7 +1,7 @@
 /*
- * Scales a jet exhaust's particles and lens flare with the car's speed, polling every 0.1 s only
- * if the car had a player at Start. The flare and halo show only on the local player's car, and
- * only while its player is alive.
+ * Scales a jet exhaust's particles and lens flare with the car's speed, polling every 0.1 s from
+ * Start or, for a jet still vacant then, from when a player is inserted. The flare and halo show
+ * only on the local player's car, and only while its player is alive.
  */
 using UnityEngine;
 
@@ -23,18 +23,25 @@ namespace Zalritor
 		{
 			g = FindObjectOfType<Game>();
 			car = transform.root.GetComponent<mgCar>();
-			isPlayer = car.player == g.client;
 			_lensFlare = GetComponent<LensFlare>();
 			_particles = GetComponent<ParticleSystem>();
 			_halo = GetComponent("Halo") as Behaviour;
+			car.OnPlayerInserted.AddListener(startUpdates);
+			if (car.player)
+			{
+				startUpdates();
+			}
+		}
+
+		void startUpdates()
+		{
+			isPlayer = car.player == g.client;
 			if (!isPlayer)
 			{
 				_lensFlare.enabled = false;
 			}
-			if (car.player)
-			{
-				InvokeRepeating("slowUpdate", 0.1f, 0.1f);
-			}
+			CancelInvoke("slowUpdate");
+			InvokeRepeating("slowUpdate", 0.1f, 0.1f);
 		}
 
 		void setEnabled(bool _bool)
@@ -52,6 +59,7 @@ namespace Zalritor
 
 		void slowUpdate()
 		{
+			if (!car.player) return; // left vacant
 			if (car.player.isAlive && !isEnabled)
 			{
 				setEnabled(true);

@@ -12,10 +12,10 @@ namespace Zalritor.Tests.Veh
         public void Dispose() => Game.isSinglePlayer = false;
 
         // A soldier prefab: body, walker, mouse look, camera poses, one gun and its gunventories, footsteps.
-        static mgSoldier Soldier(GameObject extra = null)
+        static mgSoldier Soldier(System.Action build = null)
         {
             EngineHost.Reset();
-            Scene();
+            Scene(build: build);
             var prefab = EngineHost.MakeAsset(() =>
             {
                 var s = Go("Soldier");
@@ -72,6 +72,11 @@ namespace Zalritor.Tests.Veh
             Assert.Equal(90f, soldier.tf.eulerAngles.y, 1);
             Assert.InRange(soldier.tf.position.x, 3f, 6f);
             Assert.InRange(soldier.tf.position.z, -0.5f, 0.5f);
+            EngineHost.SetKey(KeyCode.LeftControl, true);         // crouch: camera and body come down
+            EngineHost.StepSeconds(2);
+            EngineHost.SetKey(KeyCode.LeftControl, false);
+            Assert.Equal(0.9f, soldier.camHolderTF.localPosition.y, 1);
+            Assert.Equal(0.9f, soldier.controller.bodyCol.height, 1);
             EngineHost.SetAxis("Mouse ScrollWheel", -1);
             EngineHost.Step(1);
             EngineHost.SetAxis("Mouse ScrollWheel", 0);
@@ -179,6 +184,29 @@ namespace Zalritor.Tests.Veh
             EngineHost.SetAxis("Horizontal", 0);
             EngineHost.StepSeconds(5);
             Assert.False(fl.GetComponent<AudioSource>().isPlaying || fx.skidSmoke.isPlaying);
+            Assert.True(Errors() == "", Errors());
+        }
+
+        [Fact]
+        public void VEH_12_JetExhaustStartsWhenAVacantJetIsEntered()
+        {
+            var soldier = Soldier(Bases);
+            var jet = Object.Instantiate(CarPrefab(c =>
+            {
+                c.GetComponent<mgCar>().pentityType = PentityType.Jet;
+                c.Add<JetParams>(j => j.trailRenderers = new TrailRenderer[0]);
+                Go("Gun", c).Add<mgGun>();
+                var exhaust = Go("Exhaust", c);
+                exhaust.Add<ParticleSystem>();
+                exhaust.Add<LensFlare>();
+                exhaust.Add<JetEffect>();
+            }), new Vector3(10, 50, 0), Quaternion.identity).GetComponent<mgCar>(); // vacant, in the air
+            jet.init();
+            EngineHost.Step(5);
+            jet.insertPlayer(soldier.player);
+            jet.rb.linearVelocity = jet.tf.forward * 60;
+            EngineHost.StepSeconds(0.3f);
+            Assert.True(jet.GetComponentInChildren<ParticleSystem>().emissionRate > 0);
             Assert.True(Errors() == "", Errors());
         }
 
