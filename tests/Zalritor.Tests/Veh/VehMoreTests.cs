@@ -197,7 +197,7 @@ namespace Zalritor.Tests.Veh
                 c.Add<JetParams>(j => j.trailRenderers = new TrailRenderer[0]);
                 Go("Gun", c).Add<mgGun>();
                 var exhaust = Go("Exhaust", c);
-                exhaust.Add<ParticleSystem>();
+                exhaust.Add<ParticleSystem>(p => p.emissionRate = 0);
                 exhaust.Add<LensFlare>();
                 exhaust.Add<JetEffect>();
             }), new Vector3(10, 50, 0), Quaternion.identity).GetComponent<mgCar>(); // vacant, in the air
