@@ -419,7 +419,7 @@ namespace Zalritor {
 					if (mr.material.name.Substring(0, 7) != "ColorMe") {
 						Material[] mats = mr.materials;
 						for (int i = 0; i < mats.Length; i++) {
-							mats[i] = newTeamName == "blue" ? blueMat : redMat;
+							mats[i] = new Material(newTeamName == "blue" ? blueMat : redMat);
 
 							Color emissiveColor = player.isClient ? (Color.white * clientEmissive) : (Color.white * otherPlayerEmissive);
 							mats[i].SetColor("_EmissionColor", emissiveColor);
@@ -649,7 +649,7 @@ namespace Zalritor {
 
 		virtual protected void setAlive(bool _isAive) {
 			isAlive = _isAive;
-			if (hasPlayer && player.soldier) {
+			if (hasPlayer && (player.soldier || player.curEntity == this)) {
 				player.isAlive = _isAive;
 			}
 			if (tf.root.GetComponent<Collider>() != null) {

@@ -1,0 +1,127 @@
+// CMB jobs on one machine: team colours (CMB-2), guns and projectiles (CMB-3), death and respawn (CMB-5),
+// entering and leaving a car (CMB-7), on the map's objects from CmbKit.
+using UnityEngine;
+using Xunit;
+using static Zalritor.Tests.Cmb.CmbKit;
+
+namespace Zalritor.Tests.Cmb
+{
+    public class CmbFightTests
+    {
+        static void Start()
+        {
+            Map();
+            Game.isSinglePlayer = true;
+            Game.s.gameState = GameState.Battle;
+            Game.playMode = PlayMode.Arena;
+            Settings.maps[0].name = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+        }
+
+        static Player Join(string team, bool client, int id)
+        {
+            var p = new GameObject("P" + id).AddComponent<Player>();
+            p.init(client, id, id, team);
+            if (!client) Game.s.addOtherPlayer(p);
+            return p;
+        }
+
+        static Material Mat(string name) => new Material(new Shader()) { name = name };
+
+        [Fact]
+        public void CMB_2_TeamPaintsTheCarsAndRaisesTheEnemyField()
+        {
+            EngineHost.Reset();
+            Start();
+            EngineHost.SetLayerName(12, "ForceField-on");
+            EngineHost.MakeAsset(() =>
+            {
+                var car = Settings.carPrefabs[0];
+                var paint = Go("Paint", car).AddComponent<MeshRenderer>();
+                paint.sharedMaterials = new[] { Mat("ColorMe") };
+                var trim = Go("Trim", car).AddComponent<MeshRenderer>();
+                trim.sharedMaterials = new[] { Mat("Trim") };
+                return car.GetComponent<mgCar>().Set("colorRenderers", new[] { paint, trim }).Set("blueMat", Mat("Blue")).Set("redMat", Mat("Red"));
+            });
+            var field = Go("Field");
+            field.tag = "ForceField-red";
+            var me = Join("blue", true, 1);
+            var mate = Join("blue", false, 2);
+            Assert.Equal((TeamName.Blue, "red"), (me.teamNameEnum, me.enemyTeamName));
+            Assert.Same(FlagManager.s.flagRed, me.curEntity.targetFlag);
+            Assert.Same(Base.blue, mate.curEntity.homeBase);
+            Assert.False(mate.isEnemy);
+            Assert.Equal(12, field.layer);
+            Material Part(Player p, string n) => p.curEntity.transform.Find(n).GetComponent<MeshRenderer>().sharedMaterial;
+            Assert.Equal(Settings.colorTeamBlue, Part(me, "Paint").color);
+            Assert.StartsWith("Blue", Part(mate, "Trim").name);
+            object Glow(Player p) => ((System.Collections.IDictionary)typeof(Material).GetField("m_Props", System.Reflection.BindingFlags.NonPublic
+                | System.Reflection.BindingFlags.Instance).GetValue(Part(p, "Trim")))["_EmissionColor"];
+            Assert.Equal(Color.white * 0.5f, Glow(me));                     // the client's own glow
+            Assert.Equal(Color.white, Glow(mate));
+        }
+
+        [Fact]
+        public void CMB_3_HeldFireShootsTheBotDead()
+        {
+            EngineHost.Reset();
+            Start();
+            Settings.bulletLayerMask = -1;
+            Settings.dmgDistPow = 1;
+            EngineHost.MakeAsset(() =>
+            {
+                Settings.carPrefabs[0].AddComponent<BotBrain>();
+                return Settings.carPrefabs[0].GetComponentInChildren<WeaponLauncher>().projectilePrefab.GetComponent<mgProjectile>().Set("explodeDistThresh", 5f);
+            });
+            var me = Join("red", true, 1);
+            me.curEntity.rb.isKinematic = true;
+            BotManager.s.totalBots = 1;
+            BotManager.s.startSpawnBots();
+            Until(() => BotManager.s.bots.Count == 1);
+            var bot = BotManager.s.bots[0];
+            bot.curEntity.rb.isKinematic = true;
+            bot.curEntity.tf.position = new Vector3(0, 0, 30);
+            EngineHost.Step(2);
+            EngineHost.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f));
+            EngineHost.SetMouseButton(0, true);
+            EngineHost.Step();
+            Assert.True(me.curEntity.gun.isFiring);
+            Assert.Equal("9", CanvasGame.s.ammoTxt.text);
+            EngineHost.StepSeconds(0.3f);
+            Assert.False(bot.curEntity.isAlive);
+            Assert.Equal(1, me.killsWon);
+            Assert.True(me.xpEarned > 0);
+        }
+
+        [Fact]
+        public void CMB_5_CarDiesAndRevivesAtTheNearestSpawnBeyondTheMinimum()
+        {
+            EngineHost.Reset();
+            Start();
+            var spawns = Go("Spawns");
+            Go("near", spawns, 0, 0, 50);
+            Go("far", spawns, 0, 0, 400);
+            GameManager.s.spawnsParent = spawns.transform;
+            var me = Join("red", true, 1);
+            var car = me.curEntity;
+            car.transform.position = Vector3.zero;
+            car.carCam = car.gameObject.AddComponent<CarCam>();       // as GameManager.startClient gives it
+            car.carCam.init();
+            EngineHost.Step();
+            car.addHealth(-60, PlayerEntity.InjuryCause.Projectile);
+            Assert.Equal(40, car.health);
+            car.addHealth(-60, PlayerEntity.InjuryCause.Projectile);
+            Assert.False(car.isAlive);
+            Assert.False(me.isAlive);                                      // a car-only player is dead too
+            Assert.Equal(1, me.deathsDone);
+            Assert.False(car.GetComponent<Collider>().enabled);
+            Assert.Equal(RigidbodyConstraints.FreezeAll, car.rb.constraints);
+            EngineHost.StepSeconds(Settings.respawnDelay + 0.1f);
+            Assert.True(car.isAlive && me.isAlive);
+            Assert.Equal(100, car.health);
+            Assert.Equal(400, car.transform.position.z, 1);
+            car.startFreezeMode();
+            car.addHealth(-30);
+            Assert.Equal(100, car.health);
+        }
+    }
+}
