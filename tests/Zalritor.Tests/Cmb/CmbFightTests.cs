@@ -123,5 +123,81 @@ namespace Zalritor.Tests.Cmb
             car.addHealth(-30);
             Assert.Equal(100, car.health);
         }
+
+        // A soldier prefab (the client walks): body, camera holder, one container gun, its inventories.
+        static GameObject Soldier()
+        {
+            var s = Go("Soldier");
+            s.AddComponent<Rigidbody>();
+            s.AddComponent<BoxCollider>().size = new Vector3(1, 2, 1);
+            s.AddComponent<CarCam>();
+            s.AddComponent<SoldierController>();
+            s.AddComponent<NavMeshController>();
+            s.AddComponent<UnityEngine.AI.NavMeshAgent>();
+            var gun = Go("Gun", s, 0, 1.5f).AddComponent<mgGun>();
+            gun.firePoint = gun.transform;
+            gun.isPanningEnabled = false;
+            var box = Go("Guns", s);
+            Go("Rifle", box).AddComponent<TestGun>();
+            var so = s.AddComponent<mgSoldier>();
+            so.gunContainer = box.AddComponent<GunventoryContainer>();
+            var inv = Go("Inv", s).AddComponent<GunventoryClient>();
+            inv.iconImg = Go("Icon", inv.gameObject).AddComponent<UnityEngine.UI.Image>();
+            inv.currentGunText = inv.totalAmmoText = inv.ammoLeftText = Go("Txt", inv.gameObject).AddComponent<UnityEngine.UI.Text>();
+            so.Set("gunventoryClient", inv).Set("gunventoryNet", Go("InvNet", s).AddComponent<Gunventory>());
+            so.camHolderTF = Go("CamHolder", s, 0, 1.6f).transform;
+            so.allowThirdPersonMode = false;
+            return s;
+        }
+
+        static void PressE() { EngineHost.SetKey(KeyCode.E, true); EngineHost.Step(); EngineHost.SetKey(KeyCode.E, false); EngineHost.Step(); }
+
+        [Fact]
+        public void CMB_7_SoldierDrivesAVacantCarAndStepsOut()
+        {
+            EngineHost.Reset();
+            Start();
+            Settings.carPrefabs = new[] { EngineHost.MakeAsset(Soldier) };
+            var pool = Go("CarManager");
+            pool.SetActive(false);
+            var cm = pool.AddComponent<CarManager>();
+            cm.carPrefabs = new[] { EngineHost.MakeAsset(() =>
+            {
+                var c = Car("Pickup");
+                c.AddComponent<NetCar>(); c.AddComponent<CarCam>();
+                Go("EntrySphere", c).AddComponent<SphereCollider>().isTrigger = true;
+                return c;
+            }) };
+            var spawns = Go("CarSpawns");
+            Go("spot", spawns, 10, 0, 0);
+            cm.Set("carSpawnsObj", spawns);
+            pool.SetActive(true);
+            GameManager.s.OnGameStarted.Invoke();
+            CanvasGame.s.carDash = Go("carDash");
+            var pause = Go("PauseMenu");
+            pause.SetActive(false);
+            PauseMenuPanel.s = pause.AddComponent<PauseMenuPanel>();
+            var me = Join("red", true, 0);                                  // photonID 0, as Game.startTestPlayer
+            var soldier = me.soldier;
+            var car = (mgCar)CarManager.s.cars[0];
+            car.rb.isKinematic = true;
+            soldier.rb.useGravity = false;
+            EngineHost.Step();
+            Assert.True(EngineHost.Contact(soldier.gameObject, car.transform.Find("EntrySphere").gameObject));
+            Assert.Equal("Press 'E' to Enter Vehicle", CanvasGame.s.tInfoCenter.text);
+            PressE();
+            Assert.True(me.isInCar);
+            Assert.Same(car, me.curEntity);
+            Assert.Same(car, me.drivingCar);
+            Assert.Equal("Player", car.tag);
+            Assert.True(soldier.rb.isKinematic);
+            Assert.True(CanvasGame.s.carDash.activeSelf);
+            PressE();
+            Assert.False(me.isInCar);
+            Assert.Same(soldier, me.curEntity);
+            Assert.True(car.isPickUp && !car.hasPlayer);
+            Assert.Equal(car.transform.position - car.transform.right * 4 + Vector3.up * 2, soldier.transform.position);
+            Assert.False(CanvasGame.s.carDash.activeSelf);
+        }
     }
 }
