@@ -12,18 +12,13 @@ namespace Zalritor
 		bool inited;
 		Text tInfoCenter;
 		CarCam carCam;
-		int playerViewID;
+		int playerViewID => client.netPlayer ? client.netPlayer.photonView.viewID : 0;	// read when used: the id changes on re-bind
 
 		void Start()
 		{
 			inited = true;
 			client = Game.s.client;
 			tInfoCenter = CanvasGame.s.tInfoCenter;
-
-			if(client.netPlayer)
-			{
-				playerViewID = client.netPlayer.photonView.viewID;
-			}
 		}
 		void OnTriggerEnter( Collider col )
 		{

@@ -8,10 +8,10 @@ namespace Zalritor.Tests.Cmb
 {
     public class CmbFightTests
     {
-        static void Start()
+        static void Start(bool single = true)
         {
             Map();
-            Game.isSinglePlayer = true;
+            Game.isSinglePlayer = single;
             Game.s.gameState = GameState.Battle;
             Game.playMode = PlayMode.Arena;
             Settings.maps[0].name = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
@@ -152,52 +152,69 @@ namespace Zalritor.Tests.Cmb
 
         static void PressE() { EngineHost.SetKey(KeyCode.E, true); EngineHost.Step(); EngineHost.SetKey(KeyCode.E, false); EngineHost.Step(); }
 
+        // The client (A, master) walks up to a vacant pool car, presses E, and again; B, in the same room, hears the insert.
         [Fact]
         public void CMB_7_SoldierDrivesAVacantCarAndStepsOut()
         {
             EngineHost.Reset();
-            Start();
-            Settings.carPrefabs = new[] { EngineHost.MakeAsset(Soldier) };
-            var pool = Go("CarManager");
-            pool.SetActive(false);
-            var cm = pool.AddComponent<CarManager>();
-            cm.carPrefabs = new[] { EngineHost.MakeAsset(() =>
+            var (app, url) = Zalritor.Server.ServerHost.Start();
+            try
             {
-                var c = Car("Pickup");
-                c.AddComponent<NetCar>(); c.AddComponent<CarCam>();
-                Go("EntrySphere", c).AddComponent<SphereCollider>().isTrigger = true;
-                return c;
-            }) };
-            var spawns = Go("CarSpawns");
-            Go("spot", spawns, 10, 0, 0);
-            cm.Set("carSpawnsObj", spawns);
-            pool.SetActive(true);
-            GameManager.s.OnGameStarted.Invoke();
-            CanvasGame.s.carDash = Go("carDash");
-            var pause = Go("PauseMenu");
-            pause.SetActive(false);
-            PauseMenuPanel.s = pause.AddComponent<PauseMenuPanel>();
-            var me = Join("red", true, 0);                                  // photonID 0, as Game.startTestPlayer
-            var soldier = me.soldier;
-            var car = (mgCar)CarManager.s.cars[0];
-            car.rb.isKinematic = true;
-            soldier.rb.useGravity = false;
-            EngineHost.Step();
-            Assert.True(EngineHost.Contact(soldier.gameObject, car.transform.Find("EntrySphere").gameObject));
-            Assert.Equal("Press 'E' to Enter Vehicle", CanvasGame.s.tInfoCenter.text);
-            PressE();
-            Assert.True(me.isInCar);
-            Assert.Same(car, me.curEntity);
-            Assert.Same(car, me.drivingCar);
-            Assert.Equal("Player", car.tag);
-            Assert.True(soldier.rb.isKinematic);
-            Assert.True(CanvasGame.s.carDash.activeSelf);
-            PressE();
-            Assert.False(me.isInCar);
-            Assert.Same(soldier, me.curEntity);
-            Assert.True(car.isPickUp && !car.hasPlayer);
-            Assert.Equal(car.transform.position - car.transform.right * 4 + Vector3.up * 2, soldier.transform.position);
-            Assert.False(CanvasGame.s.carDash.activeSelf);
+                Start(false);
+                Settings.carPrefabs = new[] { EngineHost.MakeAsset(Soldier) };
+                var pool = Go("CarManager");
+                pool.SetActive(false);
+                var cm = pool.AddComponent<CarManager>();
+                cm.carPrefabs = new[] { EngineHost.MakeAsset(() =>
+                {
+                    var c = Car("Pickup");
+                    c.AddComponent<NetCar>(); c.AddComponent<CarCam>();
+                    Go("EntrySphere", c).AddComponent<SphereCollider>().isTrigger = true;
+                    return c;
+                }) };
+                var spawns = Go("CarSpawns");
+                Go("spot", spawns, 10, 0, 0);
+                cm.Set("carSpawnsObj", spawns);
+                pool.SetActive(true);
+                GameManager.s.OnGameStarted.Invoke();
+                CanvasGame.s.carDash = Go("carDash");
+                var pause = Go("PauseMenu");
+                pause.SetActive(false);
+                PauseMenuPanel.s = pause.AddComponent<PauseMenuPanel>();
+                var (a, b) = Room(url);
+                As(a, () => PhotonNetwork.player.SetCustomProperties(Props("red")));
+                var me = As(a, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null)).GetComponent<Player>();
+                Until(() => me.photonID > 0 && Object.FindObjectOfType<Ghost>() != null);
+                RoomStarted(Props("red"));
+                var soldier = me.soldier;
+                var car = (mgCar)CarManager.s.cars[0];
+                car.rb.isKinematic = true;
+                soldier.rb.useGravity = false;
+                Assert.True(EngineHost.Contact(soldier.gameObject, car.transform.Find("EntrySphere").gameObject));
+                Assert.Equal("Press 'E' to Enter Vehicle", CanvasGame.s.tInfoCenter.text);
+                PressE();
+                Assert.True(me.isInCar);
+                Assert.Same(car, me.curEntity);
+                Assert.Same(car, me.drivingCar);
+                Assert.Equal("Player", car.tag);
+                Assert.True(soldier.rb.isKinematic);
+                Assert.True(CanvasGame.s.carDash.activeSelf);
+                Assert.Equal("1", PhotonNetwork.player.CustomProperties["drivingCarID"]);
+                Until(() => Object.FindObjectOfType<Ghost>().Heard.Contains($"masterInsertPlayer:1:{me.photonID}"));
+                PressE();
+                Assert.False(me.isInCar);
+                Assert.Same(soldier, me.curEntity);
+                Assert.True(car.isPickUp && !car.hasPlayer);
+                Assert.True(Vector3.Distance(car.transform.position - car.transform.right * 4 + Vector3.up * 2, soldier.transform.position) < 0.1f);
+                Assert.False(CanvasGame.s.carDash.activeSelf);
+                Assert.Equal("0", PhotonNetwork.player.CustomProperties["drivingCarID"]);
+            }
+            finally
+            {
+                NetworkProvider.Current = null;
+                PhotonNetwork.SendMonoMessageTargets = null;
+                app.StopAsync(new System.Threading.CancellationTokenSource(200).Token).Wait();
+            }
         }
     }
 }

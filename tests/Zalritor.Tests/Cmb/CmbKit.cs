@@ -24,6 +24,7 @@ namespace Zalritor.Tests.Cmb
         [PunRPC] void RPCnewKill(int k, int v) => Heard.Add($"newKill:{k}:{v}");
         [PunRPC] void RPCselfDestruct(int v, string m) => Heard.Add($"selfDestruct:{v}:{m}");
         [PunRPC] void RPCshowFireAim(int id, Vector3 aim, Vector3 dir) => Heard.Add($"showFireAim:{id}");
+        [PunRPC] void RPCmasterInsertPlayer(int car, int v) => Heard.Add($"masterInsertPlayer:{car}:{v}");
     }
 
     public static class CmbKit
