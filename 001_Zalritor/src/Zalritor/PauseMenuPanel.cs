@@ -141,8 +141,8 @@ namespace Zalritor
             if(isVisible){
                 if(Game.s.hasClient){
                     if(Game.s.client.curEntity.gun){ Game.s.client.curEntity.gun.reset(); }
+                    updatePlayerInfoPanel();
                 }
-                updatePlayerInfoPanel();
             } else {
                 graphicsPanel.panel.SetActive(false);
                 reportPanel.panel.SetActive(false);

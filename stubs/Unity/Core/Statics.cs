@@ -91,7 +91,7 @@ namespace UnityEngine
     public enum KeyCode
     {
         None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        BackQuote = 96, Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
         A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, Delete = 127,
         UpArrow = 273, DownArrow, RightArrow, LeftArrow,
         F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
@@ -117,6 +117,7 @@ namespace UnityEngine
             string n = name.Replace(" ", "");
             if (n.Length == 1 && char.IsDigit(n[0])) n = "Alpha" + n;
             if (n.Equals("enter", StringComparison.OrdinalIgnoreCase)) n = "Return";
+            if (n == "`") n = "BackQuote";
             if (!Enum.TryParse(n, true, out KeyCode k) || int.TryParse(n, out _)) throw new ArgumentException("Input Key named: " + name + " is unknown");
             return k;
         }

@@ -1,0 +1,263 @@
+// FLOW jobs, match side: intro, create and join a room, enter the match, the timed round and its signed XP save,
+// the pause menu, the kicks, the single-player test map and the race. Map scenes come from Mode/ModeScene.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using static Zalritor.Tests.Mode.ModeScene;
+
+namespace Zalritor.Tests.Flow
+{
+    public class MatchFlowTests : IDisposable
+    {
+        Microsoft.AspNetCore.Builder.WebApplication app;
+        string url;
+
+        string Server() { (app, url) = Zalritor.Server.ServerHost.Start(); return url; }
+
+        public void Dispose()
+        {
+            NetworkProvider.Current = null;
+            PhotonNetwork.SendMonoMessageTargets = null;
+            app?.StopAsync(new System.Threading.CancellationTokenSource(200).Token).Wait();
+        }
+
+        static UnityEngine.UI.Text Txt(GameObject parent, string name) => Go(name, parent).Add<UnityEngine.UI.Text>();
+
+        static Button Btn(GameObject parent, string name)
+        {
+            var b = Go(name, parent).Add<Button>();
+            Txt(b.gameObject, "Text");
+            return b;
+        }
+
+        // The results screen with its row prefab (an asset), as the map holds it.
+        static void Results(GameObject game)
+        {
+            var r = Go("ResultsScreen").Add<ResultsScreen>();
+            r.mainPanel = Go("mainPanel", r.gameObject);
+            r.mainPanel.SetActive(false);
+            r.resultsMsgTxt = Txt(r.mainPanel, "resultsMsgTxt");
+            r.countdownTxt = Txt(r.mainPanel, "countdownTxt");
+            r.playerResultsParentTF = Go("Rows", r.mainPanel).transform;
+            r.playerResultPrefab = EngineHost.MakeAsset(() =>
+            {
+                var row = Go("ResultRow");
+                row.Add<Image>();
+                Go("Image_Flag", row).Add<Image>();
+                foreach (var n in new[] { "Rank", "Name", "Flags", "Goals", "Kills", "XP", "XPTotal", "Level" }) Txt(row, "Text_" + n);
+                return row;
+            });
+            foreach (var b in new[] { "red", "blue" }) { Go("Fireworks", GameObject.Find("BaseTeam-" + b)).Add<FinishBox>(); Go("eventCamPos", GameObject.Find("BaseTeam-" + b)); }
+            Go("eventCam", GameObject.Find("Main Camera")).Add<Camera>();
+        }
+
+        // The pause menu with its graphics and report panels on the same object.
+        static PauseMenuPanel Pause(GameObject game)
+        {
+            game.Add<Optimizer>();
+            var g = Go("PauseMenu");
+            var graphics = g.Add<GraphicsPanel>();
+            graphics.panel = Go("graphicsPanel", g);
+            graphics.toggleBtnsContainer = Go("toggles", graphics.panel).transform;
+            graphics.slidersContainer = Go("sliders", graphics.panel).transform;
+            graphics.btnContinue = Btn(graphics.panel, "btnGraphicsDone");
+            graphics.panel.SetActive(false);
+            var report = g.Add<ReportPanel>();
+            report.panel = Go("reportPanel", g);
+            report.selectPlayerPanel = Go("selectPlayer", report.panel);
+            report.confirmPanel = Go("confirm", report.panel);
+            report.btnsContainer = Go("players", report.panel).transform;
+            report.btnCancel = Btn(report.panel, "btnReportCancel");
+            report.panel.SetActive(false);
+            var p = g.Add<PauseMenuPanel>(x => x.pauseTime = true);
+            p.btnsPanel = Go("btnsPanel", g);
+            foreach (var n in new[] { "btnContinue", "btnGraphics", "btnSwitchTeam", "btnSelfDestruct", "btnSteeringInvert", "btnLobby" })
+                typeof(PauseMenuPanel).GetField(n).SetValue(p, Btn(p.btnsPanel, n));
+            p.btnGraphics.gameObject.SetActive(false);
+            p.playerInfoPanel = Go("playerInfoPanel", g);
+            p.tLevel = Txt(p.playerInfoPanel, "tLevel"); p.tXP = Txt(p.playerInfoPanel, "tXP"); p.tNeed = Txt(p.playerInfoPanel, "tNeed");
+            return p;
+        }
+
+        static void Key(KeyCode k) { EngineHost.SetKey(k, true); EngineHost.Step(); EngineHost.SetKey(k, false); EngineHost.Step(); }
+
+        // ---- FLOW-1 ----
+        [Fact]
+        public void FLOW_1_IntroShowsLogoThenLoadsNextScene()
+        {
+            EngineHost.Reset();
+            GameObject logo = null;
+            EngineHost.RegisterScene("Preload", () =>
+            {
+                var cam = Go("Main Camera", null, 3000, 0, -100);   // far out, just short of z = 0: the orbit passes z = 10
+                cam.tag = "MainCamera";
+                cam.Add<Camera>();
+                Go("prelogo", cam);
+                Go("Sunlight").Add<Light>();
+                logo = Go("logoIntro");
+                Zalritor.Tests.Ui.K.Set(Zalritor.Tests.Ui.K.Add(cam, "Preload"), "logoIntro", logo);
+                Zalritor.Tests.Ui.K.Set(Zalritor.Tests.Ui.K.Add(cam, "mgMarsCamOrbit"), "mars", Go("Mars"));
+            });
+            EngineHost.RegisterScene("PreloadNext", () => Go("Next"));
+            SceneManager.LoadScene("Preload");
+            Assert.False(logo.activeSelf);
+            Until(() => Time.timeScale == 3.5f);
+            Assert.Equal(QualitySettings.names.Length - 1, QualitySettings.GetQualityLevel());
+            Until(() => logo.activeSelf, 60000);
+            Until(() => SceneManager.GetActiveScene().name == "PreloadNext", 60000);
+            Assert.Equal(1f, Time.timeScale);
+            NoErrors();
+        }
+
+        // ---- FLOW-14 ----
+        [Fact]
+        public void FLOW_14_HostCreatesRoomPicksTeamAndSpawnsAtBase()
+        {
+            EngineHost.Reset();
+            var client = Host(Server(), PlayMode.Arena);
+            var room = PhotonNetwork.room.CustomProperties;
+            Assert.Equal("ModeMap", room["levelName"]);
+            Assert.Equal("", room["flagOwner_blue"]);
+            Assert.Equal("red", PhotonNetwork.player.CustomProperties["teamName"]);
+            Assert.Equal("red", client.teamName);
+            Assert.True(Vector3.Distance(Base.red.spawnTF.position, client.curEntity.tf.position) < 2);
+            Until(() => Equals(PhotonNetwork.room.CustomProperties["curGameState"], (int)GameState.Battle));
+            Assert.Equal(480d, Game.s.beganTimeLeft);
+            NoErrors();
+        }
+
+        // ---- FLOW-15 ----
+        [Fact]
+        public void FLOW_15_RoundEndsInResultsThenANewRound()
+        {
+            EngineHost.Reset();
+            Host(Server(), PlayMode.Arena, extra: g =>
+            {
+                Results(g);
+                var s = GameObject.Find("GameData").GetComponent<GameData>().settings;
+                s.totalTimePerRound = 3; s.waitBetweenRounds = 1;
+            });
+            Until(() => Game.s.gameState == GameState.Battle);
+            Game.s.addTeamKill(TeamName.Red);
+            Assert.Equal(1, (int)PhotonNetwork.room.CustomProperties["redKills"]);
+            Until(() => ResultsScreen.s.mainPanel.activeSelf);
+            Assert.Equal(GameState.Results, Game.s.gameState);
+            Assert.Equal("red", Game.s.winningTeam);
+            Assert.Equal("RED Won most Kills! (x2 XP)", ResultsScreen.s.resultsMsgTxt.text);
+            Assert.Equal("1.", ResultsScreen.s.playerResultsParentTF.GetChild(0).Find("Text_Rank").GetComponent<UnityEngine.UI.Text>().text);
+            Until(() => !ResultsScreen.s.mainPanel.activeSelf);
+            Until(() => Game.s.gameState == GameState.Battle);
+            Assert.Equal(0, Game.s.teamRedKills);
+            NoErrors();
+        }
+
+        // ---- FLOW-16 ----
+        static Dictionary<string, string> Post(string url, string page, params (string, string)[] form)
+        {
+            using var http = new HttpClient();
+            var body = http.PostAsync($"{url}/g/Zalritor/php/{page}", new FormUrlEncodedContent(form.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2))))
+                .Result.Content.ReadAsStringAsync().Result;
+            return body.StartsWith("{") ? System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, System.Text.Json.JsonElement>>(body)
+                .ToDictionary(k => k.Key, k => k.Value.ToString()) : new Dictionary<string, string> { ["reply"] = body };
+        }
+
+        [Fact]
+        public void FLOW_16_EarnedXPIsSavedSignedAndAForgedKeyIsRefused()
+        {
+            EngineHost.Reset();
+            Server();
+            Post(url, "playerLogin.php", ("formLogin", "pilot"), ("formPassword", "secret"), ("formNickname", "Pilot"), ("guiMode", "newAccount"));
+            var login = Post(url, "playerLogin.php", ("formLogin", "pilot"), ("formPassword", "secret"));
+            Zalritor.Tests.Ui.K.Scene("FlowSave");
+            Game.isSinglePlayer = Game.netOff = false;
+            phpLogin.URL_playerUpdate = url + "/g/Zalritor/php/playerUpdate.php";
+            phpLogin.formLogin = Game.login = "pilot"; phpLogin.loggedWithIP = ""; phpLogin.formNickname = "Pilot"; phpLogin.isGuest = false;
+            phpLogin.scoreKey = login["scoreKey"]; phpLogin.initXP = 0;
+            bool saved = false;
+            Game.s.updateAndSaveClientXP(150, () => saved = true);
+            Until(() => !Game.s.savingData);
+            Assert.True(saved, string.Join("\n", EngineHost.Logs));
+            Assert.Equal(150, phpLogin.initXP);
+            Assert.StartsWith("Pilot,150,", Post(url, "getLeaders.php")["reply"]);
+            phpLogin.scoreKey = "00" + login["scoreKey"].Substring(2);   // not the session's key
+            Game.s.updateAndSaveClientXP(300);
+            Until(() => !Game.s.savingData);
+            Assert.Equal("", phpLogin.scoreKey);
+            Assert.Equal(150, phpLogin.initXP);
+            Assert.StartsWith("Pilot,150,", Post(url, "getLeaders.php")["reply"]);
+        }
+
+        // ---- FLOW-18 ----
+        [Fact]
+        public void FLOW_18_PauseMenuPausesInvertsSteeringAndGoesBackToLobby()
+        {
+            EngineHost.Reset();
+            EngineHost.RegisterScene("Lobby", () => Go("LobbyRoot"));
+            PauseMenuPanel p = null;
+            var client = Host(Server(), PlayMode.Arena, extra: g => p = Pause(g));
+            Key(KeyCode.Escape);
+            Assert.True(p.isVisible && Game.s.pauseMenuVisible && p.btnsPanel.activeSelf);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.Equal("Level: 0", p.tLevel.text);
+            EngineHost.Click(p.btnSteeringInvert.gameObject);
+            Assert.Equal(1, PlayerPrefs.GetInt("invertBackwardsSteering"));
+            Assert.Equal("Steering Inverted", p.btnSteeringInvert.GetComponentInChildren<UnityEngine.UI.Text>().text);
+            Key(KeyCode.BackQuote);
+            Assert.False(p.isVisible);
+            Assert.Equal(1f, Time.timeScale);
+            EngineHost.Click(p.btnLobby.gameObject);
+            Until(() => SceneManager.GetActiveScene().name == "Lobby");
+            Assert.False(PhotonNetwork.inRoom);
+            NoErrors();
+        }
+
+        // Esc while the team choice is still up (no client yet) opens the menu all the same.
+        [Fact]
+        public void FLOW_18_PauseBeforeTeamChoice()
+        {
+            EngineHost.Reset();
+            PauseMenuPanel p = null;
+            Connect(Server(), Registry());
+            Build(PlayMode.Arena, extra: g => p = Pause(g), host: true);
+            Until(() => CanvasGame.s.chooseTeamPanel.activeSelf);
+            Key(KeyCode.F1);
+            Assert.True(p.isVisible);
+            Assert.Equal(0f, Time.timeScale);
+            NoErrors();
+        }
+
+        // ---- FLOW-19 ----
+        [Fact]
+        public void FLOW_19_IdlePlayerIsWarnedThenLeaves()
+        {
+            EngineHost.Reset();
+            EngineHost.RegisterScene("Lobby", () => Go("LobbyRoot"));
+            var client = Host(Server(), PlayMode.Arena);
+            Until(() => Game.s.gameState == GameState.Battle);
+            client.timeOfLastActivity = Time.time - 181;
+            Until(() => Game.s.lastInformMsg?.StartsWith("[INACTIVE] You will be logged out in:") == true);
+            Until(() => SceneManager.GetActiveScene().name == "Lobby", 20000);
+            NoErrors();
+        }
+
+        // ---- FLOW-20 ----
+        [Fact]
+        public void FLOW_20_TestMapStartsOfflineRoundAndKeepsXPLocally()
+        {
+            EngineHost.Reset();
+            var client = SinglePlayer(PlayMode.Arena, extra: g => g.GetComponent<Game>().startInEditorTestMapMode = true);
+            Assert.True(Game.netOff && Game.isSinglePlayer && Game.inEditorTestMapMode);
+            Assert.Same(client, Game.s.client);
+            Assert.Equal(GameState.Battle, Game.s.gameState);
+            Game.s.updateAndSaveClientXP(40);
+            Assert.Equal(40, PlayerPrefs.GetInt("xp"));
+            Assert.False(Game.s.savingData);
+            NoErrors();
+        }
+    }
+}
