@@ -114,6 +114,107 @@ namespace Zalritor.Tests.Flow
             NoErrors();
         }
 
+        // ---- FLOW-12, FLOW-13: the lobby's room choice, the garage and the map ----
+        static void Common(GameSettings s)
+        {
+            var cam = Go("Main Camera");
+            cam.tag = "MainCamera";
+            cam.Add<Camera>();
+            Zalritor.Tests.Ui.K.Art(Go("infoTxt", cam)).gameObject.Add<TextMesh>();
+            Go("GameData").Add<GameData>(d => { d.settings = s; d.choices = new Choices { chosenRoomMaxLevel = -1 }; });
+            Go("Game").Add<Game>();
+        }
+
+        static MainMenu Lobby(bool garage, Action<GameObject> garageScene = null)
+        {
+            var map = ScriptableObject.CreateInstance<MapInfo>();
+            map.name = "FlowMap"; map.hasTreesOption = true;
+            var s = ScriptableObject.CreateInstance<GameSettings>();
+            s.title = "Zalritor"; s.maps = new[] { map }; s.hasGarage = garage; s.startCash = 100; s.bucksPerLevel = 10;
+            EngineHost.RegisterScene("FlowLobby", () =>
+            {
+                Common(s);
+                var ui = Go("SplashUI").Add<SplashUI>(x => x.enabled = false);
+                ui.panel_createRoom = Go("panel_createRoom", ui.gameObject);
+                ui.panel_RoomListing = Go("panel_RoomListing", ui.gameObject);
+                ui.loadingObj = Go("loading", ui.gameObject);
+                ui.loadingObj.SetActive(false);
+                ui.panel_PlayerInfo = Go("panel_PlayerInfo", ui.gameObject);
+                foreach (var t in new[] { "tNickname", "tLevel", "tRank", "tXP", "tNeed" }) typeof(SplashUI).GetField(t).SetValue(ui, Txt(ui.panel_PlayerInfo, t));
+                Go("Menu").Add<MainMenu>().gameObject.Add<phpLogin>(x => x.enabled = false);
+            });
+            EngineHost.RegisterScene("Garage", () => { Common(s); garageScene?.Invoke(Go("Garage")); Go("Menu").Add<MainMenu>(); });
+            EngineHost.RegisterScene("FlowMap", () => Go("FlowMapRoot"));
+            SceneManager.LoadScene("FlowLobby");
+            EngineHost.Step();
+            return MainMenu.s;
+        }
+
+        static InputField Field(string name, string text)
+        {
+            var f = Go(name).Add<InputField>();
+            f.textComponent = Txt(f.gameObject, "Text");
+            f.text = text;
+            return f;
+        }
+
+        [Fact]
+        public void FLOW_12_CreateRoomThenGarageGoLoadsTheMap()
+        {
+            EngineHost.Reset();
+            phpLogin.curLevel = 3;
+            GameObject left = null, go = null;
+            var menu = Lobby(true, g =>
+            {
+                var ui = g.Add<GarageUI>();
+                ui.loadingObj = Go("loading", g); ui.loadingObj.SetActive(false);
+                ui.upgradesPanel = Go("upgradesPanel", g);
+                GameObject Clickable(string n) { var c = Go(n, g); Zalritor.Tests.Ui.K.Art(c); c.Add<BoxCollider>(); return c; }
+                left = Clickable("ArrowLeft");
+                go = Clickable("btnGo");
+                Zalritor.Tests.Ui.K.Add(go, "btn_garage_Go").Set("leftArrow", left).Set("rightArrow", Clickable("ArrowRight"));
+            });
+            var levels = Go("ReqLevel").Add<ReqLevelInput>();
+            InputField min = Field("min", "7"), max = Field("max", "1");
+            levels.setRoomMinLevel(min);
+            EngineHost.Step();
+            levels.setRoomMaxLevel(max);
+            EngineHost.Step();
+            Assert.Equal("3", min.text);                       // no higher than one's own level
+            Assert.Equal("3", max.text);                       // no lower than the minimum
+            menu.createRoom(0);
+            Assert.True(GameData.s.choices.isHost);
+            Assert.Matches("^Room \\d{4}$", GameData.s.chosenRoomName);
+            Assert.True(SplashUI.s.loadingObj.activeSelf);
+            Until(() => SceneManager.GetActiveScene().name == "Garage");
+            go.SendMessage("OnMouseUp");
+            Assert.True(GarageUI.s.loadingObj.activeSelf);
+            Assert.False(GarageUI.s.upgradesPanel.activeSelf || left.GetComponent<Renderer>().enabled);
+            EngineHost.StepSeconds(1.5f);
+            Assert.Equal("Garage", SceneManager.GetActiveScene().name);
+            Until(() => SceneManager.GetActiveScene().name == "FlowMap");
+            Assert.Equal("FlowMap", GameData.s.choices.chosenMap.name);
+            Assert.Equal(3, GameData.s.choices.chosenRoomMinLevel);
+            Assert.Equal(3, GameData.s.choices.chosenRoomMaxLevel);
+            Zalritor.Tests.Ui.K.NoErrors();
+        }
+
+        [Fact]
+        public void FLOW_13_JoinRoomCapsLevelAndLoadsTheMap()
+        {
+            EngineHost.Reset();
+            phpLogin.formLogin = "pilot"; phpLogin.curXP = 250000;   // level 10
+            var menu = Lobby(false);
+            Zalritor.Tests.Ui.K.Call(menu, "joinRoom", "Room 1234", "FlowMap", 2, 5, false);
+            Assert.False(GameData.s.choices.isHost);
+            Assert.Equal("Room 1234", GameData.s.chosenRoomName);
+            Assert.Equal("false", PlayerPrefs.GetString(Zalritor.Core.Keys.PlayerPrefsKeys.RoomOptionTreesEnabled("FlowMap")));
+            Assert.Equal(100 + 15 * 10, phpLogin.totalMotorBucks);   // level capped at the room's max 5
+            Until(() => SceneManager.GetActiveScene().name == "FlowMap");
+            Assert.Equal(2, GameData.s.choices.chosenRoomMinLevel);
+            Zalritor.Tests.Ui.K.NoErrors();
+        }
+
         // ---- FLOW-14 ----
         [Fact]
         public void FLOW_14_HostCreatesRoomPicksTeamAndSpawnsAtBase()
@@ -210,6 +311,7 @@ namespace Zalritor.Tests.Flow
             Key(KeyCode.BackQuote);
             Assert.False(p.isVisible);
             Assert.Equal(1f, Time.timeScale);
+            Key(KeyCode.Escape);
             EngineHost.Click(p.btnLobby.gameObject);
             Until(() => SceneManager.GetActiveScene().name == "Lobby");
             Assert.False(PhotonNetwork.inRoom);
