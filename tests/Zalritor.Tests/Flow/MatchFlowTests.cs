@@ -299,12 +299,13 @@ namespace Zalritor.Tests.Flow
         {
             EngineHost.Reset();
             EngineHost.RegisterScene("Lobby", () => Go("LobbyRoot"));
+            phpLogin.curXP = 2500;   // level 1
             PauseMenuPanel p = null;
             var client = Host(Server(), PlayMode.Arena, extra: g => p = Pause(g));
             Key(KeyCode.Escape);
             Assert.True(p.isVisible && Game.s.pauseMenuVisible && p.btnsPanel.activeSelf);
             Assert.Equal(0f, Time.timeScale);
-            Assert.Equal("Level: 0", p.tLevel.text);
+            Assert.Equal("Level: 1", p.tLevel.text);
             EngineHost.Click(p.btnSteeringInvert.gameObject);
             Assert.Equal(1, PlayerPrefs.GetInt("invertBackwardsSteering"));
             Assert.Equal("Steering Inverted", p.btnSteeringInvert.GetComponentInChildren<UnityEngine.UI.Text>().text);
