@@ -104,6 +104,7 @@ public class LoginPanel : MonoBehaviour {
 				panelInputLogin.SetActive(true);
 				panelInputPass.SetActive(true);
 				panelNewAccount.SetActive(false);
+				phpLogin.s.guiMode = "login";
 				phpLogin.s.formText = "Please Login or Create an Account";
 				break;
 			case LoginPanelMode.NewAccount:

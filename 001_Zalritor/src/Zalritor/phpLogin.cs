@@ -790,14 +790,11 @@ public class phpLogin : MonoBehaviour
                     lockForms = true;
 
                     yield return new WaitForSeconds(1);
-                    becomeLogged();
-
-
-                    isGuest = false;
-                    updateXPstats();
-
-                    StartCoroutine(savePlayerCountryCode());
-                    break;
+                    // log in to the new account: its session (scoreKey), Game.login and lobby presence come with the login
+                    guiMode = "login";
+                    www.Dispose();
+                    StartCoroutine(Login());
+                    yield break;
                 case "accountAlreadyExists":
                     formText = "PROBLEM!\nThat Login ID already exists!\n(Please choose another)";
                     break;
