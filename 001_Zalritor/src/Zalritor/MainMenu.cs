@@ -242,7 +242,7 @@ namespace Zalritor
                         displayName += " (" + curDisplayIdOccurrure + ")";
                     }
                 }
-				if (thisRoomData.CustomProperties["countdownToRace"]!=null && (int)(double)(thisRoomData.CustomProperties["countdownToRace"])<11){
+				if (thisRoomData.CustomProperties["countdownToRace"]!=null && (int)Convert.ToDouble(thisRoomData.CustomProperties["countdownToRace"])<11){
 					continue;
 				}
 				string roomMapName = (string)thisRoomData.CustomProperties["levelName"];
@@ -353,7 +353,7 @@ namespace Zalritor
 					if (phpLogin.curLevel < roomBtnData.roomMinLevel) {
 						playersTxt.text = "[LOCKED]";
 						curRoomBtn.interactable = false;
-					} else if (roomBtnData.roomInfo.PlayerCount >= (roomBtnData.roomInfo.MaxPlayers - 1)) {
+					} else if (roomBtnData.roomInfo.PlayerCount >= (roomBtnData.roomInfo.MaxPlayers - 2)) {
 						mapTxt.text = "[FULL]";
 						curRoomBtn.interactable = false;
 					} else {
@@ -510,7 +510,7 @@ namespace Zalritor
 				foreach (RoomInfo thisRoomData in PhotonNetwork.GetRoomList())
 				{
 					if ((thisRoomData.PlayerCount < thisRoomData.MaxPlayers)
-							&& ((double)thisRoomData.CustomProperties["countdownToRace"] != 0)
+							&& (Convert.ToDouble(thisRoomData.CustomProperties["countdownToRace"]) != 0)
 							)
 					{
 						found = thisRoomData;
