@@ -156,7 +156,7 @@ public class phpLogin : MonoBehaviour
         }
 
         string[] parts = www.text().Split("~"[0]);
-        if (parts.Length <= 1)
+        if (parts.Length <= 2)
         {
 	        unableToConnect("Malformed photon region data");
 	        www.Dispose();

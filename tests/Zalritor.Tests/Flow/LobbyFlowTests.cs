@@ -5,6 +5,7 @@ using System.Net.Http;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Microsoft.AspNetCore.Builder;
 using Zalritor.Net.Colyseus;
 using Zalritor.Server;
 using Zalritor.Tests.Ui;
@@ -76,6 +77,22 @@ namespace Zalritor.Tests.Flow
                 Assert.Equal("http://get.example/zalritor", EngineHost.OpenedUrls.Single());
             }
             finally { Site.Settings.fullGameURL = ""; }
+        }
+
+        [Fact]
+        public void FLOW_2_ShortConfigReplyCannotConnect()
+        {
+            var bad = WebApplication.Create();
+            bad.Urls.Add("http://127.0.0.1:0");
+            bad.MapGet("/g/Zalritor/php/getPhotonAppIDregion.php", () => "x~us");
+            bad.StartAsync().Wait();
+            try
+            {
+                Lobby(s => s.host = bad.Urls.First());
+                Until(() => Info.StartsWith("Cannot connect!"));
+                Assert.EndsWith("Cause: Malformed photon region data", Info);
+            }
+            finally { bad.StopAsync().Wait(); }
         }
 
         [Fact]
