@@ -156,7 +156,7 @@ public class phpLogin : MonoBehaviour
         }
 
         string[] parts = www.text().Split("~"[0]);
-        if (parts.Length <= 1)
+        if (parts.Length <= 2)
         {
 	        unableToConnect("Malformed photon region data");
 	        www.Dispose();
@@ -790,14 +790,11 @@ public class phpLogin : MonoBehaviour
                     lockForms = true;
 
                     yield return new WaitForSeconds(1);
-                    becomeLogged();
-
-
-                    isGuest = false;
-                    updateXPstats();
-
-                    StartCoroutine(savePlayerCountryCode());
-                    break;
+                    // log in to the new account: its session (scoreKey), Game.login and lobby presence come with the login
+                    guiMode = "login";
+                    www.Dispose();
+                    StartCoroutine(Login());
+                    yield break;
                 case "accountAlreadyExists":
                     formText = "PROBLEM!\nThat Login ID already exists!\n(Please choose another)";
                     break;
