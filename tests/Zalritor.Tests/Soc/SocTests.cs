@@ -11,11 +11,21 @@ using UnityEngine.UI;
 using Xunit;
 using Zalritor.Server;
 using static Zalritor.Tests.Ui.K;
-using Until = Zalritor.Tests.Cmb.CmbKit;
+
+using Zalritor.Net.Colyseus;
+using CK = Zalritor.Tests.Cmb.CmbKit;
 
 namespace Zalritor.Tests.Soc
 {
     [Serializable] public class Row { public int id; public string msg; }
+
+    /// <summary>On player B's copies: the analysis RPCs B's game would answer.</summary>
+    public class SocGhost : MonoBehaviour
+    {
+        public readonly System.Collections.Generic.List<string> Heard = new System.Collections.Generic.List<string>();
+        [PunRPC] void RPCanalyzePlayer(PhotonPlayer analyzer) => Heard.Add("analyze:" + analyzer.ID);
+        [PunRPC] void RPCreceiveAnalysis(string text, string login) => Heard.Add(text);
+    }
 
     public class SocTests : IDisposable
     {
@@ -40,6 +50,120 @@ namespace Zalritor.Tests.Soc
         {
             typeof(phpLogin).Set("_logged", false);
             app?.StopAsync(new CancellationTokenSource(200).Token).Wait();
+        }
+
+        // ---- a map with two players in one room: A (Ann, red) runs the game, B (Bob, blue) only sends ----
+        ColyseusProvider a, b;
+        Player me, other;
+        mgChat chat;
+        CanvasGame canvas;
+
+        void Room()
+        {
+            Site();
+            CK.Map();
+            CK.Settings.host = url;
+            CK.Settings.carPrefabs[0].AddComponent<Nametag>();
+            Go("Login").Add<phpLogin>(p => p.enabled = false);
+            phpLogin.formLogin = "ann"; phpLogin.formPassword = "pw"; phpLogin.formNickname = "Ann";
+            ((System.Collections.Generic.List<string>)typeof(mgChat).Get("blockedNicks")).Clear();
+            canvas = CanvasGame.s;
+            canvas.dbPanel = Go("dbPanel", canvas.gameObject, false);
+            canvas.dbLogTxt = Txt(canvas.gameObject, "dbLogTxt", "log");
+            Go("Canvas").Add<Canvas>().gameObject.Add<RectTransform>().sizeDelta = new Vector2(1280, 720);
+            var c = Go("Chat", null, false);
+            chat = c.Add<mgChat>(m =>
+            {
+                m.chatText = Txt(c, "chatText"); m.inputField = Go("input", c).Add<InputField>();
+                m.scrollRect = c.Add<ScrollRect>(); m.scrollRect.verticalScrollbar = Go("bar", c).Add<Scrollbar>();
+            });
+            c.SetActive(true);
+        }
+
+        void Spawn()
+        {
+            Room();
+            (a, b) = CK.Room(url);
+            Resources.Load<GameObject>("NetPlayer").AddComponent<HackOff>();
+            CK.As(a, () => PhotonNetwork.player.SetCustomProperties(Props("red", "Ann")));
+            CK.As(b, () => PhotonNetwork.player.SetCustomProperties(Props("blue", "Bob")));
+            CK.Until(() => a.GetPlayerById(2).CustomProperties["upgrades"] != null);
+            me = CK.As(a, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null)).GetComponent<Player>();
+            var bGo = CK.As(b, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null));
+            try { CK.Until(() => me.photonID > 0 && bGo.GetPhotonView().viewID > 0 && Player.players.Count == 2
+                && FindObjectsOfType<Cmb.Ghost>().Length == 2); } catch (Exception) { throw new Exception($"{me.photonID} {bGo.GetPhotonView().viewID} {Player.players.Count} {FindObjectsOfType<Cmb.Ghost>().Length} " + string.Join("\n", EngineHost.Logs.TakeLast(30))); }
+            foreach (var gh in FindObjectsOfType<Cmb.Ghost>()) gh.gameObject.Add<SocGhost>();
+            Game.s.gameState = GameState.Battle;
+            CK.RoomStarted(Props("red", "Ann"));
+            other = Player.players.Single(p => p != me);
+        }
+        static T[] FindObjectsOfType<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsOfType<T>();
+        static ExitGames.Client.Photon.Hashtable Props(string team, string nick)
+        {
+            var h = CK.Props(team, 1, nick);
+            h["upgrades"] = phpLogin.getUpgradesTxt();
+            return h;
+        }
+        // B's player object as B sends from it.
+        PhotonView BView => FindObjectsOfType<Cmb.Ghost>().Select(g => g.GetComponent<PhotonView>()).Single(v => v.viewID == other.netPlayer.photonView.viewID);
+
+        // ---- SOC-2 ----
+        [Fact]
+        public void SOC_2_RoomChatShowsLinesToAllButBlockedLogins()
+        {
+            EngineHost.Reset();
+            Spawn();
+            Enter(chat.inputField, "hi ~ all");
+            CK.As(b, () => BView.RPC("ReceiveProtectedChatMessage", PhotonTargets.All, "[Bob] yo", "Bob", ""));
+            CK.Until(() => chat.messages.Count == 2);
+            Assert.Equal("[Ann] hi - all\n[Bob] yo\n", chat.chatText.text);
+            phpLogin.blockedLogins.Add("Bob");
+            CK.As(b, () => BView.RPC("ReceiveProtectedChatMessage", PhotonTargets.All, "[Bob] again", "Bob", ""));
+            CK.As(b, () => BView.RPC("ReceiveProtectedChatMessage", PhotonTargets.All, "[Bob] last", "Bobby", ""));
+            CK.Until(() => chat.messages.Count == 3);
+            Assert.Equal("[Bob] last", chat.messages[2]);
+            NoErrors();
+        }
+
+        // ---- SOC-3 ----
+        [Fact]
+        public void SOC_3_ConsoleCommandsWorkAndAdminCommandsStayGated()
+        {
+            EngineHost.Reset();
+            Room();
+            Enter(chat.inputField, "/c");
+            Assert.True(canvas.dbPanel.activeSelf);
+            Enter(chat.inputField, "/cc");
+            Assert.Equal("", canvas.dbLogTxt.text);
+            Assert.False(Admin.s.processChatCmd("/rec"));   // phpLogin.isAdmin is false
+            Assert.False(GameManager.s.isRecording);
+            Assert.Empty(chat.messages);
+            NoErrors();
+        }
+
+        // ---- SOC-5 ----
+        [Fact]
+        public void SOC_5_SidebarNameTagAndDamageSum()
+        {
+            EngineHost.Reset();
+            Spawn();
+            EngineHost.StepSeconds(1.1f);   // the sidebar redraws each second
+            var side = canvas.infotags;
+            Assert.Equal("Ann\nK: 0  F: 0  Lvl: 0", side.panelRedTeam.GetChild(0).GetComponent<Text>().text);
+            Assert.Equal("Bob\nK: 0  F: 0  Lvl: 0", side.panelBlueTeam.GetChild(0).GetComponent<Text>().text);
+            var tag = other.curEntity.statusTag;
+            var follow = tag.GetComponentInChildren<UIFollowObj>();
+            var name = follow.GetComponentInChildren<Text>();
+            other.curEntity.tf.position = new Vector3(0, 0, 1000);   // ahead of the camera
+            EngineHost.Step(2);
+            Assert.Equal("", name.text);   // an enemy not hit lately
+            Assert.InRange(follow.transform.localScale.x, 0.69f, 0.71f);   // 1 - 1000 * 0.0003
+            other.curEntity.addHealth(-2);
+            Assert.Equal("Bob", name.text);
+            Assert.Equal("-30", tag.healthRect.parent.Find("Sum").GetComponent<Text>().text);
+            EngineHost.StepSeconds(1.1f);
+            Assert.Equal("", tag.healthRect.parent.Find("Sum").GetComponent<Text>().text);
+            NoErrors();
         }
 
         // ---- SOC-7 ----
@@ -115,20 +239,20 @@ namespace Zalritor.Tests.Soc
                  "{\"id\":2,\"login\":\"ann\",\"nickname\":\"Ann\",\"ip\":\"\",\"msg\":\"[2] [Ann] hi\"}");
             var chat = Lobby(url);
             LogIn("mod", "Big Mod", 3);
-            Until.Until(() => chat.isMod && chat.msgBtns.Count == 2 && SplashUI.s.tLobbyNicknames.text == "Big_Mod\n");
+            CK.Until(() => chat.isMod && chat.msgBtns.Count == 2 && SplashUI.s.tLobbyNicknames.text == "Big_Mod\n");
             Enter(chat.inputField, "hey ~ you");
-            Until.Until(() => chat.msgBtns.Count == 3);
+            CK.Until(() => chat.msgBtns.Count == 3);
             MsgBtn troll = chat.msgBtns[0], ann = chat.msgBtns[1], mine = chat.msgBtns[2];
             EngineHost.Step();
             Assert.Equal("[3] [Big Mod] hey - you", mine.msgText);
             Assert.False(mine.kickBtn.gameObject.activeSelf);   // no kick or block of oneself
             Click(troll, r => r.kickBtn);
-            Until.Until(() => !chat.msgBtns.Contains(troll));
+            CK.Until(() => !chat.msgBtns.Contains(troll));
             Click(ann, r => r.blockBtn);
-            Until.Until(() => !chat.msgBtns.Contains(ann));
+            CK.Until(() => !chat.msgBtns.Contains(ann));
             Assert.Equal(new[] { "ann" }, phpLogin.blockedLogins);
             Click(mine, r => r.delBtn);
-            Until.Until(() => chat.msgBtns.Count == 0);
+            CK.Until(() => chat.msgBtns.Count == 0);
             var d = Data;
             Assert.Equal(new[] { "[2] [Ann] hi" }, d.GetProperty("chat").EnumerateArray().Select(c => c.GetProperty("msg").GetString()));
             Assert.True(d.GetProperty("accounts").GetProperty("troll").GetProperty("chatBannedUntil").GetInt64() > 0);
