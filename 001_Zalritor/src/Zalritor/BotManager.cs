@@ -128,7 +128,7 @@ public class BotManager : MonoBehaviour
         GameObject go = Instantiate( GameData.s.settings.carPrefabs[carChoiceNum-1] );
         Player botPlayer = go.AddComponent<Player>();
         if ( assignNicknames.Length > 0 )
-            botPlayer.nickname = assignNicknames[cBotSpawn];
+            botPlayer.nickname = assignNicknames[cBotSpawn-1];
         else
             botPlayer.nickname = "Bot " + cBotSpawn;
         go.name = botPlayer.nickname;
