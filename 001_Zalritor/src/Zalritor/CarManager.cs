@@ -65,9 +65,9 @@ namespace Zalritor
                 newCar.GetComponent<PlayerEntity>().netID = cCarNetID;
                 
                 var newMgCar = newCar.GetComponent<mgCar>();
+                newMgCar.isPickUp = true;
                 newMgCar.init();
                 newMgCar.isBuilt = true;
-                newMgCar.isPickUp = true;
 
                 //Override spawnTF!
                 var extra = new GameObject().transform;
