@@ -271,5 +271,17 @@ namespace Zalritor.Tests.Flow
             PlayerPrefs.SetInt("ann.2.1", 9);
             Assert.Equal(8, phpLogin.getUpgradePref(2, 1));
         }
+    
+        [Fact]
+        public void FLOW_17_WeakerTeamWeighsLevelsPlayersAndKills()
+        {
+            Cmb.CmbKit.Map();
+            var (a, b) = Cmb.CmbKit.Room(url);
+            Cmb.CmbKit.As(b, () => PhotonNetwork.player.SetCustomProperties(new Hashtable { ["teamName"] = "blue", ["xp"] = "22500" }));
+            Until(() => a.GetPlayerById(2).CustomProperties["teamName"] != null);
+            Assert.Equal(TeamName.Red, GameManager.s.GetWeakerTeam(TeamName.Blue));   // -3/50 - 2
+            PhotonNetwork.room.SetCustomProperties(new Hashtable { ["redKills"] = 6 });
+            Assert.Equal(TeamName.Blue, GameManager.s.GetWeakerTeam(TeamName.Red));   // -3/50 - 2 + 6/2
+        }
     }
 }
