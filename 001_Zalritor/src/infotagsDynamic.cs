@@ -116,9 +116,8 @@ public class InfotagsDynamic : MonoBehaviour
         cInfoTxtBlue = 0;
         foreach (UnityEngine.UI.Text infoTxt in playerInfoTxts)
         {
-            // Team is judged here by the GameObject tag, not by the name passed to addTag, so the
-            // red prefab must carry the "red" tag; anything else is laid out as blue.
-            if (infoTxt.tag == "red")
+            // Team is judged by the panel addTag put the tag in.
+            if (infoTxt.transform.parent == panelRedTeam)
             {
                 cInfoTxtRed++;
 

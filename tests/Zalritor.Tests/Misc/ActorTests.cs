@@ -1,4 +1,5 @@
-// MISC-10..13: event relays and lifecycle logger, pedestrians, waypoint traffic, closest-enemy tracker.
+// MISC-10..13: event relays and lifecycle logger, pedestrians, waypoint traffic, closest-enemy tracker;
+// the health pickup (CMB-14) and the soldier bot's NavMesh walk (MODE-6).
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
@@ -100,6 +101,52 @@ namespace Zalritor.Tests.Misc
             var near = M.Go("near"); near.tag = "Enemy"; near.transform.position = new Vector3(0, 0, 10);
             EngineHost.StepSeconds(0.3f);
             Assert.Equal(near, EnemyFinder.closestEnemy);
+            M.NoErrors();
+        }
+
+        [Fact]
+        public void CMB_14_ClientDrinksTheHealthPickupWithE()
+        {
+            Cmb.CmbKit.Map();
+            Game.isSinglePlayer = true; Game.s.gameState = GameState.Battle;
+            var me = new GameObject("Client").AddComponent<Player>(); me.init(true, 1, 1, "red");
+            EngineHost.Step();
+            me.curEntity.health = 50;
+            var drink = M.Go("drink", false); drink.transform.position = new Vector3(0, 0, 500);
+            drink.AddComponent<MeshRenderer>();
+            var hp = drink.AddComponent<HealthPickup>();
+            hp.collider = drink.AddComponent<BoxCollider>();
+            hp.trigger = drink.AddComponent<SphereCollider>(); hp.trigger.isTrigger = true;
+            drink.SetActive(true);
+            Assert.True(EngineHost.Contact(hp.trigger, me.curEntity.GetComponent<BoxCollider>()));
+            EngineHost.Step();
+            Assert.Contains("Press E to Drink", Cmb.CmbKit.Informed());
+            EngineHost.SetKey(KeyCode.E, true); EngineHost.Step(); EngineHost.SetKey(KeyCode.E, false);
+            Assert.InRange(me.curEntity.health, 75f, 75.5f);   // +25 (and a frame of regeneration)
+            Assert.False(drink.GetComponent<MeshRenderer>().enabled || hp.trigger.enabled);
+            EngineHost.StepSeconds(4f);
+            Assert.False(drink);
+        }
+
+        [Fact]
+        public void MODE_6_SoldierBotWarpsToTheNavMeshAndWalksToTheCamera()
+        {
+            EngineHost.Reset();
+            var cam = M.Go("cam"); cam.tag = "MainCamera"; cam.AddComponent<Camera>(); cam.transform.position = new Vector3(0, 1.7f, 40);
+            var box = M.Go("ground").AddComponent<BoxCollider>(); box.size = new Vector3(1000, 1, 1000); box.center = Vector3.down * 0.5f;
+            var bot = M.Go("bot", false); bot.transform.position = new Vector3(0, 3, 0);
+            var rb = bot.AddComponent<Rigidbody>();
+            var nav = bot.AddComponent<NavMeshController>();
+            bot.SetActive(true);
+            Assert.False(nav.enabled);   // waits for mgSoldier to enable it
+            nav.enabled = true;
+            EngineHost.StepSeconds(0.2f);
+            Assert.Equal(0f, bot.transform.position.y, 3);
+            Assert.True(rb.isKinematic);
+            var speed = bot.GetComponent<UnityEngine.AI.NavMeshAgent>().speed;
+            Assert.True(speed >= 0.5f && speed * 2 == System.MathF.Round(speed * 2));   // id / 2
+            EngineHost.StepSeconds(2f);
+            Assert.True(bot.transform.position.z > 0.5f && bot.transform.position.y < 0.01f);
             M.NoErrors();
         }
     }

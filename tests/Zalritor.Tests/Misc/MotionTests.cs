@@ -1,4 +1,5 @@
-// MISC-4..6: camera rigs, transform follow/look-at/procedural motion, procedural bone animation.
+// MISC-4..6: camera rigs, transform follow/look-at/procedural motion, procedural bone animation;
+// the garage (UI-1) and intro (FLOW-1) camera rigs.
 using UnityEngine;
 using Xunit;
 
@@ -65,13 +66,14 @@ namespace Zalritor.Tests.Misc
             var sf = Add<SmoothFollowRB>("sf"); sf.targetRB = rb; sf.moveRate = 0.5f; sf.offsetPos = Vector3.up;
             var fx = Add<MatchScaleFX>("fx"); fx.matchTF = t; fx.light = fx.gameObject.AddComponent<Light>(); fx.light.range = 5; fx.tfs = new[] { orig };
             var rel = Add<RelativeWorldPos>("rel"); rel.transform.localPosition = Vector3.right;
+            var nm = Add<NoiseMotion>("nm", new Vector3(0, 5, 0)); Add<SwarmCenter>("sw").speed = 90;
             root.AddComponent<Zalritor.PlayerEntity>().enabled = false;
             var joints = new[] { M.Go("j0"), M.Go("j1"), M.Go("j2") };
             Add<Zalritor.Antennae>("ant").jointObjs = joints;
             root.SetActive(true);
             EngineHost.Step();
             joints[0].transform.localPosition = Vector3.right;
-            Quaternion r1 = root.transform.Find("r1").rotation, r2 = root.transform.Find("r2").rotation;
+            Quaternion r1 = root.transform.Find("r1").rotation, r2 = root.transform.Find("r2").rotation, r3 = root.transform.Find("sw").rotation;
             orig.rotation = rr.rotation = Quaternion.Euler(0, 45, 0);
             rr.gameObject.SetActive(false);
             t.localScale = Vector3.one * 2; root.transform.position = Vector3.up;
@@ -85,6 +87,9 @@ namespace Zalritor.Tests.Misc
             Near(new Vector3(Mathf.Sin(Time.time), 8, Mathf.Cos(Time.time)), orbit.position);
             Assert.Equal(90f, Vector3.Angle(r1 * Vector3.forward, root.transform.Find("r1").forward), 1);
             Assert.Equal(90f, Vector3.Angle(r2 * Vector3.forward, root.transform.Find("r2").forward), 1);
+            Assert.Equal(90f, Vector3.Angle(r3 * Vector3.forward, root.transform.Find("sw").forward), 1);
+            var wob = nm.transform.position - new Vector3(0, 5, 0);   // (sin, cos, cos): a wobble, not a diagonal line
+            Assert.InRange(wob.x, 0.05f, 1f); Assert.Equal(wob.y, wob.z, 3); Assert.NotEqual(wob.x, wob.z, 2);
             Assert.Equal(Vector3.one * 3, root.transform.Find("ls").localScale);
             Near(t.localPosition * 0.5f + Vector3.up, lt.transform.position);
             Near(t.position, tw.transform.position);
@@ -111,6 +116,39 @@ namespace Zalritor.Tests.Misc
             Assert.NotEqual(Quaternion.identity, sway.transform.rotation);
             sway.enabled = false;
             Assert.Equal(Quaternion.identity, sway.transform.rotation);
+            M.NoErrors();
+        }
+
+        [Fact]
+        public void UI_1_GarageCamEasesTowardItsPointAndAims()
+        {
+            EngineHost.Reset();
+            var cam = M.Go("cam"); cam.tag = "MainCamera"; cam.AddComponent<Camera>();
+            var gc = M.Go("rig", false).AddComponent<GarageCam>();
+            gc.targetTF = M.Go("spot").transform; gc.targetTF.position = new Vector3(10, 0, 0);
+            gc.aimAt = M.Go("car").transform; gc.aimAt.position = new Vector3(10, 0, 10);
+            gc.speed = 50;
+            gc.gameObject.SetActive(true);
+            EngineHost.StepSeconds(2f);
+            Near(new Vector3(10, 0, 0), cam.transform.position, 0.01f);
+            Near(Vector3.forward, cam.transform.forward, 0.01f);
+        }
+
+        [Fact]
+        public void FLOW_1_MarsCamOrbitClosesInAndReadiesTheLogo()
+        {
+            EngineHost.Reset();
+            var cam = M.Go("cam", false); cam.transform.position = new Vector3(0, 0, -50);
+            var mars = M.Go("mars");
+            var orbit = cam.AddComponent(System.Type.GetType("mgMarsCamOrbit, Zalritor")).Set("mars", mars);
+            cam.SetActive(true);
+            EngineHost.StepSeconds(3f);
+            Assert.InRange(cam.transform.position.magnitude, 1f, 49f);
+            Assert.NotEqual(Quaternion.identity, mars.transform.rotation);
+            Assert.False((bool)orbit.Get("readyForLogo"));
+            cam.transform.position = new Vector3(0, 0, 11);
+            EngineHost.Step(3);
+            Assert.True((bool)orbit.Get("readyForLogo"));
             M.NoErrors();
         }
     }

@@ -1,4 +1,4 @@
-// MISC-1..3: start-time helpers, timed destroy and spawn-on-destroy, audio one-shots.
+// MISC-1..3: start-time helpers, timed destroy and spawn-on-destroy, audio one-shots; footsteps (VEH-8).
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -118,6 +118,29 @@ namespace Zalritor.Tests.Misc
             chance.SetActive(true); EngineHost.Step();
             Assert.True(chance.activeSelf && chance.GetComponent<AudioSource>().isPlaying);
             M.NoErrors();
+        }
+
+        [Fact]
+        public void VEH_8_FootstepsClimbOnTheLadderAndSplashOnWater()
+        {
+            EngineHost.Reset();
+            Zalritor.Game.s = null;
+            var clip = AudioClip.Create("c", 44100, 1, 44100, false);
+            var s = M.Go("Soldier", false);
+            s.AddComponent<Rigidbody>();
+            var soldier = s.AddComponent<Zalritor.mgSoldier>();
+            soldier.camHolderTF = M.Go("CamHolder", true, s.transform).transform;
+            var feet = M.Go("Feet", true, s.transform).AddComponent<Footsteps>();
+            feet.audioSrc = feet.gameObject.AddComponent<AudioSource>();
+            feet.climbSounds = feet.waterSounds = new[] { clip };
+            s.SetActive(true);
+            EngineHost.Step();
+            soldier.isAlive = true; soldier.onLadder = true;   // as Ladder sets it
+            feet.doSound();
+            Assert.True(feet.audioSrc.isPlaying);
+            soldier.onLadder = false; soldier.isOnWater = true;
+            feet.doSound();
+            Assert.NotNull(GameObject.Find("One shot audio"));
         }
     }
 }
