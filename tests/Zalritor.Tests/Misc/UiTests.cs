@@ -1,4 +1,5 @@
-// MISC-14..15: UI pointer feedback and Tab focus navigation.
+// MISC-14..15: UI pointer feedback and Tab focus navigation; SOC-5's info-tag stack and status bar; FLOW-12's garage Go button.
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -50,6 +51,66 @@ namespace Zalritor.Tests.Misc
             Assert.True(f[1].isFocused);
             Tab(false); Tab(false); Assert.Equal(f[0].gameObject, sys.currentSelectedGameObject);
             Tab(true); Assert.Equal(f[2].gameObject, sys.currentSelectedGameObject);
+            M.NoErrors();
+        }
+
+        [Fact]
+        public void SOC_5_InfoTagsStackPerTeamAndStatusBarTracksItsObject()
+        {
+            EngineHost.Reset();
+            GameObject Fab(string n) => EngineHost.MakeAsset(() => { var g = new GameObject(n); g.AddComponent<RectTransform>(); g.AddComponent<Text>(); return g; });
+            var tags = M.Go("tags", false).AddComponent<InfotagsDynamic>();
+            tags.panelRedTeam = M.Go("red").transform; tags.panelBlueTeam = M.Go("blue").transform;
+            tags.playerInfoTxtObjRed = Fab("r"); tags.playerInfoTxtObjBlue = Fab("b");
+            tags.gameObject.SetActive(true);
+            EngineHost.Step();   // Start: 2 red and 8 blue rows, the first blue one removed and the rest moved up
+            float Top(int row) => Screen.height - 20 - row * 40;
+            Vector2[] Rows(Transform panel) => panel.GetComponentsInChildren<Text>().Select(t => t.rectTransform.offsetMax).Select(v => new Vector2(System.MathF.Round(v.x), System.MathF.Round(v.y))).ToArray();
+            Assert.Equal(new[] { new Vector2(50, Top(1)), new Vector2(50, Top(2)) }, Rows(tags.panelRedTeam));
+            Assert.Equal(Enumerable.Range(1, 7).Select(r => new Vector2(-50, Top(r))), Rows(tags.panelBlueTeam));
+
+            var cam = M.Go("cam"); cam.tag = "MainCamera"; cam.AddComponent<Camera>();
+            var car = M.Go("car"); car.transform.position = new Vector3(0, 0, 100);
+            var bar = M.Go("bar", false, car.transform).AddComponent<StatusBarObj>(); bar.offsetY = 2;
+            bar.gameObject.SetActive(true);
+            EngineHost.Step();
+            Assert.True((bar.transform.position - new Vector3(0, 2.04f, 100)).magnitude < 1e-3f, bar.transform.position.ToString());
+            Assert.True((bar.transform.localScale - new Vector3(6, 9, 6)).magnitude < 1e-3f);
+            Assert.True(bar.transform.forward.z > 0.99f);   // turned away from the camera
+            M.NoErrors();
+        }
+
+        [Fact]
+        public void FLOW_12_GarageGoShowsTheLockThenHidesTheGarageAndLoads()
+        {
+            EngineHost.Reset();
+            var gd = M.Go("GameData", false).AddComponent<Zalritor.GameData>();
+            gd.settings = ScriptableObject.CreateInstance<Zalritor.GameSettings>();
+            gd.settings.reqLevelCars = new[] { 0, 5 }; gd.settings.reqRankCars = new[] { 0, 0 };
+            Zalritor.GameData.s = gd;
+            var cam = M.Go("cam"); cam.tag = "MainCamera"; cam.AddComponent<Camera>();
+            var ui = M.Go("GarageUI", false).AddComponent<Zalritor.GarageUI>();
+            ui.loadingObj = M.Go("loading", false); ui.upgradesPanel = M.Go("upg");
+            Zalritor.GarageUI.s = ui;   // the rest of the garage panel (SplashUI) is UI-1's and stays asleep
+            GameObject Solid(string n, bool active = true) { var g = M.Go(n, active); g.AddComponent<MeshRenderer>().sharedMaterial = new Material(new Shader()); g.AddComponent<BoxCollider>(); return g; }
+            GameObject left = Solid("left"), right = Solid("right"), go = Solid("Go", false);
+            Texture tex = new Texture2D(1, 1), locked = new Texture2D(1, 1);
+            var btn = go.AddComponent(System.Type.GetType("btn_garage_Go, Zalritor")).Set("leftArrow", left).Set("rightArrow", right)
+                .Set("btnTexture", tex).Set("btnTextureOV", tex).Set("btnTextureLocked", locked);
+            go.SetActive(true);
+            var arrow = System.Type.GetType("Zalritor.btn_garage_Arrow2, Zalritor");
+            arrow.GetField("curChosenNum").SetValue(null, 2); arrow.GetField("curChoiceLockedRank").SetValue(null, false);
+            arrow.GetField("curChoiceLocked").SetValue(null, true);
+            EngineHost.Step();
+            Assert.Equal(((object)"Locked Until Level 5", locked), (btn.Get("msg"), go.GetComponent<Renderer>().material.mainTexture));
+            go.SendMessage("OnMouseUp");
+            Assert.False(ui.loadingObj.activeSelf);
+            arrow.GetField("curChoiceLocked").SetValue(null, false);
+            EngineHost.Step();
+            Assert.Equal(((object)null, tex), (btn.Get("msg"), go.GetComponent<Renderer>().material.mainTexture));
+            go.SendMessage("OnMouseUp");
+            Assert.True(ui.loadingObj.activeSelf);
+            Assert.False(left.GetComponent<Renderer>().enabled || right.GetComponent<Collider>().enabled || go.GetComponent<Renderer>().enabled || ui.upgradesPanel.activeSelf);
             M.NoErrors();
         }
     }
