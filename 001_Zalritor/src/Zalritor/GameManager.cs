@@ -62,7 +62,7 @@ namespace Zalritor {
 		
 		[NonSerialized]public bool masterClientIsReady=false;
 
-		void Awake() {
+		protected virtual void Awake() {
 			s = this;
 			cam = Camera.main;
 
@@ -217,7 +217,9 @@ namespace Zalritor {
 				car.jetParams.aircraftCarrier.init(car);
 			} else {
 				Transform spawnTF = new GameObject("spawnTF").transform;
-				if(Game.isSinglePlayer) {
+				if(Game.playMode==PlayMode.Race) {
+					spawnTF = null; // the race lines cars up at the start (PlayerEntity.initPos)
+				} else if(Game.isSinglePlayer) {
 					mgExtensions.match(spawnTF, g.client.curEntity.tf);
 				} else {
 					mgExtensions.match(spawnTF, g.client.curEntity.homeBase.spawnTF);
@@ -239,7 +241,7 @@ namespace Zalritor {
 			assignEnemiesOfLocalPlayer();
 			g.startTime = Time.time;
 
-			if(Game.isSinglePlayer) {
+			if(Game.isSinglePlayer || Game.playMode==PlayMode.Race) { // the race keeps its own countdown (GameManagerRace)
 				return;
 			}
 

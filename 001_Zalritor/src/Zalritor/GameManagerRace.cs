@@ -42,8 +42,8 @@ namespace Zalritor {
         bool raceStarted = false;
         public float botDifficultyCoef = 0.2f;
 
-        void Awake() {
-            doAwake();
+        protected override void Awake() {
+            base.Awake();
             s = this;
         }
 
@@ -80,12 +80,11 @@ namespace Zalritor {
             else {
                 PhotonNetwork.JoinRoom(GameData.s.chosenRoomName);
             }
-
-            StartCoroutine(connectToRoom());
         }
 
         public override void startGame() {
             print("GameManagerRace:StartGame()");
+            startClient("red"); // the client's car, before the car info and the countdown use it
 
             myProps = new ExitGames.Client.Photon.Hashtable();
             myProps.Add("xpEarned", "0");
@@ -131,7 +130,7 @@ namespace Zalritor {
             finishBox = raceFinishClone.GetComponentInChildren<FinishBox>();
             if (Game.chosenPhase==Game.kPhaseFreeRoam) { //if no race, just go!
                 GameObject clientObj = g.client.gameObject;
-                NetCar nc = clientObj.GetComponent<NetCar>();
+                NetCar nc = g.client.drivingCar.netcar; // on the car, not the player object
                 nc.startRace();
             }
             else
@@ -261,7 +260,7 @@ namespace Zalritor {
                     raceStarted = true;
                     if (Game.isSinglePlayer || PhotonNetwork.isMasterClient || g.curTimeLeft < -1) {
                         GameObject clientObj = g.client.gameObject;
-                        NetCar nc = clientObj.GetComponent<NetCar>();
+                        NetCar nc = g.client.drivingCar.netcar; // on the car, not the player object
                         nc.startRace();
                     }
 

@@ -348,6 +348,34 @@ namespace Zalritor.Tests.Flow
             NoErrors();
         }
 
+        // ---- FLOW-21 ----
+        static void Race(GameObject game)
+        {
+            var paths = Go("Paths");
+            Go("p0", paths, 0, 1, -50); Go("p1", paths, 0, 1, 50);
+            paths.Add<Paths>();
+            Go("BotManager").Add<BotManager>();
+            var start = EngineHost.MakeAsset(() => Go("RaceStart"));
+            var finish = EngineHost.MakeAsset(() => { var f = Go("RaceFinish"); Go("box", f).Add<FinishBox>(); return f; });
+            game.Add<GameManagerRace>(m => { m.raceStartObj = start; m.raceFinishObj = finish; });
+        }
+
+        [Fact]
+        public void FLOW_21_HostRaceCountsDownAndStarts()
+        {
+            EngineHost.Reset();
+            Connect(Server(), Registry());
+            Build(PlayMode.Race, extra: Race, host: true);
+            Until(() => Game.s.hasClient);
+            Assert.Same(GameManagerRace.s, GameManager.s);
+            Until(() => Game.s.gameState == GameState.Countdown);
+            Assert.True((double)PhotonNetwork.room.CustomProperties["startTimeRaceCountdown"] > 0);
+            Assert.True(Vector3.Distance(Paths.s.points[0].position, Game.s.client.curEntity.tf.position) < 20);   // lined up at the start
+            Until(() => Game.s.gameState == GameState.Racing, 15000);
+            Assert.Equal("", CanvasGame.s.txtClock.text);
+            NoErrors();
+        }
+
         // ---- FLOW-20 ----
         [Fact]
         public void FLOW_20_TestMapStartsOfflineRoundAndKeepsXPLocally()
