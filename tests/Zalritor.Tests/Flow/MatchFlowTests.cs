@@ -369,7 +369,7 @@ namespace Zalritor.Tests.Flow
             Until(() => Game.s.hasClient);
             Assert.Same(GameManagerRace.s, GameManager.s);
             Until(() => Game.s.gameState == GameState.Countdown);
-            Assert.True((double)PhotonNetwork.room.CustomProperties["startTimeRaceCountdown"] > 0);
+            Until(() => PhotonNetwork.room.CustomProperties["startTimeRaceCountdown"] is double t && t > 0);   // the master's start, under the key readers use
             Assert.True(Vector3.Distance(Paths.s.points[0].position, Game.s.client.curEntity.tf.position) < 20);   // lined up at the start
             Until(() => Game.s.gameState == GameState.Racing, 15000);
             Assert.Equal("", CanvasGame.s.txtClock.text);
