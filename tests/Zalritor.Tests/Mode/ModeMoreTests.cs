@@ -47,5 +47,54 @@ namespace Zalritor.Tests.Mode
             }
             NoErrors();
         }
+    
+        // A jet launched from its team's carrier: at "spawnPos", the camera behind it, on the runway (deck trigger)
+        // with its heading locked until it leaves the deck. A planet pulls bodies to its centre with G·M·m/R², and
+        // LookUp turns an object along the planet's up.
+        [Fact]
+        public void MODE_9_JetLaunchesFromCarrierAndPlanetPulls()
+        {
+            EngineHost.Reset();
+            mgPlanet planet = null; Transform sign = null; Rigidbody crate = null;
+            var client = SinglePlayer(PlayMode.Arena, extra: g =>
+            {
+                g.GetComponent<Game>().assignGravity = 0;
+                EngineHost.SetLayerName(VehWorld.GroundLayer, "Ground");
+                Go("Ground", null, 0, -0.5f, 0).Add<BoxCollider>(c => c.size = new Vector3(2000, 1, 2000)).gameObject.layer = VehWorld.GroundLayer;
+                var pause = Go("PauseMenu");
+                pause.SetActive(false);
+                PauseMenuPanel.s = pause.Add<PauseMenuPanel>();
+                var deck = Go("Carrier", GameObject.Find("BaseTeam-red"), 0, 0, 20);
+                deck.Add<BoxCollider>(c => { c.isTrigger = true; c.size = new Vector3(20, 2, 60); });
+                deck.Add<AircraftCarrier>(c => { c.teamName = TeamName.Red; c.runwaySnd = VehWorld.Clip("runway"); });
+                Object.FindObjectOfType<GameData>().settings.carPrefabs[0] = VehWorld.CarPrefab(c =>
+                {
+                    c.GetComponent<mgCar>().pentityType = PentityType.Jet;
+                    c.Add<JetParams>(j => j.trailRenderers = new TrailRenderer[0]);
+                });
+                planet = Go("Planet", null, 0, -20000, 0).Add<mgPlanet>(p => p.gravityEnabled = true);
+                sign = Go("Sign", null, 100, -20000, 0).Add<LookUp>().transform;
+                crate = Go("Crate", null, 100, 50, 0).Add<Rigidbody>();
+            });
+            var jet = client.drivingCar;
+            var spawn = GameObject.Find("BaseTeam-red/spawnPos").transform;
+            jet.jetParams.aircraftCarrier.init(jet);
+            Assert.Equal(spawn.position, jet.tf.position);
+            Assert.Equal(spawn.position - spawn.forward * 20 + Vector3.up * 10, Game.s.cam.transform.position);
+            jet.jetParams.isOnRunway = false;
+            EngineHost.StepSeconds(0.1f);
+            Assert.True(jet.jetParams.isOnRunway);
+            jet.tf.Rotate(0, 30, 0);
+            EngineHost.Step();
+            Assert.Equal(spawn.rotation, jet.tf.rotation);
+            jet.tf.position += Vector3.up * 30;
+            EngineHost.StepSeconds(0.1f);
+            Assert.False(jet.jetParams.isOnRunway);
+            Assert.Equal(1f, Vector3.Dot(Vector3.right, sign.forward), 4);
+            planet.addRigidbody(crate);
+            EngineHost.Step();
+            Assert.Equal(-6.67408f * 1.5e9f / 20000 / 20000 * Time.fixedDeltaTime, crate.linearVelocity.y, 3);
+            NoErrors();
+        }
     }
 }
