@@ -1101,6 +1101,7 @@ namespace Zalritor {
 
 		if(playMode==PlayMode.Defend){
 			print("Defend game: beginNextRound!");
+			gameManager.startClock();
 			return;
 		}
 

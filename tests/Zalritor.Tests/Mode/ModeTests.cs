@@ -224,5 +224,39 @@ namespace Zalritor.Tests.Mode
             Assert.Equal(-20, client.drivingCar.transform.position.z, 1);      // back on the team's line
             NoErrors();
         }
+
+        // Defend runs the timed round (FLOW-15) but keeps the score: after the results a new round starts in Battle.
+        [Fact]
+        public void MODE_5_DefendRoundEndsAndNextRoundKeepsTheScore()
+        {
+            EngineHost.Reset();
+            Host(Server(), PlayMode.Defend, extra: g =>
+            {
+                var s = Object.FindObjectOfType<GameData>().settings;
+                s.totalTimePerRound = 2; s.waitBetweenRounds = 1;
+                Go("Fireworks", GameObject.Find("BaseTeam-red")).Add<FinishBox>();
+                Go("eventCamPos", GameObject.Find("BaseTeam-red"));
+                Go("ResultsScreen").Add<ResultsScreen>(r =>
+                {
+                    r.mainPanel = Go("mainPanel", r.gameObject);
+                    r.resultsMsgTxt = Go("msg", r.mainPanel).Add<UnityEngine.UI.Text>();
+                    r.countdownTxt = Go("countdown", r.mainPanel).Add<UnityEngine.UI.Text>();
+                    r.playerResultsParentTF = Go("rows", r.mainPanel).transform;
+                    r.playerResultPrefab = EngineHost.MakeAsset(() =>
+                    {
+                        var row = Go("Row");
+                        foreach (var n in new[] { "Rank", "Name", "Flags", "Goals", "Kills", "XP", "XPTotal", "Level" }) Go("Text_" + n, row).Add<UnityEngine.UI.Text>();
+                        return row;
+                    });
+                });
+            });
+            Assert.Equal(PlayMode.Defend, Game.playMode);
+            Game.s.addTeamKill(TeamName.Red);
+            Until(() => Game.s.gameState == GameState.Results);
+            Assert.Equal("red", Game.s.winningTeam);
+            Until(() => Game.s.gameState == GameState.Battle);
+            Assert.Equal(1, Game.s.teamRedKills);
+            NoErrors();
+        }
     }
 }
