@@ -1,4 +1,4 @@
-// MODE jobs: play modes (defend), bots, aircraft carrier and planet gravity.
+// MODE jobs: bots, aircraft carrier and planet gravity (the others are in ModeTests.cs).
 using System.Linq;
 using UnityEngine;
 using Xunit;
