@@ -295,7 +295,7 @@ namespace Zalritor
 			// roughly 2% of steps.
 			if (onGround && skidChunksEnabled && localVel.magnitude > 3f && dirtForce > 10f && Random.Range(1f, 1000f / debriChunkFreq) < dirtForce)
 			{
-				Vector3 position = Game.getRndVector(0f, radius * 0.4f) + wheelGraphic.transform.position - car.tf.forward * radius;
+				Vector3 position = Game.getRndVector(radius * 0.4f) + wheelGraphic.transform.position - car.tf.forward * radius;
 				float num5 = Random.Range(0.025f, 0.1f);
 				num5 += dirtForce * car.rb.mass * 1E-06f * debriChunkSize;
 				if (num5 > skidChunkMaxSize)

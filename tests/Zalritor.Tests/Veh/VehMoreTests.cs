@@ -188,6 +188,16 @@ namespace Zalritor.Tests.Veh
         }
 
         [Fact]
+        public void VEH_12_WheelDebrisScattersAroundTheWheel()
+        {
+            var car = VehTests.Car(c => { foreach (var w in c.GetComponentsInChildren<SuperWheel>()) w.dirtForceCoef = 100; });
+            EngineHost.SetAxis("Vertical", 1);
+            EngineHost.StepSeconds(1);
+            var chunks = (GameObject[])Get(DebriManager.s, "skidChunks");   // dropped behind wheels at x = -1 and 1
+            Assert.Contains(chunks, c => Mathf.Abs(Mathf.Abs(c.transform.position.x - car.tf.position.x) - 1) > 0.02f);
+        }
+
+        [Fact]
         public void VEH_12_JetExhaustStartsWhenAVacantJetIsEntered()
         {
             var soldier = Soldier(Bases);
