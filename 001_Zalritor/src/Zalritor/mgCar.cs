@@ -644,7 +644,7 @@ namespace Zalritor
 			turnOffEngine();
 			
 			
-			if( carIsExploding ) {
+			if( carIsExploding && isAlive ) {
                 addHealth(-health, InjuryCause.CarExplosion);				
 				return;
 			}

@@ -147,7 +147,70 @@ namespace Zalritor.Tests.Cmb
             so.Set("gunventoryClient", inv).Set("gunventoryNet", Go("InvNet", s).AddComponent<Gunventory>());
             so.camHolderTF = Go("CamHolder", s, 0, 1.6f).transform;
             so.allowThirdPersonMode = false;
+            var rag = Go("Ragdoll", s);
+            var hips = Go("Hips", rag);
+            hips.AddComponent<Rigidbody>();
+            rag.AddComponent<RigAssembly>().joints = new[] { hips.transform };
+            var skin = Go("Skin", rag).AddComponent<SkinnedMeshRenderer>();
+            skin.sharedMaterials = new[] { Mat("Skin") };
+            skin.gameObject.AddComponent<SkinnedColor>().colorTextures = new Texture[2];
+            rag.transform.SetParent(null);
+            so.ragdollPrefab = rag;
             return s;
+        }
+
+        // The client's soldier prefab and a pool of one vacant car (CarManager, started with the game), with the HUD parts.
+        static void SoldierAndPool()
+        {
+            Settings.carPrefabs = new[] { EngineHost.MakeAsset(Soldier) };
+            var pool = Go("CarManager");
+            pool.SetActive(false);
+            var cm = pool.AddComponent<CarManager>();
+            cm.carPrefabs = new[] { EngineHost.MakeAsset(() =>
+            {
+                var c = Car("Pickup");
+                c.AddComponent<NetCar>(); c.AddComponent<CarCam>();
+                Go("EntrySphere", c).AddComponent<SphereCollider>().isTrigger = true;
+                return c;
+            }) };
+            var spawns = Go("CarSpawns");
+            Go("spot", spawns, 10, 0, 0);
+            cm.Set("carSpawnsObj", spawns);
+            pool.SetActive(true);
+            GameManager.s.OnGameStarted.Invoke();
+            CanvasGame.s.carDash = Go("carDash");
+            var pause = Go("PauseMenu");
+            pause.SetActive(false);
+            PauseMenuPanel.s = pause.AddComponent<PauseMenuPanel>();
+        }
+
+        static (mgSoldier, mgCar) WalkInAndPressE(Player me)
+        {
+            var car = (mgCar)CarManager.s.cars[0];
+            car.rb.isKinematic = true;
+            me.soldier.rb.useGravity = false;
+            Assert.True(EngineHost.Contact(me.soldier.gameObject, car.transform.Find("EntrySphere").gameObject));
+            Assert.Equal("Press 'E' to Enter Vehicle", CanvasGame.s.tInfoCenter.text);
+            PressE();
+            return (me.soldier, car);
+        }
+
+        // The driver dies with the car and jumps out: the car explodes once.
+        [Fact]
+        public void CMB_5_DrivenCarExplodesOnce()
+        {
+            EngineHost.Reset();
+            Start();
+            SoldierAndPool();
+            var me = Join("red", true, 0);
+            EngineHost.Step();
+            var (soldier, car) = WalkInAndPressE(me);
+            int deaths = 0;
+            car.OnDeath.AddListener(() => deaths++);
+            car.addHealth(-200, PlayerEntity.InjuryCause.Projectile);
+            EngineHost.Step();
+            Assert.False(me.isInCar || soldier.isAlive);
+            Assert.Equal(1, deaths);
         }
 
         static void PressE() { EngineHost.SetKey(KeyCode.E, true); EngineHost.Step(); EngineHost.SetKey(KeyCode.E, false); EngineHost.Step(); }
@@ -161,38 +224,13 @@ namespace Zalritor.Tests.Cmb
             try
             {
                 Start(false);
-                Settings.carPrefabs = new[] { EngineHost.MakeAsset(Soldier) };
-                var pool = Go("CarManager");
-                pool.SetActive(false);
-                var cm = pool.AddComponent<CarManager>();
-                cm.carPrefabs = new[] { EngineHost.MakeAsset(() =>
-                {
-                    var c = Car("Pickup");
-                    c.AddComponent<NetCar>(); c.AddComponent<CarCam>();
-                    Go("EntrySphere", c).AddComponent<SphereCollider>().isTrigger = true;
-                    return c;
-                }) };
-                var spawns = Go("CarSpawns");
-                Go("spot", spawns, 10, 0, 0);
-                cm.Set("carSpawnsObj", spawns);
-                pool.SetActive(true);
-                GameManager.s.OnGameStarted.Invoke();
-                CanvasGame.s.carDash = Go("carDash");
-                var pause = Go("PauseMenu");
-                pause.SetActive(false);
-                PauseMenuPanel.s = pause.AddComponent<PauseMenuPanel>();
+                SoldierAndPool();
                 var (a, b) = Room(url);
                 As(a, () => PhotonNetwork.player.SetCustomProperties(Props("red")));
                 var me = As(a, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null)).GetComponent<Player>();
                 Until(() => me.photonID > 0 && Object.FindObjectOfType<Ghost>() != null);
                 RoomStarted(Props("red"));
-                var soldier = me.soldier;
-                var car = (mgCar)CarManager.s.cars[0];
-                car.rb.isKinematic = true;
-                soldier.rb.useGravity = false;
-                Assert.True(EngineHost.Contact(soldier.gameObject, car.transform.Find("EntrySphere").gameObject));
-                Assert.Equal("Press 'E' to Enter Vehicle", CanvasGame.s.tInfoCenter.text);
-                PressE();
+                var (soldier, car) = WalkInAndPressE(me);
                 Assert.True(me.isInCar);
                 Assert.Same(car, me.curEntity);
                 Assert.Same(car, me.drivingCar);
