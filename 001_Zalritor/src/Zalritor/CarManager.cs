@@ -148,9 +148,8 @@ namespace Zalritor
 
             print("insertPlayer: " + _carNetID.ToString() + ":" + _playerViewID.ToString() + ":" + _car);
 
-            // Taken whenever the car exists and its occupant is not this player; true tells the
-            // caller the insert went through.
-            if (_car && _car.player != _player)
+            // Taken when the car exists and is vacant; true tells the caller the insert went through.
+            if (_car && !_car.hasPlayer && _car.player != _player)
             {
                 print("Inserting player: " + _playerViewID.ToString() + " into Car: " + _carNetID.ToString());
                 _car.insertPlayer(_player, false);

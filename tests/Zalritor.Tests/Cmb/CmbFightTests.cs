@@ -134,6 +134,7 @@ namespace Zalritor.Tests.Cmb
             s.AddComponent<SoldierController>();
             s.AddComponent<NavMeshController>();
             s.AddComponent<UnityEngine.AI.NavMeshAgent>();
+            Go("NametagPos", s, 0, 2);
             var gun = Go("Gun", s, 0, 1.5f).AddComponent<mgGun>();
             gun.firePoint = gun.transform;
             gun.isPanningEnabled = false;
@@ -157,6 +158,42 @@ namespace Zalritor.Tests.Cmb
             rag.transform.SetParent(null);
             so.ragdollPrefab = rag;
             return s;
+        }
+
+        // B asks the master for the car A is driving: the master keeps A in it.
+        [Fact]
+        public void CMB_7_MasterRefusesAnOccupiedCar()
+        {
+            EngineHost.Reset();
+            var (app, url) = Zalritor.Server.ServerHost.Start();
+            try
+            {
+                Start(false);
+                SoldierAndPool();
+                EngineHost.SetLayerName(9, "Player");
+                var (a, b) = Room(url);
+                As(a, () => PhotonNetwork.player.SetCustomProperties(Props("red")));
+                As(b, () => PhotonNetwork.player.SetCustomProperties(Props("blue", 1, "Bob")));
+                Until(() => a.GetPlayerById(2).CustomProperties["teamName"] != null);
+                var me = As(a, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null)).GetComponent<Player>();
+                var bGo = As(b, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null));
+                Until(() => me.photonID > 0 && bGo.GetPhotonView().viewID > 0 && Player.players.Count == 2);
+                RoomStarted(Props("red"));
+                var (_, car) = WalkInAndPressE(me);
+                var other = Player.players.Find(p => p != me);
+                Assert.Same(other, Game.s.getPlayerWithPhotonID(other.photonID));
+                As(b, () => bGo.GetPhotonView().RPC("RPCenterCar", PhotonTargets.MasterClient, 1, other.photonID));
+                var until = System.DateTime.Now.AddSeconds(1);
+                Until(() => System.DateTime.Now > until);
+                Assert.Same(me, car.player);
+                Assert.False(other.isInCar);
+            }
+            finally
+            {
+                NetworkProvider.Current = null;
+                PhotonNetwork.SendMonoMessageTargets = null;
+                app.StopAsync(new System.Threading.CancellationTokenSource(200).Token).Wait();
+            }
         }
 
         // The client's soldier prefab and a pool of one vacant car (CarManager, started with the game), with the HUD parts.
