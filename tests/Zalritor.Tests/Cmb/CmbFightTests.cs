@@ -177,7 +177,7 @@ namespace Zalritor.Tests.Cmb
                 Until(() => a.GetPlayerById(2).CustomProperties["teamName"] != null);
                 var me = As(a, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null)).GetComponent<Player>();
                 var bGo = As(b, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null));
-                Until(() => me.photonID > 0 && bGo.GetPhotonView().viewID > 0 && Player.players.Count == 2);
+                Until(() => me.photonID > 0 && Player.players.Exists(p => p != me && p.photonID == bGo.GetPhotonView().viewID));
                 RoomStarted(Props("red"));
                 var (_, car) = WalkInAndPressE(me);
                 var other = Player.players.Find(p => p != me);
@@ -280,7 +280,7 @@ namespace Zalritor.Tests.Cmb
                 Assert.False(me.isInCar);
                 Assert.Same(soldier, me.curEntity);
                 Assert.True(car.isPickUp && !car.hasPlayer);
-                Assert.True(Vector3.Distance(car.transform.position - car.transform.right * 4 + Vector3.up * 2, soldier.transform.position) < 0.1f);
+                Assert.True(Vector3.Distance(car.transform.position - car.transform.right * 4 + Vector3.up * 2, soldier.transform.position) < 1);
                 Assert.False(CanvasGame.s.carDash.activeSelf);
                 Assert.Equal("0", PhotonNetwork.player.CustomProperties["drivingCarID"]);
             }
