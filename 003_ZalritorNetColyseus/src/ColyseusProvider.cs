@@ -236,7 +236,7 @@ namespace Zalritor.Net.Colyseus
                 viewId = view.viewID,
                 methodName = methodName,
                 target = targetWire,
-                args = parameters ?? Array.Empty<object>(),
+                args = WireArgs(parameters),
             });
         }
 
@@ -251,7 +251,7 @@ namespace Zalritor.Net.Colyseus
                 methodName = methodName,
                 target = "TargetActor",
                 targetActorId = target.ID,
-                args = parameters ?? Array.Empty<object>(),
+                args = WireArgs(parameters),
             });
         }
 
@@ -893,6 +893,9 @@ namespace Zalritor.Net.Colyseus
                 var method = SelectRpcOverload(c.GetType(), methodName, argCount);
                 if (method == null) continue;
                 var alligned = AlignArgs(method.GetParameters(), args, info);
+                for (int i = 0; i < alligned.Length; i++)   // a PhotonPlayer travels as its actor id
+                    if (method.GetParameters()[i].ParameterType == typeof(PhotonPlayer) && alligned[i] != null && !(alligned[i] is PhotonPlayer))
+                        alligned[i] = GetPlayerById(Convert.ToInt32(alligned[i]));
                 try { method.Invoke(c, alligned); anyInvoked = true; }
                 catch (Exception ex) { LogWarn($"RPC throw {c.GetType().Name}.{methodName}: {ex.GetBaseException().Message}"); }
             }
@@ -972,6 +975,9 @@ namespace Zalritor.Net.Colyseus
                 result[parms.Length - 1] = info;
             return result;
         }
+
+        private static object[] WireArgs(object[] args) =>
+            args == null ? Array.Empty<object>() : Array.ConvertAll(args, a => a is PhotonPlayer p ? (object)p.ID : a);
 
         // JToken (Newtonsoft payload materialized by the SDK) → declared
         // CLR type via ToObject; anything else via Convert.ChangeType,

@@ -63,6 +63,7 @@ namespace Zalritor.Tests.Soc
             Site();
             CK.Map();
             CK.Settings.host = url;
+            GameData.s.choices.chosenMap = CK.Settings.maps[0];   // the room's map, chosen in the lobby
             CK.Settings.carPrefabs[0].AddComponent<Nametag>();
             Go("Login").Add<phpLogin>(p => p.enabled = false);
             phpLogin.formLogin = "ann"; phpLogin.formPassword = "pw"; phpLogin.formNickname = "Ann";
@@ -90,8 +91,8 @@ namespace Zalritor.Tests.Soc
             CK.Until(() => a.GetPlayerById(2).CustomProperties["upgrades"] != null);
             me = CK.As(a, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null)).GetComponent<Player>();
             var bGo = CK.As(b, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null));
-            try { CK.Until(() => me.photonID > 0 && bGo.GetPhotonView().viewID > 0 && Player.players.Count == 2
-                && FindObjectsOfType<Cmb.Ghost>().Length == 2); } catch (Exception) { throw new Exception($"{me.photonID} {bGo.GetPhotonView().viewID} {Player.players.Count} {FindObjectsOfType<Cmb.Ghost>().Length} " + string.Join("\n", EngineHost.Logs.TakeLast(30))); }
+            CK.Until(() => me.photonID > 0 && bGo.GetPhotonView().viewID > 0 && Player.players.Count == 2
+                && FindObjectsOfType<Cmb.Ghost>().Length == 2);
             foreach (var gh in FindObjectsOfType<Cmb.Ghost>()) gh.gameObject.Add<SocGhost>();
             Game.s.gameState = GameState.Battle;
             CK.RoomStarted(Props("red", "Ann"));
@@ -105,7 +106,8 @@ namespace Zalritor.Tests.Soc
             return h;
         }
         // B's player object as B sends from it.
-        PhotonView BView => FindObjectsOfType<Cmb.Ghost>().Select(g => g.GetComponent<PhotonView>()).Single(v => v.viewID == other.netPlayer.photonView.viewID);
+        PhotonView BView => OnB(other);
+        static PhotonView OnB(Player p) => FindObjectsOfType<Cmb.Ghost>().Select(g => g.GetComponent<PhotonView>()).Single(v => v.viewID == p.netPlayer.photonView.viewID);
 
         // ---- SOC-2 ----
         [Fact]
@@ -138,6 +140,71 @@ namespace Zalritor.Tests.Soc
             Assert.False(Admin.s.processChatCmd("/rec"));   // phpLogin.isAdmin is false
             Assert.False(GameManager.s.isRecording);
             Assert.Empty(chat.messages);
+            NoErrors();
+        }
+
+        // ---- SOC-4 ----
+        ReportPanel Reports()
+        {
+            Go("SuperChat").Add<SuperChat>(x => { x.enabled = false; x.isMod = true; });   // checkIfAdmin answered "true" (SOC-1)
+            var row = EngineHost.MakeAsset(() =>
+            {
+                var r = Btn(null, "ReportBtn");
+                Btn(r.gameObject, "Block", "block").gameObject.Add<BlockChatBtn>();
+                Btn(r.gameObject, "Analyze", "ANALYZE").gameObject.Add<AnalyzePlayerBtn>();
+                return r;
+            });
+            var confirm = EngineHost.MakeAsset(() => Btn(null, "ConfirmBtn"));
+            var panel = Go("ReportPanel", null, false);
+            var rp = panel.Add<ReportPanel>(x =>
+            {
+                x.panel = panel; x.selectPlayerPanel = Go("select", panel); x.confirmPanel = Go("confirm", panel);
+                x.btnsContainer = Go("btns", panel).transform; x.btnCancel = Btn(panel, "cancel");
+                x.reportPlayerBtnPrefab = row; x.confirmPlayerBtnPrefab = confirm;
+            });
+            panel.SetActive(true);
+            return rp;
+        }
+
+        [Fact]
+        public void SOC_4_ReportAnalyzeAndBlockAnotherPlayer()
+        {
+            EngineHost.Reset();
+            Spawn();
+            var rp = Reports();
+            CK.As(b, () => BView.RPC("ReceiveProtectedChatMessage", PhotonTargets.All, "[Bob] yo", "Bob", ""));
+            CK.Until(() => chat.messages.Count == 1);
+            rp.showMainPanel();
+            var row = rp.btnsContainer.GetChild(0);
+            Assert.Equal("Bob - [0]", row.GetComponentInChildren<Text>().text);
+            // analyze: the owner is asked, and the answer it sends back is logged on the site
+            Assert.True(EngineHost.Click(row.Find("Analyze").gameObject));
+            CK.Until(() => BView.GetComponent<SocGhost>().Heard.Contains("analyze:1"));
+            CK.As(b, () => OnB(me).RPC("RPCanalyzePlayer", b.GetPlayerById(1), b.GetPlayerById(2)));   // and A answers B's request
+            CK.Until(() => OnB(me).GetComponent<SocGhost>().Heard.Any(t => t.StartsWith("============ Ann ============")));
+            CK.As(b, () => BView.RPC("RPCreceiveAnalysis", b.GetPlayerById(1), "dump", "Bob"));
+            CK.Until(() => CK.Informed().Contains("Analysis Logged!  Thank You!"));
+            // block
+            EngineHost.Click(row.Find("Block").gameObject);
+            CK.Until(() => CK.Informed().Contains("You will no longer see messages from Bob!"));
+            Assert.Equal(("blocked", false), (row.Find("Block/Text").GetComponent<Text>().text, row.Find("Block").GetComponent<Button>().interactable));
+            Assert.Equal(new[] { "[REMOVED]" }, chat.messages);
+            // report
+            EngineHost.Click(row.gameObject);
+            EngineHost.Step();
+            var confirm = rp.btnsContainer.GetChild(0);
+            Assert.Equal("Bob - [0]\nIs Causing Trouble", confirm.GetComponentInChildren<Text>().text);
+            EngineHost.Click(confirm.gameObject);
+            CK.Until(() => CK.Informed().Contains("Thank You!"));
+            Assert.True(other.reported);
+            var d = Data;
+            var report = d.GetProperty("reports")[0].GetProperty("fields");
+            Assert.Equal(("cheating", "Bob", "[REMOVED]"), (report.GetProperty("type").GetString(), report.GetProperty("reportLogin").GetString(), report.GetProperty("chat").GetString()));
+            Assert.Equal("dump", d.GetProperty("analyses")[0].GetProperty("fields").GetProperty("analysis").GetString());
+            Assert.Equal("Bob", d.GetProperty("accounts").GetProperty("ann").GetProperty("blocked")[0].GetString());
+            rp.showMainPanel();
+            EngineHost.Step();
+            Assert.Equal("Bob  [REPORTED]", rp.btnsContainer.GetChild(0).GetComponentInChildren<Text>().text);
             NoErrors();
         }
 
