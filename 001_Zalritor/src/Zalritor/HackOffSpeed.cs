@@ -71,7 +71,7 @@ namespace Zalritor
                 chatStr += mgChat.s.messages[i];
             form.AddField("chat", chatStr);
 
-            UnityWebRequest www = UnityWebRequest.Post(GameData.s.settings.host + "/games/" + GameData.s.settings.title + "/" + GameData.s.settings.phpFolder + "/" + "reportPlayer.php", form);
+            UnityWebRequest www = UnityWebRequest.Post(GameData.s.settings.host + "/g/" + GameData.s.settings.title + "/" + GameData.s.settings.phpFolder + "/" + "reportPlayer.php", form);
             yield return www.SendWebRequest();
             isSendingReport = false;
 

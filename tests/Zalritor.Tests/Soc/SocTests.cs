@@ -233,6 +233,46 @@ namespace Zalritor.Tests.Soc
             NoErrors();
         }
 
+        // ---- SOC-6 ----
+        // HackOff times its samples by the wall clock: frames are stepped in real time while Bob drives at 300/s.
+        [Fact]
+        public void SOC_6_SpeedingPlayerIsReportedToTheSite()
+        {
+            EngineHost.Reset();
+            Spawn();
+            var sw = System.Diagnostics.Stopwatch.StartNew();
+            float t0 = Time.time;
+            while (!other.reported)
+            {
+                Assert.True(sw.Elapsed.TotalSeconds < 20, "not reported");
+                if (Time.time - t0 > sw.Elapsed.TotalSeconds) { Thread.Sleep(2); continue; }
+                other.drivingCar.tf.position = new Vector3(0, 0, 300 * (Time.time - t0));
+                EngineHost.Step();
+            }
+            CK.Until(() => Data.GetProperty("reports").GetArrayLength() == 1);
+            var r = Data.GetProperty("reports")[0].GetProperty("fields");
+            Assert.Equal(("Speeding", "Bob"), (r.GetProperty("type").GetString(), r.GetProperty("reportLogin").GetString()));
+            Assert.InRange(int.Parse(r.GetProperty("reportSpeed").GetString()), 261, 400);
+            Assert.False(me.reported);
+            NoErrors();
+        }
+
+        // A detected speed hack reports the client itself (the site bans the login) and sends it to "Banned".
+        [Fact]
+        public void SOC_6_SpeedHackReportReachesTheSiteAndBans()
+        {
+            EngineHost.Reset();
+            Spawn();
+            EngineHost.RegisterScene("Banned", () => { });
+            me.gameObject.Add<HackOffSpeed>();
+            EngineHost.Step();
+            me.GetComponent<HackOffSpeed>().OnSpeedHackDetected();
+            CK.Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Banned");
+            Assert.Equal("ann", PlayerPrefs.GetString("PL"));
+            Assert.Equal("SpeedHack", Data.GetProperty("reports")[0].GetProperty("fields").GetProperty("type").GetString());
+            Assert.True(Data.GetProperty("accounts").GetProperty("ann").GetProperty("banned").GetBoolean());
+        }
+
         // ---- SOC-7 ----
         [Fact]
         public void SOC_7_CleanUpFiltersOnlyBadWordsAndNicknamesGetBrackets()
