@@ -9,10 +9,9 @@ using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Zalritor.Net.Colyseus;
 using Zalritor.Server;
 using static Zalritor.Tests.Ui.K;
-
-using Zalritor.Net.Colyseus;
 using CK = Zalritor.Tests.Cmb.CmbKit;
 
 namespace Zalritor.Tests.Soc
@@ -49,7 +48,10 @@ namespace Zalritor.Tests.Soc
         public void Dispose()
         {
             typeof(phpLogin).Set("_logged", false);
+            NetworkProvider.Current = null;
+            PhotonNetwork.SendMonoMessageTargets = null;
             app?.StopAsync(new CancellationTokenSource(200).Token).Wait();
+            try { Directory.Delete(dir, true); } catch (IOException) { }
         }
 
         // ---- a map with two players in one room: A (Ann, red) runs the game, B (Bob, blue) only sends ----
@@ -234,7 +236,7 @@ namespace Zalritor.Tests.Soc
         }
 
         // ---- SOC-6 ----
-        // HackOff times its samples by the wall clock: frames are stepped in real time while Bob drives at 300/s.
+        // HackOff times its samples by the wall clock: frames are stepped in real time while Bob drives 300 per second of it.
         [Fact]
         public void SOC_6_SpeedingPlayerIsReportedToTheSite()
         {
@@ -246,7 +248,7 @@ namespace Zalritor.Tests.Soc
             {
                 Assert.True(sw.Elapsed.TotalSeconds < 20, "not reported");
                 if (Time.time - t0 > sw.Elapsed.TotalSeconds) { Thread.Sleep(2); continue; }
-                other.drivingCar.tf.position = new Vector3(0, 0, 300 * (Time.time - t0));
+                other.drivingCar.tf.position = new Vector3(0, 0, 300 * (float)sw.Elapsed.TotalSeconds);
                 EngineHost.Step();
             }
             CK.Until(() => Data.GetProperty("reports").GetArrayLength() == 1);
