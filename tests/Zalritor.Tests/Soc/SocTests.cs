@@ -90,11 +90,11 @@ namespace Zalritor.Tests.Soc
             Resources.Load<GameObject>("NetPlayer").AddComponent<HackOff>();
             CK.As(a, () => PhotonNetwork.player.SetCustomProperties(Props("red", "Ann")));
             CK.As(b, () => PhotonNetwork.player.SetCustomProperties(Props("blue", "Bob")));
-            CK.Until(() => a.GetPlayerById(2).CustomProperties["upgrades"] != null);
+            CK.Until(() => a.GetPlayerById(2).CustomProperties["upgrades"] != null, 30000);
             me = CK.As(a, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null)).GetComponent<Player>();
             var bGo = CK.As(b, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null));
             CK.Until(() => me.photonID > 0 && bGo.GetPhotonView().viewID > 0 && Player.players.Count == 2
-                && FindObjectsOfType<Cmb.Ghost>().Length == 2);
+                && FindObjectsOfType<Cmb.Ghost>().Length == 2, 30000);
             foreach (var gh in FindObjectsOfType<Cmb.Ghost>()) gh.gameObject.Add<SocGhost>();
             Game.s.gameState = GameState.Battle;
             CK.RoomStarted(Props("red", "Ann"));
