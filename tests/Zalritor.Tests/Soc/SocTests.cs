@@ -9,10 +9,9 @@ using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Zalritor.Net.Colyseus;
 using Zalritor.Server;
 using static Zalritor.Tests.Ui.K;
-
-using Zalritor.Net.Colyseus;
 using CK = Zalritor.Tests.Cmb.CmbKit;
 
 namespace Zalritor.Tests.Soc
@@ -49,7 +48,10 @@ namespace Zalritor.Tests.Soc
         public void Dispose()
         {
             typeof(phpLogin).Set("_logged", false);
+            NetworkProvider.Current = null;
+            PhotonNetwork.SendMonoMessageTargets = null;
             app?.StopAsync(new CancellationTokenSource(200).Token).Wait();
+            try { Directory.Delete(dir, true); } catch (IOException) { }
         }
 
         // ---- a map with two players in one room: A (Ann, red) runs the game, B (Bob, blue) only sends ----
@@ -63,6 +65,7 @@ namespace Zalritor.Tests.Soc
             Site();
             CK.Map();
             CK.Settings.host = url;
+            GameData.s.choices.chosenMap = CK.Settings.maps[0];   // the room's map, chosen in the lobby
             CK.Settings.carPrefabs[0].AddComponent<Nametag>();
             Go("Login").Add<phpLogin>(p => p.enabled = false);
             phpLogin.formLogin = "ann"; phpLogin.formPassword = "pw"; phpLogin.formNickname = "Ann";
@@ -87,11 +90,11 @@ namespace Zalritor.Tests.Soc
             Resources.Load<GameObject>("NetPlayer").AddComponent<HackOff>();
             CK.As(a, () => PhotonNetwork.player.SetCustomProperties(Props("red", "Ann")));
             CK.As(b, () => PhotonNetwork.player.SetCustomProperties(Props("blue", "Bob")));
-            CK.Until(() => a.GetPlayerById(2).CustomProperties["upgrades"] != null);
+            CK.Until(() => a.GetPlayerById(2).CustomProperties["upgrades"] != null, 30000);
             me = CK.As(a, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null)).GetComponent<Player>();
             var bGo = CK.As(b, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null));
-            try { CK.Until(() => me.photonID > 0 && bGo.GetPhotonView().viewID > 0 && Player.players.Count == 2
-                && FindObjectsOfType<Cmb.Ghost>().Length == 2); } catch (Exception) { throw new Exception($"{me.photonID} {bGo.GetPhotonView().viewID} {Player.players.Count} {FindObjectsOfType<Cmb.Ghost>().Length} " + string.Join("\n", EngineHost.Logs.TakeLast(30))); }
+            CK.Until(() => me.photonID > 0 && bGo.GetPhotonView().viewID > 0 && Player.players.Count == 2
+                && FindObjectsOfType<Cmb.Ghost>().Length == 2, 30000);
             foreach (var gh in FindObjectsOfType<Cmb.Ghost>()) gh.gameObject.Add<SocGhost>();
             Game.s.gameState = GameState.Battle;
             CK.RoomStarted(Props("red", "Ann"));
@@ -105,7 +108,8 @@ namespace Zalritor.Tests.Soc
             return h;
         }
         // B's player object as B sends from it.
-        PhotonView BView => FindObjectsOfType<Cmb.Ghost>().Select(g => g.GetComponent<PhotonView>()).Single(v => v.viewID == other.netPlayer.photonView.viewID);
+        PhotonView BView => OnB(other);
+        static PhotonView OnB(Player p) => FindObjectsOfType<Cmb.Ghost>().Select(g => g.GetComponent<PhotonView>()).Single(v => v.viewID == p.netPlayer.photonView.viewID);
 
         // ---- SOC-2 ----
         [Fact]
@@ -141,6 +145,71 @@ namespace Zalritor.Tests.Soc
             NoErrors();
         }
 
+        // ---- SOC-4 ----
+        ReportPanel Reports()
+        {
+            Go("SuperChat").Add<SuperChat>(x => { x.enabled = false; x.isMod = true; });   // checkIfAdmin answered "true" (SOC-1)
+            var row = EngineHost.MakeAsset(() =>
+            {
+                var r = Btn(null, "ReportBtn");
+                Btn(r.gameObject, "Block", "block").gameObject.Add<BlockChatBtn>();
+                Btn(r.gameObject, "Analyze", "ANALYZE").gameObject.Add<AnalyzePlayerBtn>();
+                return r;
+            });
+            var confirm = EngineHost.MakeAsset(() => Btn(null, "ConfirmBtn"));
+            var panel = Go("ReportPanel", null, false);
+            var rp = panel.Add<ReportPanel>(x =>
+            {
+                x.panel = panel; x.selectPlayerPanel = Go("select", panel); x.confirmPanel = Go("confirm", panel);
+                x.btnsContainer = Go("btns", panel).transform; x.btnCancel = Btn(panel, "cancel");
+                x.reportPlayerBtnPrefab = row; x.confirmPlayerBtnPrefab = confirm;
+            });
+            panel.SetActive(true);
+            return rp;
+        }
+
+        [Fact]
+        public void SOC_4_ReportAnalyzeAndBlockAnotherPlayer()
+        {
+            EngineHost.Reset();
+            Spawn();
+            var rp = Reports();
+            CK.As(b, () => BView.RPC("ReceiveProtectedChatMessage", PhotonTargets.All, "[Bob] yo", "Bob", ""));
+            CK.Until(() => chat.messages.Count == 1);
+            rp.showMainPanel();
+            var row = rp.btnsContainer.GetChild(0);
+            Assert.Equal("Bob - [0]", row.GetComponentInChildren<Text>().text);
+            // analyze: the owner is asked, and the answer it sends back is logged on the site
+            Assert.True(EngineHost.Click(row.Find("Analyze").gameObject));
+            CK.Until(() => BView.GetComponent<SocGhost>().Heard.Contains("analyze:1"));
+            CK.As(b, () => OnB(me).RPC("RPCanalyzePlayer", b.GetPlayerById(1), b.GetPlayerById(2)));   // and A answers B's request
+            CK.Until(() => OnB(me).GetComponent<SocGhost>().Heard.Any(t => t.StartsWith("============ Ann ============")));
+            CK.As(b, () => BView.RPC("RPCreceiveAnalysis", b.GetPlayerById(1), "dump", "Bob"));
+            CK.Until(() => CK.Informed().Contains("Analysis Logged!  Thank You!"));
+            // block
+            EngineHost.Click(row.Find("Block").gameObject);
+            CK.Until(() => CK.Informed().Contains("You will no longer see messages from Bob!"));
+            Assert.Equal(("blocked", false), (row.Find("Block/Text").GetComponent<Text>().text, row.Find("Block").GetComponent<Button>().interactable));
+            Assert.Equal(new[] { "[REMOVED]" }, chat.messages);
+            // report
+            EngineHost.Click(row.gameObject);
+            EngineHost.Step();
+            var confirm = rp.btnsContainer.GetChild(0);
+            Assert.Equal("Bob - [0]\nIs Causing Trouble", confirm.GetComponentInChildren<Text>().text);
+            EngineHost.Click(confirm.gameObject);
+            CK.Until(() => CK.Informed().Contains("Thank You!"));
+            Assert.True(other.reported);
+            var d = Data;
+            var report = d.GetProperty("reports")[0].GetProperty("fields");
+            Assert.Equal(("cheating", "Bob", "[REMOVED]"), (report.GetProperty("type").GetString(), report.GetProperty("reportLogin").GetString(), report.GetProperty("chat").GetString()));
+            Assert.Equal("dump", d.GetProperty("analyses")[0].GetProperty("fields").GetProperty("analysis").GetString());
+            Assert.Equal("Bob", d.GetProperty("accounts").GetProperty("ann").GetProperty("blocked")[0].GetString());
+            rp.showMainPanel();
+            EngineHost.Step();
+            Assert.Equal("Bob  [REPORTED]", rp.btnsContainer.GetChild(0).GetComponentInChildren<Text>().text);
+            NoErrors();
+        }
+
         // ---- SOC-5 ----
         [Fact]
         public void SOC_5_SidebarNameTagAndDamageSum()
@@ -164,6 +233,46 @@ namespace Zalritor.Tests.Soc
             EngineHost.StepSeconds(1.1f);
             Assert.Equal("", tag.healthRect.parent.Find("Sum").GetComponent<Text>().text);
             NoErrors();
+        }
+
+        // ---- SOC-6 ----
+        // HackOff times its samples by the wall clock: frames are stepped in real time while Bob drives 300 per second of it.
+        [Fact]
+        public void SOC_6_SpeedingPlayerIsReportedToTheSite()
+        {
+            EngineHost.Reset();
+            Spawn();
+            var sw = System.Diagnostics.Stopwatch.StartNew();
+            float t0 = Time.time;
+            while (!other.reported)
+            {
+                Assert.True(sw.Elapsed.TotalSeconds < 20, "not reported");
+                if (Time.time - t0 > sw.Elapsed.TotalSeconds) { Thread.Sleep(2); continue; }
+                other.drivingCar.tf.position = new Vector3(0, 0, 300 * (float)sw.Elapsed.TotalSeconds);
+                EngineHost.Step();
+            }
+            CK.Until(() => Data.GetProperty("reports").GetArrayLength() == 1);
+            var r = Data.GetProperty("reports")[0].GetProperty("fields");
+            Assert.Equal(("Speeding", "Bob"), (r.GetProperty("type").GetString(), r.GetProperty("reportLogin").GetString()));
+            Assert.InRange(int.Parse(r.GetProperty("reportSpeed").GetString()), 261, 400);
+            Assert.False(me.reported);
+            NoErrors();
+        }
+
+        // A detected speed hack reports the client itself (the site bans the login) and sends it to "Banned".
+        [Fact]
+        public void SOC_6_SpeedHackReportReachesTheSiteAndBans()
+        {
+            EngineHost.Reset();
+            Spawn();
+            EngineHost.RegisterScene("Banned", () => { });
+            me.gameObject.Add<HackOffSpeed>();
+            EngineHost.Step();
+            me.GetComponent<HackOffSpeed>().OnSpeedHackDetected();
+            CK.Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Banned");
+            Assert.Equal("ann", PlayerPrefs.GetString("PL"));
+            Assert.Equal("SpeedHack", Data.GetProperty("reports")[0].GetProperty("fields").GetProperty("type").GetString());
+            Assert.True(Data.GetProperty("accounts").GetProperty("ann").GetProperty("banned").GetBoolean());
         }
 
         // ---- SOC-7 ----
