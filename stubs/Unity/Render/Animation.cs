@@ -48,9 +48,12 @@ namespace UnityEngine
         public float outTangent { get => m_Out; set => m_Out = value; }
     }
 
+    [Serializable]   // a serialized curve field is never null
     public partial class AnimationCurve
     {
         Keyframe[] m_Keys;
+
+        public AnimationCurve() : this(new Keyframe[0]) { }
 
         public AnimationCurve(params Keyframe[] keys)
         {
