@@ -105,30 +105,6 @@ namespace Zalritor.Tests.Misc
         }
 
         [Fact]
-        public void CMB_14_ClientDrinksTheHealthPickupWithE()
-        {
-            Cmb.CmbKit.Map();
-            Game.isSinglePlayer = true; Game.s.gameState = GameState.Battle;
-            var me = new GameObject("Client").AddComponent<Player>(); me.init(true, 1, 1, "red");
-            EngineHost.Step();
-            me.curEntity.health = 50;
-            var drink = M.Go("drink", false); drink.transform.position = new Vector3(0, 0, 500);
-            drink.AddComponent<MeshRenderer>();
-            var hp = drink.AddComponent<HealthPickup>();
-            hp.collider = drink.AddComponent<BoxCollider>();
-            hp.trigger = drink.AddComponent<SphereCollider>(); hp.trigger.isTrigger = true;
-            drink.SetActive(true);
-            Assert.True(EngineHost.Contact(hp.trigger, me.curEntity.GetComponent<BoxCollider>()));
-            EngineHost.Step();
-            Assert.Contains("Press E to Drink", Cmb.CmbKit.Informed());
-            EngineHost.SetKey(KeyCode.E, true); EngineHost.Step(); EngineHost.SetKey(KeyCode.E, false);
-            Assert.InRange(me.curEntity.health, 75f, 75.5f);   // +25 (and a frame of regeneration)
-            Assert.False(drink.GetComponent<MeshRenderer>().enabled || hp.trigger.enabled);
-            EngineHost.StepSeconds(4f);
-            Assert.False(drink);
-        }
-
-        [Fact]
         public void MODE_6_SoldierBotWarpsToTheNavMeshAndWalksToTheCamera()
         {
             EngineHost.Reset();

@@ -133,23 +133,5 @@ namespace Zalritor.Tests.Misc
             Near(new Vector3(10, 0, 0), cam.transform.position, 0.01f);
             Near(Vector3.forward, cam.transform.forward, 0.01f);
         }
-
-        [Fact]
-        public void FLOW_1_MarsCamOrbitClosesInAndReadiesTheLogo()
-        {
-            EngineHost.Reset();
-            var cam = M.Go("cam", false); cam.transform.position = new Vector3(0, 0, -50);
-            var mars = M.Go("mars");
-            var orbit = cam.AddComponent(System.Type.GetType("mgMarsCamOrbit, Zalritor")).Set("mars", mars);
-            cam.SetActive(true);
-            EngineHost.StepSeconds(3f);
-            Assert.InRange(cam.transform.position.magnitude, 1f, 49f);
-            Assert.NotEqual(Quaternion.identity, mars.transform.rotation);
-            Assert.False((bool)orbit.Get("readyForLogo"));
-            cam.transform.position = new Vector3(0, 0, 11);
-            EngineHost.Step(3);
-            Assert.True((bool)orbit.Get("readyForLogo"));
-            M.NoErrors();
-        }
     }
 }

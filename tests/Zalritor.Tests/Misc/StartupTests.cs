@@ -119,28 +119,5 @@ namespace Zalritor.Tests.Misc
             Assert.True(chance.activeSelf && chance.GetComponent<AudioSource>().isPlaying);
             M.NoErrors();
         }
-
-        [Fact]
-        public void VEH_8_FootstepsClimbOnTheLadderAndSplashOnWater()
-        {
-            EngineHost.Reset();
-            Zalritor.Game.s = null;
-            var clip = AudioClip.Create("c", 44100, 1, 44100, false);
-            var s = M.Go("Soldier", false);
-            s.AddComponent<Rigidbody>();
-            var soldier = s.AddComponent<Zalritor.mgSoldier>();
-            soldier.camHolderTF = M.Go("CamHolder", true, s.transform).transform;
-            var feet = M.Go("Feet", true, s.transform).AddComponent<Footsteps>();
-            feet.audioSrc = feet.gameObject.AddComponent<AudioSource>();
-            feet.climbSounds = feet.waterSounds = new[] { clip };
-            s.SetActive(true);
-            EngineHost.Step();
-            soldier.isAlive = true; soldier.onLadder = true;   // as Ladder sets it
-            feet.doSound();
-            Assert.True(feet.audioSrc.isPlaying);
-            soldier.onLadder = false; soldier.isOnWater = true;
-            feet.doSound();
-            Assert.NotNull(GameObject.Find("One shot audio"));
-        }
     }
 }

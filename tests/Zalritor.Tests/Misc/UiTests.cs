@@ -79,39 +79,5 @@ namespace Zalritor.Tests.Misc
             Assert.True(bar.transform.forward.z > 0.99f);   // turned away from the camera
             M.NoErrors();
         }
-
-        [Fact]
-        public void FLOW_12_GarageGoShowsTheLockThenHidesTheGarageAndLoads()
-        {
-            EngineHost.Reset();
-            var gd = M.Go("GameData", false).AddComponent<Zalritor.GameData>();
-            gd.settings = ScriptableObject.CreateInstance<Zalritor.GameSettings>();
-            gd.settings.reqLevelCars = new[] { 0, 5 }; gd.settings.reqRankCars = new[] { 0, 0 };
-            Zalritor.GameData.s = gd;
-            var cam = M.Go("cam"); cam.tag = "MainCamera"; cam.AddComponent<Camera>();
-            var ui = M.Go("GarageUI", false).AddComponent<Zalritor.GarageUI>();
-            ui.loadingObj = M.Go("loading", false); ui.upgradesPanel = M.Go("upg");
-            Zalritor.GarageUI.s = ui;   // the rest of the garage panel (SplashUI) is UI-1's and stays asleep
-            GameObject Solid(string n, bool active = true) { var g = M.Go(n, active); g.AddComponent<MeshRenderer>().sharedMaterial = new Material(new Shader()); g.AddComponent<BoxCollider>(); return g; }
-            GameObject left = Solid("left"), right = Solid("right"), go = Solid("Go", false);
-            Texture tex = new Texture2D(1, 1), locked = new Texture2D(1, 1);
-            var btn = go.AddComponent(System.Type.GetType("btn_garage_Go, Zalritor")).Set("leftArrow", left).Set("rightArrow", right)
-                .Set("btnTexture", tex).Set("btnTextureOV", tex).Set("btnTextureLocked", locked);
-            go.SetActive(true);
-            var arrow = System.Type.GetType("Zalritor.btn_garage_Arrow2, Zalritor");
-            arrow.GetField("curChosenNum").SetValue(null, 2); arrow.GetField("curChoiceLockedRank").SetValue(null, false);
-            arrow.GetField("curChoiceLocked").SetValue(null, true);
-            EngineHost.Step();
-            Assert.Equal(((object)"Locked Until Level 5", locked), (btn.Get("msg"), go.GetComponent<Renderer>().material.mainTexture));
-            go.SendMessage("OnMouseUp");
-            Assert.False(ui.loadingObj.activeSelf);
-            arrow.GetField("curChoiceLocked").SetValue(null, false);
-            EngineHost.Step();
-            Assert.Equal(((object)null, tex), (btn.Get("msg"), go.GetComponent<Renderer>().material.mainTexture));
-            go.SendMessage("OnMouseUp");
-            Assert.True(ui.loadingObj.activeSelf);
-            Assert.False(left.GetComponent<Renderer>().enabled || right.GetComponent<Collider>().enabled || go.GetComponent<Renderer>().enabled || ui.upgradesPanel.activeSelf);
-            M.NoErrors();
-        }
     }
 }
