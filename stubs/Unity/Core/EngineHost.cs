@@ -27,6 +27,8 @@ namespace UnityEngine
 
         public static readonly List<string> Logs = new();
         public static readonly List<string> OpenedUrls = new();
+        // A hosts file: an outside web host the code names -> the base URL that answers for it on this machine.
+        public static readonly Dictionary<string, string> Hosts = new();
         public static bool Quiet = Environment.GetEnvironmentVariable("ZALRITOR_QUIET") == "1";
         public static float FrameDelta { get; set; } = 1f / 60f;
         public static bool IsQuitting { get; private set; }

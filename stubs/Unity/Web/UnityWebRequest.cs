@@ -55,6 +55,7 @@ namespace UnityEngine.Networking
             {
                 if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || (uri.Scheme != "http" && uri.Scheme != "https"))
                 { r = Result.ConnectionError; err = "Malformed URL"; return; }
+                if (EngineHost.Hosts.TryGetValue(uri.Host, out var local)) uri = new Uri(new Uri(local), uri.PathAndQuery);
                 using var msg = new HttpRequestMessage(new HttpMethod(method), uri);
                 if (body != null)
                 {

@@ -1,5 +1,5 @@
 // UI-15 sponsor/state/platform-gated objects, UI-16 links, UI-17 CrazyGames, UI-18 Poki, UI-19 browser events,
-// UI-20 tournament ranks.
+// UI-20 tournament ranks, UI-21 login graph.
 using System.Collections.Generic;
 using CrazyGames;
 using UnityEngine;
@@ -126,6 +126,29 @@ namespace Zalritor.Tests.Ui
             Assert.Equal("Grand Champion 3", t.ranks[20].name);
             Assert.Equal("Tank Legend 1", t.ranks[21].name);
             Assert.Equal(90, t.ranks[1].MMR - t.ranks[0].MMR);
+        }
+
+        // The graph's outside host answers here (the site stand-in keeps the logins); a column per half hour, a colour per game.
+        [Fact]
+        public void UI_21_LoginGraphStacksEachHalfHoursLoginsByGame()
+        {
+            EngineHost.Reset();
+            var dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mcp-" + System.Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(dir);
+            string L(int id, string time, string game) => $"{{\"id\":{id},\"time\":\"2020-12-01 {time}\",\"game\":\"{game}\",\"fields\":{{}}}}";
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "site.json"), "{\"logins\":[" + L(1, "00:10:00", "AirWars2") + ","
+                + L(2, "00:20:00", "AirWars2") + "," + L(3, "00:40:00", "MotorWars2") + "]}");
+            var (app, url) = Zalritor.Server.ServerHost.Start(0, dir);
+            EngineHost.Hosts["games-stats.example"] = url;
+            var img = Go("graph").Add<UnityEngine.UI.RawImage>();
+            img.gameObject.Add<CanvasRenderer>();
+            var mcp = Go("MCP", null, false).Add<MCP>(m => { m.img = img; m.dayFrom = m.dayTo = 1; });
+            mcp.gameObject.SetActive(true);
+            Cmb.CmbKit.Until(() => EngineHost.Logs.Exists(l => l.Contains("[COMPLETED]")));
+            var tex = (Texture2D)img.texture;
+            Assert.Equal((Color.grey, Color.blue, Color.blue, Color.grey), (tex.GetPixel(0, 0), tex.GetPixel(0, 1), tex.GetPixel(0, 2), tex.GetPixel(0, 3)));   // column 0 starts the day (grey)
+            Assert.Equal((Color.green, Color.black), (tex.GetPixel(1, 1), tex.GetPixel(1, 2)));
+            app.StopAsync().Wait();
         }
     }
 }
