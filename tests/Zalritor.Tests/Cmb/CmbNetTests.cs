@@ -41,11 +41,11 @@ namespace Zalritor.Tests.Cmb
             Until(() => a.GetPlayerById(2).CustomProperties["teamName"] != null);
             me = As(a, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null)).GetComponent<Player>();
             var bGo = As(b, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null));
-            Until(() => me.photonID > 0 && bGo.GetPhotonView().viewID > 0 && Player.players.Count == 2
+            Until(() => me.photonID > 0 && bGo.GetPhotonView().viewID > 0 && Player.players.Exists(p => p != me && p.photonID == bGo.GetPhotonView().viewID)
                 && UnityEngine.Object.FindObjectsOfType<Ghost>().Length == 2);
             Game.s.gameState = GameState.Battle;
             RoomStarted(Props("red", 1, "Ann"));
-            other = Player.players.Single(p => p != me);
+            other = Player.players.Find(p => p != me && p.photonID == bGo.GetPhotonView().viewID);
             otherOnB = bGo.GetComponent<Ghost>();
             meOnB = UnityEngine.Object.FindObjectsOfType<Ghost>().Single(x => x != otherOnB);
         }

@@ -93,12 +93,12 @@ namespace Zalritor.Tests.Soc
             CK.Until(() => a.GetPlayerById(2).CustomProperties["upgrades"] != null, 30000);
             me = CK.As(a, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null)).GetComponent<Player>();
             var bGo = CK.As(b, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null));
-            CK.Until(() => me.photonID > 0 && bGo.GetPhotonView().viewID > 0 && Player.players.Count == 2
+            CK.Until(() => me.photonID > 0 && bGo.GetPhotonView().viewID > 0 && Player.players.Exists(p => p != me && p.photonID == bGo.GetPhotonView().viewID)
                 && FindObjectsOfType<Cmb.Ghost>().Length == 2, 30000);
             foreach (var gh in FindObjectsOfType<Cmb.Ghost>()) gh.gameObject.Add<SocGhost>();
             Game.s.gameState = GameState.Battle;
             CK.RoomStarted(Props("red", "Ann"));
-            other = Player.players.Single(p => p != me);
+            other = Player.players.Find(p => p != me && p.photonID == bGo.GetPhotonView().viewID);
         }
         static T[] FindObjectsOfType<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsOfType<T>();
         static ExitGames.Client.Photon.Hashtable Props(string team, string nick)
