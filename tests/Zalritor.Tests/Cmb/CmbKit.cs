@@ -27,6 +27,22 @@ namespace Zalritor.Tests.Cmb
         [PunRPC] void RPCmasterInsertPlayer(int car, int v) => Heard.Add($"masterInsertPlayer:{car}:{v}");
     }
 
+    /// <summary>A test class that starts the site and room server on demand and stops it, with the network, after each test.</summary>
+    public abstract class ServerTest : IDisposable
+    {
+        protected Microsoft.AspNetCore.Builder.WebApplication app;
+        protected string url;
+
+        protected string Server() { (app, url) = Zalritor.Server.ServerHost.Start(); return url; }
+
+        public void Dispose()
+        {
+            NetworkProvider.Current = null;
+            PhotonNetwork.SendMonoMessageTargets = null;
+            app?.StopAsync(new CancellationTokenSource(200).Token).Wait();
+        }
+    }
+
     public static class CmbKit
     {
         public static GameSettings Settings;

@@ -12,20 +12,8 @@ using static Zalritor.Tests.Mode.ModeScene;
 
 namespace Zalritor.Tests.Flow
 {
-    public class MatchFlowTests : IDisposable
+    public class MatchFlowTests : Cmb.ServerTest
     {
-        Microsoft.AspNetCore.Builder.WebApplication app;
-        string url;
-
-        string Server() { (app, url) = Zalritor.Server.ServerHost.Start(); return url; }
-
-        public void Dispose()
-        {
-            NetworkProvider.Current = null;
-            PhotonNetwork.SendMonoMessageTargets = null;
-            app?.StopAsync(new System.Threading.CancellationTokenSource(200).Token).Wait();
-        }
-
         static UnityEngine.UI.Text Txt(GameObject parent, string name) => Go(name, parent).Add<UnityEngine.UI.Text>();
 
         static Button Btn(GameObject parent, string name)

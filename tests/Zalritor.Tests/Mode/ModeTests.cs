@@ -6,20 +6,8 @@ using static Zalritor.Tests.Mode.ModeScene;
 
 namespace Zalritor.Tests.Mode
 {
-    public class ModeTests : System.IDisposable
+    public class ModeTests : Cmb.ServerTest
     {
-        Microsoft.AspNetCore.Builder.WebApplication app;
-        string url;
-
-        string Server() { (app, url) = Zalritor.Server.ServerHost.Start(); return url; }
-
-        public void Dispose()
-        {
-            NetworkProvider.Current = null;
-            PhotonNetwork.SendMonoMessageTargets = null;
-            app?.StopAsync(new System.Threading.CancellationTokenSource(200).Token).Wait();
-        }
-
         // The other player's grab, drop and capture reach the host through its RPCs; the host (master) keeps the owner prop.
         [Fact]
         public void MODE_1_RemoteGrabDropAndCapture()
