@@ -143,7 +143,8 @@ public class phpLogin : MonoBehaviour
         if (dataStr.Contains("inform-"))
         {
             dataStr = dataStr.Replace("inform-","");
-            formText = dataStr;
+            isUnableToConnect = true;
+            LoginPanel.s.txtInfo.text = dataStr;
             www.Dispose();
             yield break;
         }

@@ -96,6 +96,20 @@ namespace Zalritor.Tests.Flow
         }
 
         [Fact]
+        public void FLOW_2_SiteInformStaysOnTheLoginPanel()
+        {
+            Site.Settings.inform = "Back at noon";
+            try
+            {
+                Lobby();
+                Until(() => Info == "Back at noon");
+                EngineHost.StepSeconds(1);
+                Assert.Equal("Back at noon", Info);
+            }
+            finally { Site.Settings.inform = ""; }
+        }
+
+        [Fact]
         public void FLOW_3_DisconnectCauseIsLoggedAtTheSite()
         {
             Connected();
