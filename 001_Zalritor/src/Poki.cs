@@ -14,6 +14,9 @@ public class Poki : MonoBehaviour {
 
     private void Awake()
     {
+        s = this;
+        foreach (GameObject go in disableOnAwake)
+            go.SetActive(false);
     }
 
     public void StartGame()

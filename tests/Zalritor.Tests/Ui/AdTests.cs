@@ -63,6 +63,18 @@ namespace Zalritor.Tests.Ui
         }
 
         [Fact]
+        public void UI_18_PokiIsReachableAndHidesItsObjectsOnAwake()
+        {
+            EngineHost.Reset();
+            var other = Go("otherPublisherBtn");
+            var g = Go("Poki", null, false);
+            var poki = g.Add<Poki>(p => p.disableOnAwake = new[] { other });
+            g.SetActive(true);
+            Assert.Same(poki, Poki.s);
+            Assert.False(other.activeSelf);
+        }
+
+        [Fact]
         public void UI_13_NoOfferWithinFourHours()
         {
             EngineHost.Reset();
