@@ -145,6 +145,7 @@ namespace Zalritor {
 			lastTouchedBy = null;
 			lastTouchedByBlue = null;
 			lastTouchedByRed = null;
+			updatePos = Vector3.zero;
 
 			// This sets cars back on track
 			if (Game.s.hasClient) {
@@ -303,6 +304,7 @@ namespace Zalritor {
 			cFixedUpdate++;
 
 			if (updatePos != Vector3.zero) {
+				updatePos += rb.linearVelocity * Time.fixedDeltaTime;	// the touch position rolls on as the toucher's ball does
 				if ((updatePos - rb.position).magnitude > 100 ) {	// Force if it's far off
 					db.p("forcing pos");
 					rb.position = updatePos;

@@ -176,14 +176,11 @@ namespace Zalritor.Tests.Mode
             NoErrors();
         }
 
-        // Soccer: the client touches the ball and it crosses the blue goal line: the red team scores, the ball
-        // goes home and is locked in goal mode, and 5 s later the round resets.
-        [Fact]
-        public void MODE_2_ClientPushesBallPastGoalLine()
+        // The soccer map hosted: the ball at (0, 1, 0) between goal lines at z -50 and 50, no bots.
+        SoccarBall Soccer()
         {
-            EngineHost.Reset();
             SoccarBall ball = null;
-            var client = Host(Server(), PlayMode.Arena, ArenaMode.TeamDeathMatch, g =>
+            Host(Server(), PlayMode.Arena, ArenaMode.TeamDeathMatch, g =>
             {
                 UnityEngine.Object.FindObjectOfType<GameData>().settings.isSoccarGame = true;
                 Go("BotManager").Add<BotManager>(m => { m.totalBots = 0; m.bots = new System.Collections.Generic.List<Player>(); });
@@ -194,8 +191,19 @@ namespace Zalritor.Tests.Mode
                 b.Add<Rigidbody>();
                 b.Add<SphereCollider>();
                 b.Add<AudioSource>();
-                ball = b.Add<SoccarBall>(x => { x.explodePrefabs = new[] { Go("Boom") }; x.bounceSounds = new AudioClip[0]; x.goalZ = 50; });
+                ball = b.Add<SoccarBall>(x => { x.explodePrefabs = new[] { Go("Boom") }; x.bounceSounds = new[] { AudioClip.Create("bounce", 1, 1, 44100, false) }; x.goalZ = 50; });
             });
+            return ball;
+        }
+
+        // Soccer: the client touches the ball and it crosses the blue goal line: the red team scores, the ball
+        // goes home and is locked in goal mode, and 5 s later the round resets.
+        [Fact]
+        public void MODE_2_ClientPushesBallPastGoalLine()
+        {
+            EngineHost.Reset();
+            var ball = Soccer();
+            var client = Game.s.client;
             Game.s.startGameState(GameState.Battle);
             EngineHost.Step(2);
             ball.reportClientTouch();
@@ -210,6 +218,30 @@ namespace Zalritor.Tests.Mode
             EngineHost.StepSeconds(5.1f);
             Assert.False(ball.inGoalMode);
             Assert.Equal(-20, client.drivingCar.transform.position.z, 1);      // back on the team's line
+            NoErrors();
+        }
+
+        // Soccer, the other player's touch: the ball rolls on with the touch's velocity (past the host's car) over the
+        // goal line, and once that goal's round is reset the ball stays at its start.
+        [Fact]
+        public void MODE_2_RemoteTouchedBallRollsOnAndResetsToItsStart()
+        {
+            EngineHost.Reset();
+            var ball = Soccer();
+            var (b, view, bee) = Joiner(url, "blue");
+            Game.s.startGameState(GameState.Battle);
+            EngineHost.StepSeconds(1);                                        // a touch within 1 s of the client's own is ignored
+            void Send(string rpc, params object[] args) => As(b, () => { view.RPC(rpc, PhotonTargets.Others, args); return 0; });
+            Send("RPCTouchBall", view.viewID, new Vector3(10, 0, -20), Vector3.zero, new Vector3(0, 1, 0));
+            Until(() => ball.lastTouchedBy == bee);
+            EngineHost.StepSeconds(3);
+            Assert.True(ball.transform.position.z < -50, "ball at " + ball.transform.position);
+            Send("RPCGoalWon", view.viewID, ball.transform.position);
+            Until(() => ball.inGoalMode);
+            EngineHost.StepSeconds(5.1f);
+            Game.s.startGameState(GameState.Battle);
+            EngineHost.StepSeconds(1);
+            Assert.Equal(Vector3.zero, ball.transform.position.newY(0));
             NoErrors();
         }
 
