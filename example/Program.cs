@@ -97,7 +97,6 @@ namespace Zalritor.Example
                     }
                     else if (inputEnded) break;
                 }
-                StartNetwork();
                 try { EngineHost.Step(1); }
                 catch (Exception e) { Out.WriteLine($"! {e.GetType().Name}: {e.Message}"); }
                 frame++;
@@ -109,16 +108,6 @@ namespace Zalritor.Example
                 if (ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
             }
             PrintChanges();
-        }
-
-        // Stop-gap for issue 5 item 3 (the part nothing starts): once phpLogin has applied the site's MARTIAN_RT
-        // sentinel, create the ColyseusProvider from the stored endpoint and the prefab registry, unless the game did.
-        static void StartNetwork()
-        {
-            if (NetworkProvider.Current != null || Resources.Load<SOA.BoolVar>("Net/UseColyseusProvider") is not { Value: true }) return;
-            var endpoint = Resources.Load<SOA.StringVar>("Net/MartianRtEndpoint").Value;
-            NetworkProvider.Current = new Zalritor.Net.Colyseus.ColyseusProvider(endpoint,
-                Resources.Load<Zalritor.Net.Colyseus.NetworkPrefabRegistry>("Net/NetworkPrefabRegistry"), null);
         }
 
         // Runs one typed command; returns how many frames it takes (the next command waits for them).
