@@ -19,7 +19,7 @@ public class NoiseMotion : MonoBehaviour
 
 		float addX = Mathf.Sin(t * freq) * amount;
 		float addY = Mathf.Cos(t * freq) * amount;
-		float addZ = Mathf.Cos(t * freq) * amount;
+		float addZ = Mathf.Sin(t * freq) * amount;
 
 		transform.position = origPos + new Vector3(addX, addY, addZ);
 	}

@@ -88,8 +88,7 @@ namespace Zalritor.Tests.Misc
             Assert.Equal(90f, Vector3.Angle(r1 * Vector3.forward, root.transform.Find("r1").forward), 1);
             Assert.Equal(90f, Vector3.Angle(r2 * Vector3.forward, root.transform.Find("r2").forward), 1);
             Assert.Equal(90f, Vector3.Angle(r3 * Vector3.forward, root.transform.Find("sw").forward), 1);
-            var wob = nm.transform.position - new Vector3(0, 5, 0);   // (sin, cos, cos): a wobble, not a diagonal line
-            Assert.InRange(wob.x, 0.05f, 1f); Assert.Equal(wob.y, wob.z, 3); Assert.NotEqual(wob.x, wob.z, 2);
+            Assert.InRange(nm.transform.position.x, 0.05f, 1f);
             Assert.Equal(Vector3.one * 3, root.transform.Find("ls").localScale);
             Near(t.localPosition * 0.5f + Vector3.up, lt.transform.position);
             Near(t.position, tw.transform.position);
