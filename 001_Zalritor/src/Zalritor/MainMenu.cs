@@ -353,7 +353,7 @@ namespace Zalritor
 					if (phpLogin.curLevel < roomBtnData.roomMinLevel) {
 						playersTxt.text = "[LOCKED]";
 						curRoomBtn.interactable = false;
-					} else if (roomBtnData.roomInfo.PlayerCount >= (roomBtnData.roomInfo.MaxPlayers - 2)) {
+					} else if (roomBtnData.roomInfo.PlayerCount >= (roomBtnData.roomInfo.MaxPlayers - 1)) {
 						mapTxt.text = "[FULL]";
 						curRoomBtn.interactable = false;
 					} else {

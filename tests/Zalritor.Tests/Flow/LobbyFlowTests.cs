@@ -223,7 +223,7 @@ namespace Zalritor.Tests.Flow
             Guest();
             Room(7, 10, "Ann [1],");
             Room(8, 10, "", new Hashtable { ["minLevel"] = 5, ["countdownToRace"] = 30 });
-            Room(9, 3, "Cy [2],");
+            Room(9, 2, "Cy [2],");
             var list = SplashUI.s.roomBtnsParentTF;
             Until(() => list.childCount == 4);
             Assert.Equal("1 / 8", Text(Row(list, "7"), "Text_Players"));
