@@ -28,10 +28,9 @@ namespace Zalritor
       inited = true;
     }
 
-    // paints the garage car in this button's colour and keeps the choice
+    // paints the garage car in this button's colour
     void clicked ()
     {
-      PlayerPrefs.SetInt("CarColorID", colorID);
       foreach (Renderer r in btn_garage_Arrow2.garageCar.GetComponentsInChildren<Renderer>())
         r.material.color = btn.image.color;
     }

@@ -73,12 +73,11 @@ namespace Zalritor.Tests.Ui
             EngineHost.Click(plus.transform.parent.GetChild(0).gameObject);   // minus refunds the last level
             Assert.Equal(90, phpLogin.curMotorBucks);
 
-            var paint = Btn(Go("Canvas"), "red").gameObject.Add<uiColorBtn>(c => c.colorID = 3);
+            var paint = Btn(Go("Canvas"), "red").gameObject.Add<uiColorBtn>();
             paint.GetComponent<Image>().color = Color.red;
             EngineHost.Step();
             EngineHost.Click(paint.gameObject);
             Assert.Equal(Color.red, car.GetComponent<Renderer>().material.color);
-            Assert.Equal(3, PlayerPrefs.GetInt("CarColorID"));
 
             GarageUI.s.exitToLobby();
             EngineHost.Step();
