@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using ExitGames.Client.Photon;
@@ -467,6 +468,7 @@ namespace Zalritor.Net.Colyseus
                 _room = null;
                 _viewsById.Clear();
                 _pendingLocalViews.Clear();
+                DispatchPunMessage("OnConnectionFail", DisconnectCause.ServerTimeout);
                 DispatchPunMessage("OnLeftRoom");
                 DispatchPunMessage("OnDisconnectedFromPhoton");
             };
@@ -625,6 +627,7 @@ namespace Zalritor.Net.Colyseus
             if (pv == null) pv = go.AddComponent<PhotonView>();
             pv.viewID = viewId;
             pv.ownerId = ownerActorId;
+            data = FromWire(data);
             pv.instantiationData = data is object[] arr ? arr : data != null ? new object[] { data } : null;
             _viewsById[viewId] = pv;
 
@@ -765,7 +768,7 @@ namespace Zalritor.Net.Colyseus
                         IsMasterClient = master.HasValue && r.actorId == master.Value,
                     };
                     if (r.props != null)
-                        foreach (var kv in r.props) p.CustomProperties[kv.Key] = kv.Value;
+                        foreach (var kv in r.props) p.CustomProperties[kv.Key] = FromWire(kv.Value);
                     _players[r.actorId] = p;
                 }
             }
@@ -896,7 +899,8 @@ namespace Zalritor.Net.Colyseus
                 for (int i = 0; i < alligned.Length; i++)   // a PhotonPlayer travels as its actor id
                     if (method.GetParameters()[i].ParameterType == typeof(PhotonPlayer) && alligned[i] != null && !(alligned[i] is PhotonPlayer))
                         alligned[i] = GetPlayerById(Convert.ToInt32(alligned[i]));
-                try { method.Invoke(c, alligned); anyInvoked = true; }
+                anyInvoked = true;
+                try { method.Invoke(c, alligned); }
                 catch (Exception ex) { LogWarn($"RPC throw {c.GetType().Name}.{methodName}: {ex.GetBaseException().Message}"); }
             }
             if (!anyInvoked)
@@ -980,7 +984,7 @@ namespace Zalritor.Net.Colyseus
             args == null ? Array.Empty<object>() : Array.ConvertAll(args, a => a is PhotonPlayer p ? (object)p.ID : a);
 
         // JToken (Newtonsoft payload materialized by the SDK) → declared
-        // CLR type via ToObject; anything else via Convert.ChangeType,
+        // CLR type via ToObject; numbers to an enum via Enum.ToObject, anything else via Convert.ChangeType,
         // falling back to the source value.
         private static object CoerceArg(object src, Type targetType)
         {
@@ -992,7 +996,15 @@ namespace Zalritor.Net.Colyseus
             {
                 try { return tok.ToObject(targetType); } catch { }
             }
-            try { return System.Convert.ChangeType(src, targetType); } catch { return src; }
+            try { return targetType.IsEnum ? Enum.ToObject(targetType, src) : System.Convert.ChangeType(src, targetType); } catch { return src; }
+        }
+
+        // A wire value as the game sent it: integers that fit are int, arrays object[].
+        private static object FromWire(object v)
+        {
+            if (v is JValue jv) v = jv.Value;
+            if (v is JArray ja) return ja.Select(FromWire).ToArray();
+            return v is long l && l >= int.MinValue && l <= int.MaxValue ? (int)l : v;
         }
 
         private string TargetToWire(PhotonTargets t)

@@ -71,7 +71,7 @@ namespace Colyseus
                     foreach (var x in e.EnumerateArray()) l.Add(ToClr(x));
                     return l;
                 case JsonValueKind.String: return e.GetString();
-                case JsonValueKind.Number: return e.TryGetInt64(out var i) ? i : e.GetDouble();
+                case JsonValueKind.Number: return e.TryGetInt64(out var i) ? (object)i : e.GetDouble();
                 case JsonValueKind.True: return true;
                 case JsonValueKind.False: return false;
                 default: return null;

@@ -24,6 +24,7 @@ namespace Zalritor.Tests.Net
         void OnLeftRoom() => Heard.Add("OnLeftRoom");
         void OnDisconnectedFromPhoton() => Heard.Add("OnDisconnectedFromPhoton");
         void OnFailedToConnectToPhoton(DisconnectCause cause) => Heard.Add("OnFailedToConnectToPhoton:" + cause);
+        void OnConnectionFail(DisconnectCause cause) => Heard.Add("OnConnectionFail:" + cause);
         void OnPhotonPlayerConnected(PhotonPlayer p) => Heard.Add("OnPhotonPlayerConnected:" + p.ID);
         void OnPhotonPlayerDisconnected(PhotonPlayer p) => Heard.Add("OnPhotonPlayerDisconnected:" + p.ID);
         void OnMasterClientSwitched(PhotonPlayer p) => Heard.Add("OnMasterClientSwitched:" + p?.ID);
@@ -41,6 +42,7 @@ namespace Zalritor.Tests.Net
         void OnPhotonInstantiate(PhotonMessageInfo info) => Heard.Add("Instantiate:" + info.sender?.ID);
         void OnPhotonViewIdRebound(int id) => Heard.Add("Rebound:" + id);
         [PunRPC] void Hit(int n, string s, Vector3 v, PhotonMessageInfo info) => Heard.Add($"Hit:{n}:{s}:{v}:{info.sender?.ID}");
+        [PunRPC] void Hurt(float d, PlayerEntity.InjuryCause c) => Heard.Add($"Hurt:{d}:{c}");
         void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info)
         {
             if (stream.isWriting) { stream.SendNext(transform.position); stream.SendNext(2.5f); }
@@ -192,7 +194,7 @@ namespace Zalritor.Tests.Net
         {
             Start();
             var (a, b) = Pair();
-            var mine = As(a, () => PhotonNetwork.Instantiate("NetCube", new Vector3(1, 2, 3), Quaternion.identity, 0, null));
+            var mine = As(a, () => PhotonNetwork.Instantiate("NetCube", new Vector3(1, 2, 3), Quaternion.identity, 0, new object[] { "red", 1 }));
             var pv = mine.GetComponent<PhotonView>();
             Assert.True(pv.viewID < 0);
             Assert.Equal(new[] { "Instantiate:1" }, mine.GetComponent<NetCube>().Heard);
@@ -201,6 +203,7 @@ namespace Zalritor.Tests.Net
             Assert.Contains("Rebound:1001", mine.GetComponent<NetCube>().Heard);
             Assert.Equal(new Vector3(1, 2, 3), theirs.transform.position);
             Assert.Equal(1, theirs.GetComponent<PhotonView>().ownerId);
+            Assert.Equal(new object[] { "red", 1 }, theirs.GetComponent<PhotonView>().instantiationData);
             Assert.Contains(theirs, PhotonNetwork.SendMonoMessageTargets);
             Assert.Equal(new[] { "Instantiate:1" }, theirs.GetComponent<NetCube>().Heard);
             Assert.True(As(a, () => pv.isMine));
@@ -225,6 +228,9 @@ namespace Zalritor.Tests.Net
             Until(() => onB.Count == 3 && onA.Count == 2);
             Assert.Equal(new[] { $"Hit:1:all:{v}:1", $"Hit:2:others:{v}:1", $"Hit:4:one:{v}:1" }, onB);
             Assert.Equal($"Hit:3:master:{v}:2", onA[1]);
+            As(a, () => mine.GetPhotonView().RPC("Hurt", PhotonTargets.Others, -5f, PlayerEntity.InjuryCause.CarCrush));
+            Until(() => onB.Count == 4);
+            Assert.Equal("Hurt:-5:CarCrush", onB[3]);
         }
 
         [Fact]
@@ -275,10 +281,11 @@ namespace Zalritor.Tests.Net
         {
             Start();
             var (a, b) = Pair();
-            As(b, () => PhotonNetwork.player.SetCustomProperties(new Hashtable { ["nickname"] = "Bee", ["chosenCarNum"] = "2" }));
+            As(b, () => PhotonNetwork.player.SetCustomProperties(new Hashtable { ["nickname"] = "Bee", ["chosenCarNum"] = "2", ["carNum"] = 5 }));
             Assert.Equal("Bee", b.LocalPlayer.CustomProperties["nickname"]);   // the local copy at once
             Until(() => Equals(a.GetPlayerById(2).CustomProperties["nickname"], "Bee"));
             Assert.Equal("2", a.GetPlayerById(2).CustomProperties["chosenCarNum"]);
+            Assert.Equal(5, a.GetPlayerById(2).CustomProperties["carNum"]);
             Assert.Null(a.GetPlayerById(2).CustomProperties["xp"]);
         }
 
@@ -344,6 +351,22 @@ namespace Zalritor.Tests.Net
             Settle();
             Assert.Equal(1, Heard.Count(h => h == "OnDisconnectedFromPhoton"));
             Assert.Contains("OnPhotonPlayerDisconnected:2", Heard);
+        }
+
+        [Fact]
+        public void Net11_ALostServerIsAConnectionFailTheGameLogs()
+        {
+            Cmb.CmbKit.Map();                                                // its GameManager hears the callbacks
+            Heard.Clear();
+            PhotonNetwork.SendMonoMessageTargets.Add(new GameObject("callbacks").AddComponent<NetCallbacks>().gameObject);
+            var a = Connected();
+            As(a, () => PhotonNetwork.CreateRoom("r", new RoomOptions(), TypedLobby.Default));
+            Until(() => a.LocalPlayer != null);
+            app.StopAsync(new CancellationTokenSource(200).Token).Wait();
+            Until(() => Heard.Contains("OnDisconnectedFromPhoton"));
+            Assert.Equal(new[] { "OnConnectionFail:ServerTimeout", "OnLeftRoom", "OnDisconnectedFromPhoton" }, Heard.SkipWhile(h => h != "OnConnectionFail:ServerTimeout"));
+            Assert.Equal("ConnectionFail: ServerTimeout", phpLogin.disconnectCause);
+            phpLogin.disconnectCause = "";
         }
 
         // ---- NET-12 ----
