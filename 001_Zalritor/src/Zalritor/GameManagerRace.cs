@@ -279,6 +279,7 @@ namespace Zalritor {
         public void StartRace() {
             print ("GameManagerRace:StartRace() > startClient() , startSpawnBots()");
             startClient("red");
+            g.client.drivingCar.stopFreezeMode(); // frozen through the countdown
             botManager.startSpawnBots();
             StartCoroutine(g.setGameState(GameState.Racing));
         }
@@ -310,10 +311,10 @@ namespace Zalritor {
         }
 
         private void createCarInfoFor(mgCar _car) { //initial set
-            int photonID=_car.player.photonID;
+            int actorID=_car.player.actorID;
             GameObject carInfoObj=new GameObject("CarInfo"+_car.player.nickname);
             CarInfo carInfoScript=carInfoObj.AddComponent <CarInfo>();
-            carInfoScript.actorID = photonID;
+            carInfoScript.actorID = actorID;
             print ("createCarInfoFor: photonID="+carInfoObj.GetComponent<CarInfo>().actorID);
         }
         public override void updateCarInfo(mgCar _car) {

@@ -100,7 +100,7 @@ namespace Zalritor {
 
 		public bool isAlive {
 			get {
-				return _isAlive && (Game.s == null || (Game.s.gameState == GameState.Battle || Game.s.gameState == GameState.FlagCaptured));
+				return _isAlive && (Game.s == null || (Game.s.gameState == GameState.Battle || Game.s.gameState == GameState.Racing || Game.s.gameState == GameState.FlagCaptured));
 			}
 			set {
 				_isAlive = value;

@@ -40,7 +40,13 @@ namespace UnityEngine
             if (g.transform.parent != null) { Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects."); return; }
             g.ddol = true;
         }
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive = false) => EngineHost.Find(type, includeInactive).ToArray();
+        public static Object[] FindObjectsOfType(Type type, bool includeInactive = false)   // an array of the type asked for, as Unity gives
+        {
+            var found = EngineHost.Find(type, includeInactive).ToArray();
+            var typed = (Object[])Array.CreateInstance(type, found.Length);
+            found.CopyTo(typed, 0);
+            return typed;
+        }
         public static Object FindObjectOfType(Type type, bool includeInactive = false) => EngineHost.Find(type, includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object => EngineHost.Find(typeof(T), includeInactive).Cast<T>().ToArray();
         public static T FindObjectOfType<T>(bool includeInactive = false) where T : Object => (T)EngineHost.Find(typeof(T), includeInactive).FirstOrDefault();

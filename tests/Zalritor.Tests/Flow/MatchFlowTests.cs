@@ -340,16 +340,21 @@ namespace Zalritor.Tests.Flow
         static void Race(GameObject game)
         {
             var paths = Go("Paths");
-            Go("p0", paths, 0, 1, -50); Go("p1", paths, 0, 1, 50);
+            EngineHost.SetLayerName(Veh.VehWorld.GroundLayer, "Ground");
+            Go("Ground", null, 0, -0.5f, 0).Add<BoxCollider>(c => c.size = new Vector3(2000, 1, 2000)).gameObject.layer = Veh.VehWorld.GroundLayer;
+            UnityEngine.Object.FindObjectOfType<GameData>().settings.carPrefabs[0] = Veh.VehWorld.CarPrefab(c => { c.Add<NetCar>(); Go("Gun", c).Add<mgGun>(); });   // a drivable car
+            GameObject.Find("Tools").Add<DebriManager>(d => d.skidChunksEnabled = false);
+            for (int i = 0; i < 8; i++) Go("p" + i, paths, -15, 1, i * 6 - 50);
             paths.Add<Paths>();
-            Go("BotManager").Add<BotManager>();
+            Go("BotManager").Add<BotManager>(b => b.botSpawnDelay = 1e6f);   // the bots come later
             var start = EngineHost.MakeAsset(() => Go("RaceStart"));
-            var finish = EngineHost.MakeAsset(() => { var f = Go("RaceFinish"); Go("box", f).Add<FinishBox>(); return f; });
+            var finish = EngineHost.MakeAsset(() => { var f = Go("RaceFinish"); Go("FinishBox", f).Add<FinishBox>().gameObject.Add<BoxCollider>(c => c.isTrigger = true); return f; });
+            Results(game);
             game.Add<GameManagerRace>(m => { m.raceStartObj = start; m.raceFinishObj = finish; });
         }
 
         [Fact]
-        public void FLOW_21_HostRaceCountsDownAndStarts()
+        public void FLOW_21_HostRaceCountsDownDrivesAndFinishes()
         {
             EngineHost.Reset();
             Connect(Server(), Registry());
@@ -361,6 +366,15 @@ namespace Zalritor.Tests.Flow
             Assert.True(Vector3.Distance(Paths.s.points[0].position, Game.s.client.curEntity.tf.position) < 20);   // lined up at the start
             Until(() => Game.s.gameState == GameState.Racing, 15000);
             Assert.Equal("", CanvasGame.s.txtClock.text);
+            var car = Game.s.client.drivingCar;
+            var from = car.tf.position;
+            EngineHost.SetAxis("Vertical", 1);
+            EngineHost.StepSeconds(2);
+            EngineHost.SetAxis("Vertical", 0);
+            Assert.True(Vector3.Distance(from, car.tf.position) > 5 && car.curPathNum > 0, "moved " + Vector3.Distance(from, car.tf.position));
+            EngineHost.Contact(car.gameObject, GameObject.Find("FinishBox"));
+            Until(() => car.rankWon == 1 && Game.s.gameState == GameState.FinishRace);
+            Assert.Equal(Game.totalRacers, Game.s.client.getXPearned());   // first of the racers
             NoErrors();
         }
 
