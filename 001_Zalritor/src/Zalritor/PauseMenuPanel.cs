@@ -82,7 +82,7 @@ namespace Zalritor
                 } else {
                     btnSwitchTeam.interactable = GameManager.s.GetWeakerTeam(Game.s.client.teamNameEnum) == TeamName.Blue; 
                 }
-                btnSwitchTeam.GetComponentInChildren<Text>().text = btnSwitchTeam.interactable ? "Switch Team" : "";
+                btnSwitchTeam.GetComponentInChildren<Text>(true).text = btnSwitchTeam.interactable ? "Switch Team" : "";
             }
         }
 

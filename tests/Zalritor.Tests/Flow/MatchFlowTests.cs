@@ -289,7 +289,7 @@ namespace Zalritor.Tests.Flow
             EngineHost.RegisterScene("Lobby", () => Go("LobbyRoot"));
             phpLogin.curXP = 2500;   // level 1
             PauseMenuPanel p = null;
-            var client = Host(Server(), PlayMode.Arena, extra: g => p = Pause(g));
+            var client = Host(Server(), PlayMode.Arena, extra: g => { p = Pause(g); Results(g); });
             Key(KeyCode.Escape);
             Assert.True(p.isVisible && Game.s.pauseMenuVisible && p.btnsPanel.activeSelf);
             Assert.Equal(0f, Time.timeScale);
@@ -300,6 +300,11 @@ namespace Zalritor.Tests.Flow
             Key(KeyCode.BackQuote);
             Assert.False(p.isVisible);
             Assert.Equal(1f, Time.timeScale);
+            EngineHost.StepSeconds(5);   // the menu's buttons hidden, a flag is captured: its XP
+            EngineHost.Contact(client.curEntity.gameObject, FlagManager.s.flagBlue.gameObject);
+            EngineHost.Contact(client.curEntity.gameObject, Base.red.triggerObj);
+            Assert.StartsWith("Flag +", CanvasGame.s.tXPmsg.text);
+            Assert.Equal("1", PhotonNetwork.player.CustomProperties["flagsWon"]);
             Key(KeyCode.Escape);
             EngineHost.Click(p.btnLobby.gameObject);
             Until(() => SceneManager.GetActiveScene().name == "Lobby");
