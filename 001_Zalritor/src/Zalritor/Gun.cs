@@ -41,7 +41,7 @@ public class Gun : MonoBehaviour {
         Ray ray = cam.ScreenPointToRay( Input.mousePosition );
         Quaternion rot = Quaternion.LookRotation(cam.transform.position + ray.direction * 1000 - tf.position, getLocalRotAxis(tf,rotateObjAxis));
 
-        rotateObj.transform.rotation = Quaternion.Slerp(tf.rotation,rot, speedRot * Time.deltaTime);
+        rotateObj.transform.rotation = Quaternion.Slerp(rotateObj.transform.rotation,rot, speedRot * Time.deltaTime);
         rotateObj.transform.localEulerAngles = new Vector3( rotateObj.transform.localEulerAngles.x, rotateObj.transform.localEulerAngles.y, 0);
 
     }

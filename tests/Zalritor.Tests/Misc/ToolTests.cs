@@ -25,11 +25,11 @@ namespace Zalritor.Tests.Misc
             var barrel = M.Go("barrel", true, gun.transform);
             var shot = EngineHost.MakeAsset(() => new GameObject("shot"));
             gun.AddComponent<Zalritor.Gun>().Set("rotateObj", barrel).Set("projectileObj", shot).Set("launchPosTF", barrel.transform)
-                .Set("rotateObjAxis", Zalritor.Axis.Up).Set("speedRot", 60f);
+                .Set("rotateObjAxis", Zalritor.Axis.Up);
             gun.SetActive(true);
             EngineHost.SetMousePosition(new Vector3(1280, 360, 0));
             EngineHost.SetMouseButton(0, true);
-            EngineHost.Step();
+            EngineHost.StepSeconds(6);   // the barrel turns at its own speed
             var ray = cam.GetComponent<Camera>().ScreenPointToRay(new Vector3(1280, 360, 0));
             var aim = (cam.transform.position + ray.direction * 1000).normalized;
             Assert.True(Vector3.Angle(aim, barrel.transform.forward) < 1, "barrel " + barrel.transform.forward + " aim " + aim);
