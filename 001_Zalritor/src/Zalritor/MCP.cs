@@ -151,7 +151,9 @@ namespace Zalritor
 
                 print("TOTAL LOGINS: " + logins.Length.Commas());
 
-                for (int i = 0; i < loginDataDict.Count; i++)
+                foreach (var gameName in gameNames)
+                    totalLogins[gameName] = 0; // counted again below over all the days' buckets
+                for (int i = 0; i <= loginDataDict.Keys.Max(); i++)
                 {
                     if (loginDataDict.ContainsKey(i) == false)
                         continue;

@@ -135,19 +135,22 @@ namespace Zalritor.Tests.Ui
             EngineHost.Reset();
             var dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mcp-" + System.Guid.NewGuid().ToString("N"));
             System.IO.Directory.CreateDirectory(dir);
-            string L(int id, string time, string game) => $"{{\"id\":{id},\"time\":\"2020-12-01 {time}\",\"game\":\"{game}\",\"fields\":{{}}}}";
-            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "site.json"), "{\"logins\":[" + L(1, "00:10:00", "AirWars2") + ","
-                + L(2, "00:20:00", "AirWars2") + "," + L(3, "00:40:00", "MotorWars2") + "]}");
+            string L(int id, string time, string game) => $"{{\"id\":{id},\"time\":\"2020-12-0{time}\",\"game\":\"{game}\",\"fields\":{{}}}}";
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "site.json"), "{\"logins\":[" + L(1, "1 00:10:00", "AirWars2") + ","
+                + L(2, "1 00:20:00", "AirWars2") + "," + L(3, "1 00:40:00", "MotorWars2") + "," + L(4, "1 03:10:00", "TankOff2") + "," + L(5, "2 00:10:00", "TankOff2") + "]}");
             var (app, url) = Zalritor.Server.ServerHost.Start(0, dir);
             EngineHost.Hosts["games-stats.example"] = url;
             var img = Go("graph").Add<UnityEngine.UI.RawImage>();
             img.gameObject.Add<CanvasRenderer>();
-            var mcp = Go("MCP", null, false).Add<MCP>(m => { m.img = img; m.dayFrom = m.dayTo = 1; });
+            var mcp = Go("MCP", null, false).Add<MCP>(m => { m.img = img; m.dayFrom = 1; m.dayTo = 2; });
             mcp.gameObject.SetActive(true);
             Cmb.CmbKit.Until(() => EngineHost.Logs.Exists(l => l.Contains("[COMPLETED]")));
             var tex = (Texture2D)img.texture;
             Assert.Equal((Color.grey, Color.blue, Color.blue, Color.grey), (tex.GetPixel(0, 0), tex.GetPixel(0, 1), tex.GetPixel(0, 2), tex.GetPixel(0, 3)));   // column 0 starts the day (grey)
             Assert.Equal((Color.green, Color.black), (tex.GetPixel(1, 1), tex.GetPixel(1, 2)));
+            Assert.Equal((Color.yellow, Color.grey, Color.yellow), (tex.GetPixel(6, 1), tex.GetPixel(48, 0), tex.GetPixel(48, 1)));   // 03:00, and the next day
+            foreach (var total in new[] { "AirWars2 = 2", "TankOff2 = 2", "MotorWars2 = 1" })
+                Assert.EndsWith(total, EngineHost.Logs.FindLast(l => l.Contains("Total " + total.Split(' ')[0] + " ")));
             app.StopAsync().Wait();
         }
     }
