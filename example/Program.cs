@@ -56,6 +56,7 @@ namespace Zalritor.Example
             EngineHost.RegisterScene("Lobby", Lobby.Build);
             EngineHost.RegisterScene("Garage", Garage.Build);
             EngineHost.RegisterScene(Prefabs.MapName, Arena.Build);
+            EngineHost.RegisterScene("Banned", Lobby.Banned);
             new Thread(ReadInput) { IsBackground = true }.Start();
             var hands = new GameObject("[Hands]");
             hands.AddComponent<Hands>();

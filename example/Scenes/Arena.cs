@@ -1,7 +1,7 @@
 // The capture-the-flag arena (build index 2, named by its MapInfo): ground, the red and blue bases with their
 // spawn points, base triggers, flags and fireworks, the flag manager, the in-game canvas (team choice, clock,
-// scores, car dash, player list), the results screen, chat, and the Game object with GameManager and its scene
-// PhotonView. Roots wake as made: camera, GameData, Game, FlagManager before the bases (flags register with it), UI.
+// scores, ammo, car dash, player list), the results screen, the room chat beside the site's chat, the speed-hack
+// report, and the Game object with GameManager and its scene PhotonView. Roots wake as made: camera, GameData, Game, FlagManager before the bases (flags register with it), UI.
 using UnityEngine;
 using UnityEngine.UI;
 using static Zalritor.Example.Kit;
@@ -42,7 +42,9 @@ namespace Zalritor.Example
             Results(canvas);
             Pause(canvas);
             Lobby.Chat(canvas);
+            RoomChat(canvas);
             var tools = Root("Tools");
+            tools.Add<HackOffSpeed>();
             tools.Add<Framerate>();
             tools.Add<InputManager>();
             tools.Add<DebriManager>(d => { d.skidChunkPrefab = Prefabs.SkidChunk; d.totalSkidChunks = 16; });
@@ -93,6 +95,7 @@ namespace Zalritor.Example
             c.txtGoalsBlue = Txt(c.panelTeamInfo, "txtGoalsBlue");
             c.bFullscreen = Btn(canvas, "bFullscreen", "Fullscreen");
             c.flagIconBluePrefab = c.flagIconRedPrefab = Prefabs.FlagIcon;
+            c.ammoTxt = Txt(canvas, "ammoTxt");
             c.txtClock = Txt(canvas, "txtClock");
             c.txtAltitude = Txt(canvas, "txtAltitude");
             c.tVersion = Txt(canvas, "tVersion");
@@ -140,6 +143,8 @@ namespace Zalritor.Example
             report.confirmPanel = Panel(report.panel, "confirm");
             report.btnsContainer = Go("players", report.panel).transform;
             report.btnCancel = Btn(report.panel, "btnReportCancel", "Cancel");
+            report.reportPlayerBtnPrefab = Prefabs.ReportRow;
+            report.confirmPlayerBtnPrefab = Prefabs.ConfirmRow;
             var p = g.Add<PauseMenuPanel>();
             p.btnsPanel = Panel(g, "btnsPanel"); // active at load: Awake reads its buttons' texts
             p.btnContinue = Btn(p.btnsPanel, "btnContinue", "Continue");
@@ -149,11 +154,23 @@ namespace Zalritor.Example
             p.btnSelfDestruct = Btn(p.btnsPanel, "btnSelfDestruct", "Self Destruct");
             p.btnSteeringInvert = Btn(p.btnsPanel, "btnSteeringInvert", "Steering Normal");
             p.btnLobby = Btn(p.btnsPanel, "btnLobby", "Back To Lobby");
+            p.btnReport = Btn(p.btnsPanel, "btnReport", "Report Player");
             p.playerInfoPanel = Panel(g, "playerInfoPanel", false);
             p.tLevel = Txt(p.playerInfoPanel, "tLevel");
             p.tXP = Txt(p.playerInfoPanel, "tXP");
             p.tNeed = Txt(p.playerInfoPanel, "tNeed");
             p.slider_XP = Go("slider_XP", p.playerInfoPanel).Add<Slider>();
+        }
+
+        // The chat of the players in the room (mgChat): its lines, scroll view and input (Enter sends).
+        static void RoomChat(GameObject canvas)
+        {
+            var g = Go("RoomChat", canvas);
+            var c = g.Add<mgChat>();
+            c.chatText = Txt(g, "chatText");
+            c.scrollRect = g.Add<ScrollRect>();
+            c.scrollRect.verticalScrollbar = Go("scrollbar", g).Add<Scrollbar>();
+            c.inputField = Field(g, "chatInput");
         }
 
         static void Results(GameObject canvas)

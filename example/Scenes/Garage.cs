@@ -1,6 +1,7 @@
 // The Garage scene (build index 1): the car on its stand ("carpos"), the arrows that switch cars, the upgrades
-// panel (seven stats, each with minus/plus, dots and cost), and the Go button; clicking Go (OnMouseUp, a mouse
-// click on its collider) loads the chosen map through the MainMenu this scene holds.
+// panel (seven stats, each with minus/plus, dots and cost), the colour buttons, the back button, the camera that
+// eases toward its spot facing the car, and the Go button; clicking Go (OnMouseUp, a mouse click on its collider)
+// loads the chosen map through the MainMenu this scene holds.
 using UnityEngine;
 using UnityEngine.UI;
 using static Zalritor.Example.Kit;
@@ -19,9 +20,15 @@ namespace Zalritor.Example
             ui.loadingObj = Panel(ui.gameObject, "loading", false);
             Txt(ui.loadingObj, "Text", "Loading...");
             ui.upgradesPanel = Upgrades(ui.gameObject);
+            Btn(ui.gameObject, "btnBack", "Back", ui.exitToLobby);
+            var colors = Go("colors", ui.gameObject);
+            foreach (var (name, color) in new[] { ("Red", Color.red), ("Blue", Color.blue), ("Green", Color.green), ("Yellow", Color.yellow) })
+                Btn(colors, "color" + name, name).gameObject.Add<uiColorBtn>(b => b.colorID = colors.transform.childCount - 1).GetComponent<Image>().color = color;
+            Root("Tracking").Add<PlayerActionTracking>();
 
             var stand = Root("Stand");
-            Go("carpos", stand);
+            var carpos = Go("carpos", stand);
+            cam.Add<GarageCam>(c => { c.targetTF = Go("camPos", stand).At(0, 3, -8).transform; c.aimAt = carpos.transform; });
             var left = Arrow(stand, "ArrowLeft", -1, -4);
             var right = Arrow(stand, "ArrowRight", 1, 4);
             var skin = ScriptableObject.CreateInstance<GUISkin>();

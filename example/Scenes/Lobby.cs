@@ -25,6 +25,15 @@ namespace Zalritor.Example
             menu.Add<phpLogin>();
         }
 
+        // The scene a detected speed hack ends in (HackOffSpeed loads it by name): a camera and its message.
+        public static void Banned()
+        {
+            Root("Main Camera").Add<Camera>().gameObject.tag = "MainCamera";
+            var canvas = Root("Canvas");
+            canvas.Add<Canvas>();
+            Txt(canvas, "txtBanned", "You have been banned.");
+        }
+
         // Camera (with the 3D info texts Game.Awake looks for), GameData (DontDestroyOnLoad; a second copy destroys
         // itself), Game and an EventSystem.
         public static (GameObject, GameObject, GameObject, GameObject) Common(bool playLevel)

@@ -15,6 +15,7 @@ namespace Zalritor.Example
         public static GameSettings Settings;
         public static LobbySettings Lobby;
         public static GameObject NetPlayer, RoomBtn, LeaderBtn, MsgBtn, ResultRow, FlagIcon, SkidChunk;
+        public static Button ReportRow, ConfirmRow;
 
         public static void Make(string host, double roundSeconds) => EngineHost.MakeAsset(() => { Build(host, roundSeconds); return (Object)null; });
 
@@ -41,10 +42,13 @@ namespace Zalritor.Example
             s.carLevelOrder = new[] { 1, 2 };
             s.playerInfoTagPrefab = InfoTag();
             s.dmgTxtPrefab = Mesh(null, "DmgTxt").gameObject;
+            s.bulletLayerMask = 1 << LayerMask.NameToLayer("Default") | 1 << LayerMask.NameToLayer("Ground");
+            s.dmgDistPow = 1;
 
             NetPlayer = Root(PlayerPrefabName);
             NetPlayer.Add<Player>();
             NetPlayer.Add<RecPlayer>();
+            NetPlayer.Add<HackOff>();
             var view = NetPlayer.Add<PhotonView>();
             view.ObservedComponents = new Component[] { NetPlayer.Add<mgNetPlayer>() };
 
@@ -75,6 +79,12 @@ namespace Zalritor.Example
             Go("Image_Flag", ResultRow).Add<Image>();
             foreach (var n in new[] { "Text_Rank", "Text_Name", "Text_Flags", "Text_Goals", "Text_Kills", "Text_XP", "Text_XPTotal", "Text_Level" }) Txt(ResultRow, n);
 
+            // The report panel's rows: a player to report (with block and, for moderators, analyze) and the confirmation.
+            ReportRow = Btn(null, "ReportRow");
+            Btn(ReportRow.gameObject, "btnBlock", "Block").gameObject.Add<BlockChatBtn>();
+            Btn(ReportRow.gameObject, "btnAnalyze", "Analyze").gameObject.Add<AnalyzePlayerBtn>();
+            ConfirmRow = Btn(null, "ConfirmRow");
+
             SkidChunk = Root("SkidChunk");
             SkidChunk.layer = LayerMask.NameToLayer("Debri");
             SkidChunk.Art();
@@ -95,8 +105,8 @@ namespace Zalritor.Example
             EngineHost.RegisterResource("Net/NetworkPrefabRegistry", registry);
         }
 
-        // A car: body collider and rigidbody, four wheels on WheelColliders, the gun the stream reads its aim from,
-        // the nametag anchor, centre of mass, sound and the camera rig that follows the client's car.
+        // A car: body collider and rigidbody, four wheels on WheelColliders, the gun with its launcher and projectile,
+        // the nametag anchor, centre of mass, sound (blank clips) and the camera rig that follows the client's car.
         static GameObject Car(string name, float mass)
         {
             var car = Root(name);
@@ -104,11 +114,12 @@ namespace Zalritor.Example
             car.Add<BoxCollider>(c => c.size = new Vector3(2, 1, 4));
             var best = Go("BestShotPos", car).At(0, 1, 0);
             Go("NametagPos", car).At(0, 3, 0);
+            Go("Body", car).Art();
             var com = Go("CenterOfMass", car).At(0, -0.3f, 0);
             com.Add<CenterOfMass>();
             var gun = Go("Gun", car).At(0, 1.2f, 0);
             var fire = Go("FirePoint", gun).At(0, 1.2f, 2);
-            gun.Add<mgGun>(g => g.firePoint = fire.transform);
+            gun.Add<mgGun>(g => { g.firePoint = fire.transform; g.weaponLauncher = gun.Add<WeaponLauncher>(w => w.projectilePrefab = Bullet()); });
             var wheels = new List<Offroad_Wheel>();
             foreach (var (w, x, z) in new[] { ("WheelFL", -1f, 1.5f), ("WheelFR", 1f, 1.5f), ("WheelRL", -1f, -1.5f), ("WheelRR", 1f, -1.5f) })
             {
@@ -124,12 +135,30 @@ namespace Zalritor.Example
                 m.enableIfClient = m.enableIfNotClient = m.activateOnInitObjs = m.deactivateOnDeathObjs = m.deactivateInWater = new GameObject[0];
                 m.enableCompsIfClient = new MonoBehaviour[0];
                 m.blastObjs = new GameObject[0];
+                m.jumpInitForce = 2;
             });
             car.Add<OffroadCarController>(o => { o.Wheels = wheels.ToArray(); o.MotorPower = 10; o.CenterOfMass = com.transform; });
             car.Add<Nametag>();
-            car.Add<CarSound>(c => { c.engineReg = new AudioClip[0]; c.engRegSpeed = new float[0]; });
+            car.Add<CarSound>(c =>
+            {
+                c.engineReg = new AudioClip[0]; c.engRegSpeed = new float[0];
+                c.jumpSound = Clip("jump"); c.snd_Turbo = Clip("turbo"); c.snd_TurboOff = Clip("turboOff"); c.snd_Explode = Clip("explode");
+                c.snd_Splash = Clip("splash"); c.skidSound_Street = c.skidSound_Dirt = c.skidSound_Snow = Clip("skid");
+                c.crashSnd1 = c.crashSnd2 = c.crashSnd3 = c.crashSnd4 = c.crashSnd5 = c.crashSnd6 = c.crashSnd7 = c.crashSnd8 = c.crashSnd9 = Clip("crash");
+            });
             car.Add<CarCam>(c => c.deathCam = new AnimationCurve());
             return car;
+        }
+
+        // The gun's ray bullet: it bursts near an enemy (explodeDistThresh) and lights its team's trail.
+        static GameObject Bullet()
+        {
+            var b = Root("Bullet");
+            var p = b.Add<mgProjectile>(m => { m.explodeDistThresh = 5; m.damage = 0.3f; });
+            p.blueFX = Go("blueFX", b, false);
+            p.redFX = Go("redFX", b, false);
+            foreach (var fx in new[] { p.blueFX, p.redFX }) { fx.Add<TrailRenderer>(); fx.Add<Light>(); }
+            return b;
         }
 
         // The nametag over other players' cars: a world canvas holding the following name, its backdrop and health panel.
