@@ -61,6 +61,7 @@ namespace Zalritor.Example
             var hands = new GameObject("[Hands]");
             hands.AddComponent<Hands>();
             UnityEngine.Object.DontDestroyOnLoad(hands);
+            EngineHost.SetMousePosition(new Vector3(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f)); // the pointer rests mid-screen: the gun aims there
             SceneManager.LoadScene("Lobby");
             Loop();
             EngineHost.Quit();
