@@ -154,7 +154,7 @@ namespace Zalritor.Example
         static GameObject Bullet()
         {
             var b = Root("Bullet");
-            var p = b.Add<mgProjectile>(m => { m.explodeDistThresh = 5; m.damage = 0.3f; });
+            var p = b.Add<mgProjectile>(m => { m.explodeDistThresh = 10; m.damage = 0.5f; });
             p.blueFX = Go("blueFX", b, false);
             p.redFX = Go("redFX", b, false);
             foreach (var fx in new[] { p.blueFX, p.redFX }) { fx.Add<TrailRenderer>(); fx.Add<Light>(); }
