@@ -56,10 +56,12 @@ namespace Zalritor.Example
             EngineHost.RegisterScene("Lobby", Lobby.Build);
             EngineHost.RegisterScene("Garage", Garage.Build);
             EngineHost.RegisterScene(Prefabs.MapName, Arena.Build);
+            EngineHost.RegisterScene("Banned", Lobby.Banned);
             new Thread(ReadInput) { IsBackground = true }.Start();
             var hands = new GameObject("[Hands]");
             hands.AddComponent<Hands>();
             UnityEngine.Object.DontDestroyOnLoad(hands);
+            EngineHost.SetMousePosition(new Vector3(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f)); // the pointer rests mid-screen: the gun aims there
             SceneManager.LoadScene("Lobby");
             Loop();
             EngineHost.Quit();
