@@ -42,6 +42,7 @@ namespace Zalritor.Net.Colyseus
         private global::Colyseus.ColyseusRoom<global::Colyseus.NoState> _room;
         private bool _connecting;
         private bool _connected;
+        private bool _joining;
 
         // Local identity
         private int _localActorId;
@@ -389,6 +390,8 @@ namespace Zalritor.Net.Colyseus
                 LogWarn("JoinOrCreate before ConnectUsingSettings; auto-connecting");
                 ConnectUsingSettings("0");
             }
+            if (_joining) return;   // the game asks again each second while a slow join is still in flight
+            _joining = true;
             EnsureCoroutineHost();
             _coroutineHost.StartCoroutine(JoinFlow(mode, roomId, options));
         }
@@ -413,6 +416,7 @@ namespace Zalritor.Net.Colyseus
             }
 
             while (!joinTask.IsCompleted) yield return null;
+            _joining = false;
 
             if (joinTask.IsFaulted || joinTask.Result == null)
             {

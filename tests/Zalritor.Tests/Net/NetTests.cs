@@ -178,6 +178,24 @@ namespace Zalritor.Tests.Net
             Assert.Equal(3, b.PlayerList.Length);
         }
 
+        // GameManager.connectToRoom asks again each second while the room is not there yet: a slow join is asked twice.
+        [Fact]
+        public void Net3_AJoinAskedAgainWhileInFlightIsOneSession()
+        {
+            Start();
+            var (a, b) = Pair();
+            var c = Connected();
+            Until(() => c.GetRoomList().Length == 1);
+            Heard.Clear();
+            As(c, () => PhotonNetwork.JoinRoom(c.GetRoomList()[0].Name));
+            As(c, () => PhotonNetwork.JoinRoom(c.GetRoomList()[0].Name));
+            Until(() => c.LocalPlayer != null && a.PlayerList.Length >= 3);
+            Settle(); Settle();
+            Assert.Equal(new[] { 1, 2, 3 }, As(b, () => PhotonNetwork.playerList).Select(p => p.ID).OrderBy(i => i));
+            Assert.Equal(3, c.LocalPlayer.ID);
+            Assert.Single(Heard, h => h == "OnJoinedRoom");
+        }
+
         [Fact]
         public void Net3_JoiningAnUnknownRoomFails()
         {
