@@ -252,6 +252,22 @@ namespace Zalritor.Tests.Cmb
             ["killsWon"] = "0", ["flagsWon"] = "0", ["xpEarned"] = "0", ["drivingCarID"] = "0",
         };
 
+        /// <summary>A (the game's client) and B each set their props and spawn their player prefab, as
+        /// GameManager.startClient does; returns A's player, B's player on A and B's own copy of it.</summary>
+        public static (Player me, Player other, GameObject bGo) Spawn(ColyseusProvider a, ColyseusProvider b, Hashtable propsA, Hashtable propsB, int ms = 10000)
+        {
+            As(a, () => PhotonNetwork.player.SetCustomProperties(propsA));
+            As(b, () => PhotonNetwork.player.SetCustomProperties(propsB));
+            Until(() => propsB.Keys.Cast<object>().All(k => a.GetPlayerById(2).CustomProperties[k] != null), ms);
+            var me = As(a, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null)).GetComponent<Player>();
+            var bGo = As(b, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null));
+            Until(() => me.photonID > 0 && bGo.GetPhotonView().viewID > 0 && Player.players.Exists(p => p != me && p.photonID == bGo.GetPhotonView().viewID)
+                && UnityEngine.Object.FindObjectsOfType<Ghost>().Length == 2, ms);
+            Game.s.gameState = GameState.Battle;
+            RoomStarted(propsA);
+            return (me, Player.players.Find(p => p != me && p.photonID == bGo.GetPhotonView().viewID), bGo);
+        }
+
         /// <summary>Marks GameManager as started (its room flow belongs to the FLOW jobs) with the client's props, as
         /// startClient leaves them, so the game's setMyCustomProp and Update run.</summary>
         public static void RoomStarted(Hashtable props)

@@ -3,31 +3,20 @@
 using System;
 using System.Linq;
 using System.Threading;
-using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 using Xunit;
 using Zalritor.Net.Colyseus;
-using Zalritor.Server;
 using static Zalritor.Tests.Cmb.CmbKit;
 
 namespace Zalritor.Tests.Cmb
 {
-    public class CmbNetTests : IDisposable
+    public class CmbNetTests : ServerTest
     {
-        readonly WebApplication app;
-        readonly string url;
         ColyseusProvider a, b;
         Player me, other;
         Ghost otherOnB, meOnB;
 
-        public CmbNetTests() { (app, url) = ServerHost.Start(); }
-
-        public void Dispose()
-        {
-            NetworkProvider.Current = null;
-            PhotonNetwork.SendMonoMessageTargets = null;
-            app.StopAsync(new CancellationTokenSource(200).Token).Wait();
-        }
+        public CmbNetTests() { Server(); }
 
         // A (red, the game's client) and B (blue) each spawn their player prefab, as GameManager.startClient does.
         void Spawn(string teamB = "blue")
@@ -36,16 +25,8 @@ namespace Zalritor.Tests.Cmb
             Map();
             (a, b) = Room(url);
             phpLogin.formNickname = "Ann";
-            As(a, () => PhotonNetwork.player.SetCustomProperties(Props("red", 1, "Ann")));
-            As(b, () => PhotonNetwork.player.SetCustomProperties(Props(teamB, 1, "Bob")));
-            Until(() => a.GetPlayerById(2).CustomProperties["teamName"] != null);
-            me = As(a, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null)).GetComponent<Player>();
-            var bGo = As(b, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null));
-            Until(() => me.photonID > 0 && bGo.GetPhotonView().viewID > 0 && Player.players.Exists(p => p != me && p.photonID == bGo.GetPhotonView().viewID)
-                && UnityEngine.Object.FindObjectsOfType<Ghost>().Length == 2);
-            Game.s.gameState = GameState.Battle;
-            RoomStarted(Props("red", 1, "Ann"));
-            other = Player.players.Find(p => p != me && p.photonID == bGo.GetPhotonView().viewID);
+            GameObject bGo;
+            (me, other, bGo) = CmbKit.Spawn(a, b, Props("red", 1, "Ann"), Props(teamB, 1, "Bob"));
             otherOnB = bGo.GetComponent<Ghost>();
             meOnB = UnityEngine.Object.FindObjectsOfType<Ghost>().Single(x => x != otherOnB);
         }

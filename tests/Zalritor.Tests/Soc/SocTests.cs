@@ -88,17 +88,8 @@ namespace Zalritor.Tests.Soc
             Room();
             (a, b) = CK.Room(url);
             Resources.Load<GameObject>("NetPlayer").AddComponent<HackOff>();
-            CK.As(a, () => PhotonNetwork.player.SetCustomProperties(Props("red", "Ann")));
-            CK.As(b, () => PhotonNetwork.player.SetCustomProperties(Props("blue", "Bob")));
-            CK.Until(() => a.GetPlayerById(2).CustomProperties["upgrades"] != null, 30000);
-            me = CK.As(a, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null)).GetComponent<Player>();
-            var bGo = CK.As(b, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null));
-            CK.Until(() => me.photonID > 0 && bGo.GetPhotonView().viewID > 0 && Player.players.Exists(p => p != me && p.photonID == bGo.GetPhotonView().viewID)
-                && FindObjectsOfType<Cmb.Ghost>().Length == 2, 30000);
+            (me, other, _) = CK.Spawn(a, b, Props("red", "Ann"), Props("blue", "Bob"), 30000);
             foreach (var gh in FindObjectsOfType<Cmb.Ghost>()) gh.gameObject.Add<SocGhost>();
-            Game.s.gameState = GameState.Battle;
-            CK.RoomStarted(Props("red", "Ann"));
-            other = Player.players.Find(p => p != me && p.photonID == bGo.GetPhotonView().viewID);
         }
         static T[] FindObjectsOfType<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsOfType<T>();
         static ExitGames.Client.Photon.Hashtable Props(string team, string nick)
