@@ -172,15 +172,8 @@ namespace Zalritor.Tests.Cmb
                 SoldierAndPool();
                 EngineHost.SetLayerName(9, "Player");
                 var (a, b) = Room(url);
-                As(a, () => PhotonNetwork.player.SetCustomProperties(Props("red")));
-                As(b, () => PhotonNetwork.player.SetCustomProperties(Props("blue", 1, "Bob")));
-                Until(() => a.GetPlayerById(2).CustomProperties["teamName"] != null);
-                var me = As(a, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null)).GetComponent<Player>();
-                var bGo = As(b, () => PhotonNetwork.Instantiate("NetPlayer", Vector3.zero, Quaternion.identity, 0, null));
-                Until(() => me.photonID > 0 && Player.players.Exists(p => p != me && p.photonID == bGo.GetPhotonView().viewID));
-                RoomStarted(Props("red"));
+                var (me, other, bGo) = Spawn(a, b, Props("red"), Props("blue", 1, "Bob"));
                 var (_, car) = WalkInAndPressE(me);
-                var other = Player.players.Find(p => p != me);
                 Assert.Same(other, Game.s.getPlayerWithPhotonID(other.photonID));
                 As(b, () => bGo.GetPhotonView().RPC("RPCenterCar", PhotonTargets.MasterClient, 1, other.photonID));
                 var until = System.DateTime.Now.AddSeconds(1);
