@@ -153,7 +153,7 @@ namespace Zalritor
 
                 foreach (var gameName in gameNames)
                     totalLogins[gameName] = 0; // counted again below over all the days' buckets
-                for (int i = 0; i <= loginDataDict.Keys.Max(); i++)
+                for (int i = 0, lastKey = loginDataDict.Keys.Max(); i <= lastKey; i++)
                 {
                     if (loginDataDict.ContainsKey(i) == false)
                         continue;
