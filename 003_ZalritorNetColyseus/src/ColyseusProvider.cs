@@ -516,7 +516,7 @@ namespace Zalritor.Net.Colyseus
             var prevMaster = _masterActorId;
             UpdateRoster(r.players, r.master);
             if (r.master.HasValue && r.master != prevMaster)
-                DispatchPunMessage("OnMasterClientSwitched", LocalPlayer);
+                DispatchPunMessage("OnMasterClientSwitched", GetPlayerById(r.master.Value));
         }
 
         private void OnRoomState(Dictionary<string, object> dict)
