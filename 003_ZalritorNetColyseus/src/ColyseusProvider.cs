@@ -93,7 +93,7 @@ namespace Zalritor.Net.Colyseus
         /// <summary>
         /// Reusable scratch for DispatchPunMessage. Avoids a per-dispatch
         /// list allocation. Process is single-main-thread for the provider
-        /// so reuse is safe.
+        /// so reuse is safe; a nested dispatch uses the part past the outer one's.
         /// </summary>
         private readonly List<GameObject> _dispatchScratch = new List<GameObject>();
 
@@ -1048,14 +1048,16 @@ namespace Zalritor.Net.Colyseus
             // new list per call; targets may change while dispatching.
             var targets = PhotonNetwork.SendMonoMessageTargets;
             if (targets == null) return;
-            _dispatchScratch.Clear();
+            int start = _dispatchScratch.Count;   // a receiver may dispatch again: it snapshots past ours
             _dispatchScratch.AddRange(targets);
-            foreach (var go in _dispatchScratch)
+            for (int i = start, end = _dispatchScratch.Count; i < end; i++)
             {
+                var go = _dispatchScratch[i];
                 if (go == null) continue;
                 if (arg == null) go.SendMessage(method, SendMessageOptions.DontRequireReceiver);
                 else go.SendMessage(method, arg, SendMessageOptions.DontRequireReceiver);
             }
+            _dispatchScratch.RemoveRange(start, _dispatchScratch.Count - start);
         }
 
         private enum JoinMode { Create, JoinById, JoinOrCreate }

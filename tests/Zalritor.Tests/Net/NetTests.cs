@@ -34,6 +34,9 @@ namespace Zalritor.Tests.Net
         void OnOwnershipTransfered(PhotonView pv) => Heard.Add("OnOwnershipTransfered:" + pv.ownerId);
     }
 
+    /// <summary>A callback target that leaves the room as soon as it is in it.</summary>
+    public class NetLeaver : MonoBehaviour { void OnJoinedRoom() => PhotonNetwork.LeaveRoom(); }
+
     /// <summary>The networked prefab's script: RPC, stream and spawn messages.</summary>
     public class NetCube : MonoBehaviour
     {
@@ -367,6 +370,20 @@ namespace Zalritor.Tests.Net
             var roster = Newtonsoft.Json.Linq.JObject.Parse("{players:[{actorId:1},{actorId:2}],master:2}").ToObject<Dictionary<string, object>>();
             typeof(ColyseusProvider).GetMethod("OnRoster", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(a, new object[] { roster });
             Assert.Equal(new[] { "OnMasterClientSwitched:2" }, Heard);
+        }
+
+        // A callback that leaves the room: the other targets still hear the message it came from.
+        [Fact]
+        public void Net11_LeavingFromACallbackStillReachesTheOthers()
+        {
+            Start();
+            PhotonNetwork.SendMonoMessageTargets = new HashSet<GameObject> { new GameObject("leaver").AddComponent<NetLeaver>().gameObject, PhotonNetwork.SendMonoMessageTargets.Single() };
+            var a = Connected();
+            As(a, () => PhotonNetwork.CreateRoom("r", new RoomOptions(), TypedLobby.Default));
+            Until(() => Heard.Contains("OnLeftRoom"));
+            Settle();
+            Assert.Contains("OnJoinedRoom", Heard);
+            Assert.False(a.InRoom);
         }
 
         [Fact]
