@@ -421,7 +421,10 @@ namespace Zalritor.Net.Colyseus
             if (joinTask.IsFaulted || joinTask.Result == null)
             {
                 LogWarn($"JoinOrCreate failed: {joinTask.Exception?.GetBaseException()?.Message}");
-                DispatchPunMessage("OnFailedToConnectToPhoton", DisconnectCause.ServerTimeout);
+                if (joinTask.Exception?.GetBaseException() is MatchMakeException refused)   // the server answered no
+                    DispatchPunMessage(mode == JoinMode.Create ? "OnPhotonCreateRoomFailed" : roomId == null ? "OnPhotonRandomJoinFailed" : "OnPhotonJoinRoomFailed",
+                        new object[] { (short)refused.Code, refused.Message });
+                else DispatchPunMessage("OnFailedToConnectToPhoton", DisconnectCause.ServerTimeout);
                 yield break;
             }
             _room = joinTask.Result;

@@ -25,6 +25,7 @@ namespace Zalritor.Tests.Net
         void OnLeftRoom() => Heard.Add("OnLeftRoom");
         void OnDisconnectedFromPhoton() => Heard.Add("OnDisconnectedFromPhoton");
         void OnFailedToConnectToPhoton(DisconnectCause cause) => Heard.Add("OnFailedToConnectToPhoton:" + cause);
+        void OnPhotonJoinRoomFailed(object[] codeAndMsg) => Heard.Add("OnPhotonJoinRoomFailed:" + codeAndMsg[0]);
         void OnConnectionFail(DisconnectCause cause) => Heard.Add("OnConnectionFail:" + cause);
         void OnPhotonPlayerConnected(PhotonPlayer p) => Heard.Add("OnPhotonPlayerConnected:" + p.ID);
         void OnPhotonPlayerDisconnected(PhotonPlayer p) => Heard.Add("OnPhotonPlayerDisconnected:" + p.ID);
@@ -206,7 +207,8 @@ namespace Zalritor.Tests.Net
             Start();
             var a = Connected();
             Assert.True(PhotonNetwork.JoinRoom("nosuchroom"));
-            Until(() => Heard.Contains("OnFailedToConnectToPhoton:ServerTimeout"));
+            Until(() => Heard.Contains("OnPhotonJoinRoomFailed:4212"));   // the server's refusal, not a lost connection
+            Assert.DoesNotContain(Heard, h => h.StartsWith("OnFailedToConnectToPhoton"));
             Assert.False(PhotonNetwork.inRoom);
         }
 
