@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Microsoft.AspNetCore.Builder;
 using UnityEngine;
@@ -24,6 +25,7 @@ namespace Zalritor.Tests.Net
         void OnLeftRoom() => Heard.Add("OnLeftRoom");
         void OnDisconnectedFromPhoton() => Heard.Add("OnDisconnectedFromPhoton");
         void OnFailedToConnectToPhoton(DisconnectCause cause) => Heard.Add("OnFailedToConnectToPhoton:" + cause);
+        void OnPhotonJoinRoomFailed(object[] codeAndMsg) => Heard.Add("OnPhotonJoinRoomFailed:" + codeAndMsg[0]);
         void OnConnectionFail(DisconnectCause cause) => Heard.Add("OnConnectionFail:" + cause);
         void OnPhotonPlayerConnected(PhotonPlayer p) => Heard.Add("OnPhotonPlayerConnected:" + p.ID);
         void OnPhotonPlayerDisconnected(PhotonPlayer p) => Heard.Add("OnPhotonPlayerDisconnected:" + p.ID);
@@ -32,6 +34,9 @@ namespace Zalritor.Tests.Net
         void OnEvent(object[] e) => Heard.Add($"OnEvent:{e[0]}:{e[1]}:{e[2]}");
         void OnOwnershipTransfered(PhotonView pv) => Heard.Add("OnOwnershipTransfered:" + pv.ownerId);
     }
+
+    /// <summary>A callback target that leaves the room as soon as it is in it.</summary>
+    public class NetLeaver : MonoBehaviour { void OnJoinedRoom() => PhotonNetwork.LeaveRoom(); }
 
     /// <summary>The networked prefab's script: RPC, stream and spawn messages.</summary>
     public class NetCube : MonoBehaviour
@@ -202,7 +207,8 @@ namespace Zalritor.Tests.Net
             Start();
             var a = Connected();
             Assert.True(PhotonNetwork.JoinRoom("nosuchroom"));
-            Until(() => Heard.Contains("OnFailedToConnectToPhoton:ServerTimeout"));
+            Until(() => Heard.Contains("OnPhotonJoinRoomFailed:4212"));   // the server's refusal, not a lost connection
+            Assert.DoesNotContain(Heard, h => h.StartsWith("OnFailedToConnectToPhoton"));
             Assert.False(PhotonNetwork.inRoom);
         }
 
@@ -354,6 +360,32 @@ namespace Zalritor.Tests.Net
             Assert.Single(b.PlayerList);
             Settle();
             Assert.Equal(new[] { "OnLeftRoom", "OnMasterClientSwitched:2", "OnPhotonPlayerDisconnected:1" }, Heard.Where(h => h != "OnReceivedRoomListUpdate"));
+        }
+
+        // A roster naming another master (with no masterSwitched before it) passes on that master.
+        [Fact]
+        public void Net11_ARosterWithANewMasterPassesThatMaster()
+        {
+            Start();
+            var (a, b) = Pair();
+            Heard.Clear();
+            var roster = Newtonsoft.Json.Linq.JObject.Parse("{players:[{actorId:1},{actorId:2}],master:2}").ToObject<Dictionary<string, object>>();
+            typeof(ColyseusProvider).GetMethod("OnRoster", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(a, new object[] { roster });
+            Assert.Equal(new[] { "OnMasterClientSwitched:2" }, Heard);
+        }
+
+        // A callback that leaves the room: the other targets still hear the message it came from.
+        [Fact]
+        public void Net11_LeavingFromACallbackStillReachesTheOthers()
+        {
+            Start();
+            PhotonNetwork.SendMonoMessageTargets = new HashSet<GameObject> { new GameObject("leaver").AddComponent<NetLeaver>().gameObject, PhotonNetwork.SendMonoMessageTargets.Single() };
+            var a = Connected();
+            As(a, () => PhotonNetwork.CreateRoom("r", new RoomOptions(), TypedLobby.Default));
+            Until(() => Heard.Contains("OnLeftRoom"));
+            Settle();
+            Assert.Contains("OnJoinedRoom", Heard);
+            Assert.False(a.InRoom);
         }
 
         [Fact]
