@@ -94,6 +94,7 @@ namespace Zalritor {
 		public Vector3 flyAwayGoalPos;
 
 		private float timeOfLastRaycast = 0f, intendThrottle, jetLiftNoseOnTurnsCurrent;
+		private float baseThrottleCoef;
 		[HideInInspector]
 		public bool withinTargetMagnetRange = false;
 
@@ -223,7 +224,8 @@ namespace Zalritor {
 
 				float bonusAiSpeed = (1+ g.unlockLevel*.05f);
 				if (bonusAiSpeed > 1+.25f)  bonusAiSpeed = 1+.25f;
-				car.throttleCoef *= bonusAiSpeed;
+				if (baseThrottleCoef == 0)  baseThrottleCoef = car.throttleCoef;
+				car.throttleCoef = baseThrottleCoef * bonusAiSpeed;
 				if (car.throttleCoef < .8f)  car.throttleCoef = .8f;
 				if (car.throttleCoef > 1.2f)  car.throttleCoef = 1.2f;
 				
@@ -369,7 +371,7 @@ namespace Zalritor {
 								}
 							}
 
-							if (collisionPanic < 0.02f) {
+							if (collisionPanic < 0.02f && g.hasClient) {
 								float distUnderClientJet = g.client.tf.position.y - botTargetPos.y;
 
 								tempOffsetTargetPos.y = distUnderClientJet * getUnderClientRate;
@@ -421,7 +423,7 @@ namespace Zalritor {
 				car.rb.linearVelocity = Vector3.zero;
 			}
 
-			{
+			if (g.hasClient) {
 				Vector3 seekPos = Game.s.client.tf.position;
 				Vector3 localPos = tf.InverseTransformPoint( seekPos );
 				
