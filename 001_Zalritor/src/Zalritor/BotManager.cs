@@ -77,7 +77,7 @@ public class BotManager : MonoBehaviour
             return;
         isActive = true;
         bots = new System.Collections.Generic.List<Player>();
-        StartCoroutine( spawnBots() );
+        StartCoroutine( "spawnBots" );
     }
 
     private IEnumerator spawnBots()
@@ -163,7 +163,7 @@ public class BotManager : MonoBehaviour
         }
         else if ( botPlayer.soldier && entity.useParachuteSpawn )
             botPlayer.soldier.parachuteSpawn();
-        else if ( botPlayer.drivingCar )
+        if ( botPlayer.drivingCar )
         {
             float baseSpeedCoef = g.client.curEntity.throttleCoef;
             botPlayer.drivingCar.throttleCoef = baseSpeedCoef + ((entity.botBrain.id-1) * drivingSpeedVariance * botSpeedCoef);
@@ -209,7 +209,7 @@ public class BotManager : MonoBehaviour
             return;
         print("destroyAllBots!");
         isActive = false;
-        StopCoroutine( "spawnBot" );
+        StopCoroutine( "spawnBots" );
         foreach ( Player b in bots ) 
         {
             if ( b.curEntity.flagAttached )
