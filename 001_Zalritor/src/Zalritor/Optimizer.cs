@@ -340,7 +340,7 @@ namespace Zalritor
 
                 }
 
-                if (waterBase != null)
+                if (waterBase != null && planarReflection != null)
                 {
                     // start terrain reflection on
                     if (dif > 15)
