@@ -92,7 +92,7 @@ namespace Zalritor {
 
 
             // Are we typing a message? If so, don't listen for hotkeys.
-            if(Game.s.isChatFocused)
+            if(null != Game.s && Game.s.isChatFocused)
                 return;
 
 

@@ -146,7 +146,7 @@ namespace Zalritor
         void Update()
         {
             if( Input.GetMouseButtonDown( 0 ) || Input.GetMouseButtonDown( 1 )
-             || Input.GetAxisRaw( "Vertical" ) > 0 || Input.GetAxisRaw( "Horizontal" ) > 0 ) {
+             || Input.GetAxisRaw( "Vertical" ) != 0 || Input.GetAxisRaw( "Horizontal" ) != 0 ) {
                 curDevice = Device.Keyboard;
             } else {
                 if( curDevice != Device.Gamepad 
