@@ -20,7 +20,8 @@ namespace Zalritor.Tests.Mode
             Go("NavBot", c).Add<NavBot>();
         });
 
-        // Alone on the test map: two named enemy bots spawn at the enemy side, chase the client and shoot.
+        // Alone on the test map: two named enemy bots spawn at the enemy side, chase the client and shoot. A race bot
+        // gets the level's speed bonus once; after a player joins and leaves, the bots come again, once, with their speeds.
         [Fact]
         public void MODE_6_BotsSpawnChaseAndShootTheClient()
         {
@@ -45,6 +46,20 @@ namespace Zalritor.Tests.Mode
                 Assert.InRange(Vector3.Distance(b.tf.position, client.tf.position), 0, 45);
                 Assert.True(b.curEntity.gun.timeOfLastShot > 0);
             }
+            var racer = bots[0].drivingCar;
+            racer.isRaceBot = true; racer.throttleCoef = 1; Game.s.unlockLevel = 2; Go("Paths").Add<Paths>();
+            EngineHost.Step(5);
+            Assert.Equal(1.1f, racer.throttleCoef, 4);                      // the level's bonus once, not once a step
+            foreach (var car in GameData.s.settings.carPrefabs) car.GetComponent<mgCar>().useParachuteSpawn = false;
+            for (int i = 0; i < 2; i++)                                     // a player joins and leaves, the second time before the bots are out
+            {
+                BotManager.s.otherPlayerJoinedRoom();
+                BotManager.s.allPlayersLeftRoom();
+                EngineHost.StepSeconds(0.5f);
+            }
+            EngineHost.StepSeconds(5);
+            Assert.Equal(new[] { "Ann", "Bob" }, BotManager.s.bots.Select(b => b.nickname));
+            Assert.Equal(client.curEntity.throttleCoef + 0.07f, BotManager.s.bots[1].curEntity.throttleCoef, 4);   // + variance · botSpeedCoef
             NoErrors();
         }
     

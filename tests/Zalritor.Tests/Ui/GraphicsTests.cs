@@ -18,6 +18,7 @@ namespace Zalritor.Tests.Ui
                 Go("Input").Add<InputManager>();
                 adv = Go("advancedWater"); simple = Go("simpleWater", null, false);
                 probe = Go("probe"); probe.Add<ReflectionProbe>();
+                Go("Water").Add<UnityStandardAssets.Water.WaterBase>().gameObject.tag = "Water";   // no planar reflection
                 opt = Go("GameManager").Add<Optimizer>(o => { o.advancedWater = adv; o.simpleWater = simple; });
                 var canvas = Go("Canvas");
                 var toggles = Go("toggles", canvas);
