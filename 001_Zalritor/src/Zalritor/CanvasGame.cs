@@ -106,11 +106,8 @@ namespace Zalritor
 
             txtClock.text = "";
 
-            if (g.fullscreenBtnEnabled && !Screen.fullScreen)
-            {
-                bFullscreen.onClick.AddListener(() => setFullScreen());
-            }
-            else
+            bFullscreen.onClick.AddListener(() => setFullScreen()); // also when slowUpdate shows it later, once windowed
+            if (!g.fullscreenBtnEnabled || Screen.fullScreen)
             {
                 bFullscreen.gameObject.SetActive(false);
             }

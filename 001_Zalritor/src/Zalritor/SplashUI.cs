@@ -221,16 +221,13 @@ namespace Zalritor
         );
       }
 
-      if (Game.s.fullscreenBtnEnabled && Screen.fullScreen == false)
-      {
-        bFullscreen.onClick.AddListener(
-          () => {
-          g.applyPlayerPreferredScreenResolutionToFullScreen();
-          bFullscreen.gameObject.SetActive (false);
-        }
-        );
+      bFullscreen.onClick.AddListener( // also when slowUpdate shows it later, once windowed
+        () => {
+        g.applyPlayerPreferredScreenResolutionToFullScreen();
+        bFullscreen.gameObject.SetActive (false);
       }
-      else
+      );
+      if (!Game.s.fullscreenBtnEnabled || Screen.fullScreen)
       {
         bFullscreen.gameObject.SetActive (false);
       }

@@ -72,6 +72,7 @@ namespace Zalritor.Tests.Ui
                 });
             }, true);
             Game.s.gameState = GameState.Battle;
+            Game.s.fullscreenBtnEnabled = Screen.fullScreen = true;
             hud.init();
             EngineHost.Step();
             Assert.Equal("v7", hud.tVersion.text);
@@ -95,6 +96,11 @@ namespace Zalritor.Tests.Ui
             Cursor.lockState = CursorLockMode.Locked;
             EngineHost.SetKey(KeyCode.Escape, true); EngineHost.Step();
             Assert.Equal(CursorLockMode.None, Cursor.lockState);
+
+            Screen.fullScreen = false;   // windowed: the button shows again and works
+            EngineHost.StepSeconds(1);
+            Assert.True(EngineHost.Click(hud.bFullscreen.gameObject));
+            Assert.True(Screen.fullScreen && Screen.width == 1920);
             NoErrors();
         }
     }
