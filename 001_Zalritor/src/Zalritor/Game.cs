@@ -408,7 +408,7 @@ namespace Zalritor {
 			//this is the first time, choose highest resolution possible
 			setPlayerPreferredScreenResolutionIndex( screenResolutions.Length );
 		}else{
-			playerPreferredScreenResolutionIndexPlusOne=savedResolutionIndexPlusOne;
+			playerPreferredScreenResolutionIndexPlusOne=Mathf.Clamp( savedResolutionIndexPlusOne, 0, screenResolutions.Length ); // saved on a larger display
 		}
 	}
 
@@ -418,6 +418,10 @@ namespace Zalritor {
 	}
 
 	public void applyPlayerPreferredScreenResolutionToFullScreen () {
+		if(playerPreferredScreenResolutionIndexPlusOne==0){ // no 16:9 resolution: fullscreen as the display is
+			Screen.fullScreen=true;
+			return;
+		}
 		Screen.SetResolution( s.screenResolutions[ playerPreferredScreenResolutionIndexPlusOne-1 ].width , s.screenResolutions[ playerPreferredScreenResolutionIndexPlusOne-1 ].height , true );
 	}
 

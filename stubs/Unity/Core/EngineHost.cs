@@ -35,6 +35,7 @@ namespace UnityEngine
         public static RuntimePlatform Platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static string ProductName { get; set; } = "Zalritor";
         public static string AbsoluteURL { get; set; } = "";
+        public static Resolution[] Resolutions { get; set; }   // the display's modes for Screen.resolutions (null: 800x600, 1280x720, 1920x1080)
 
         internal static event Action<float> PhysicsStep;
         internal static event Action FrameEnd;
@@ -54,7 +55,7 @@ namespace UnityEngine
             Time._time = Time._fixedTime = Time._levelLoadTime = Time._unscaled = 0; Time._delta = Time._unscaledDelta = 0;
             Time.inFixed = false; Time.frameCount = 0; Time.timeScale = 1f; Time.fixedDeltaTime = 0.02f; FrameDelta = 1f / 60f;
             Input.keys.Clear(); Input.prevKeys.Clear(); Input.axes.Clear(); Input.buttons.Clear(); Input.mouse = Vector3.zero;
-            Screen.SetResolution(1280, 720, false); Cursor.lockState = CursorLockMode.None; Cursor.visible = true; Application.targetFrameRate = -1;
+            Screen.SetResolution(1280, 720, false); Resolutions = null; Cursor.lockState = CursorLockMode.None; Cursor.visible = true; Application.targetFrameRate = -1;
             IsQuitting = false; Logs.Clear(); OpenedUrls.Clear();
             PlayerPrefs.Clear();
         }

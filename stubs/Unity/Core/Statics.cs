@@ -72,7 +72,7 @@ namespace UnityEngine
         public static int width { get; internal set; } = 1280;
         public static int height { get; internal set; } = 720;
         public static bool fullScreen { get; set; }
-        public static Resolution[] resolutions => new[] { R(800, 600), R(1280, 720), R(1920, 1080) };
+        public static Resolution[] resolutions => EngineHost.Resolutions ?? new[] { R(800, 600), R(1280, 720), R(1920, 1080) };
         public static Resolution currentResolution => R(width, height);
         static Resolution R(int w, int h) => new Resolution { width = w, height = h, refreshRate = 60 };
         public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }

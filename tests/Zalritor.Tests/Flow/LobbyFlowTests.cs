@@ -218,6 +218,16 @@ namespace Zalritor.Tests.Flow
         }
 
         [Fact]
+        public void FLOW_8_FullscreenOnADisplayWithNo16By9Resolution()
+        {
+            EngineHost.Reset();
+            EngineHost.Resolutions = new[] { new Resolution { width = 1280, height = 1024 } };
+            K.Scene("Flow8");
+            Game.s.applyPlayerPreferredScreenResolutionToFullScreen();
+            Assert.True(Screen.fullScreen);
+        }
+
+        [Fact]
         public void FLOW_9_RoomBrowserListsOpenLockedFullAndRaceRooms()
         {
             Guest();

@@ -59,6 +59,7 @@ namespace Zalritor.Tests.Ui
             EngineHost.Reset();
             CanvasGame hud = null;
             GameObject inst = null;
+            PlayerPrefs.SetInt("Zalritor.ScreenResIndexPlusOne", 5);   // chosen on a larger display
             Scene("Map", s => s.displayVersion = "7", () =>
             {
                 Go("Tools").Add<Framerate>();
