@@ -1357,7 +1357,7 @@ namespace Zalritor {
 	public void setCursor(bool toDefault){
 		cursorIsDefault=toDefault;
 
-		if( (s != null && GameData.s.preferredReticle == null) || (hasClient && !client.isInCar) ){
+		if( (s != null && GameData.s.preferredReticle == null) || (hasClient && !client.isInCar && !client.soldier) ){
 			Cursor.visible = toDefault;
 			Cursor.SetCursor(null, Vector2.zero, CursorMode.Auto);
 			Cursor.lockState = CursorLockMode.None;

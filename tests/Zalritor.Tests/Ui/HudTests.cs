@@ -68,7 +68,7 @@ namespace Zalritor.Tests.Ui
                 inst.Add<RectTransform>(); inst.Add<InstructionsPanel>();
                 hud = c.Add<CanvasGame>(x =>
                 {
-                    x.healthBar = Go("healthBar", c); x.panelTeamInfo = Go("panelTeamInfo", c); x.bFullscreen = Btn(c, "bFullscreen");
+                    x.healthBar = Go("healthBar", c); x.panelTeamInfo = Go("panelTeamInfo", c); x.bFullscreen = Btn(c, "bFullscreen"); x.centeredReticle = Go("reticle", c);
                     x.txtClock = Txt(c, "clock"); x.txtAltitude = Txt(c, "alt"); x.tVersion = Txt(c, "ver"); x.tFPS = Txt(c, "fps"); x.pingTxt = Txt(c, "ping");
                 });
             }, true);
@@ -102,6 +102,11 @@ namespace Zalritor.Tests.Ui
             EngineHost.StepSeconds(1);
             Assert.True(EngineHost.Click(hud.bFullscreen.gameObject));
             Assert.True(Screen.fullScreen && Screen.width == 1920);
+            GameData.s.preferredReticle = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
+            Game.s.client = Go("Me").Add<Player>(p => p.soldier = Go("Soldier", null, false).Add<mgSoldier>());   // on foot
+            Game.s.setCursor(false);     // the battle starts
+            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+            Assert.True(hud.centeredReticle.activeSelf);
             NoErrors();
         }
     }
