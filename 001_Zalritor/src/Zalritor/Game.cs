@@ -936,9 +936,7 @@ namespace Zalritor {
 	public delegate void SavedXPCallback();
 
 	public void updateAndSaveClientXP( int newXP, SavedXPCallback savedXPCallback=null){
-		if(savedXPCallback!=null){
-			this.savedXPCallback = savedXPCallback;
-		}
+		this.savedXPCallback = savedXPCallback;
 
 		phpLogin.curXP=newXP;
 
@@ -949,6 +947,9 @@ namespace Zalritor {
 		phpLogin.updateXPstats();
 
 		startSavePlayerData();
+		if(!savingData && this.savedXPCallback!=null){ // the save ended without a request
+			this.savedXPCallback();
+		}
 	}
 
 	public void startSavePlayerData(){

@@ -274,11 +274,15 @@ namespace Zalritor.Tests.Flow
             Assert.Equal(150, phpLogin.initXP);
             Assert.StartsWith("Pilot,150,", Post(url, "getLeaders.php")["reply"]);
             phpLogin.scoreKey = "00" + login["scoreKey"].Substring(2);   // not the session's key
+            saved = false;
             Game.s.updateAndSaveClientXP(300);
             Until(() => !Game.s.savingData);
+            Assert.False(saved);                                           // the earlier save's callback is not called again
             Assert.Equal("", phpLogin.scoreKey);
             Assert.Equal(150, phpLogin.initXP);
             Assert.StartsWith("Pilot,150,", Post(url, "getLeaders.php")["reply"]);
+            Game.s.updateAndSaveClientXP(100, () => saved = true);        // nothing earned: no request, still called back
+            Assert.True(saved);
         }
 
         // ---- FLOW-18 ----
