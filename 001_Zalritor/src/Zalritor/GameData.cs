@@ -157,7 +157,7 @@ public class GameData : MonoBehaviour {
 	}
 
 	public bool hasMap(string name) {
-		return getMapInfo(name) != null;
+		return getMapInfo(name).name.AlphaNum() == name.AlphaNum(); // getMapInfo falls back to the first map
 	}
 
 }

@@ -101,7 +101,7 @@ namespace Zalritor
 
 		public int SetRoomMaxLevel(int maxLevel)
 		{
-			if (chosenRoomMinLevel != -1 && maxLevel < chosenRoomMinLevel)
+			if (maxLevel != -1 && chosenRoomMinLevel != -1 && maxLevel < chosenRoomMinLevel)
 				maxLevel = chosenRoomMinLevel;
 			chosenRoomMaxLevel = maxLevel;
 			return chosenRoomMaxLevel;

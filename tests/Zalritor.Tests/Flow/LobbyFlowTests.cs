@@ -234,8 +234,10 @@ namespace Zalritor.Tests.Flow
             Room(7, 10, "Ann [1],");
             Room(8, 10, "", new Hashtable { ["minLevel"] = 5, ["countdownToRace"] = 30 });
             Room(9, 2, "Cy [2],");
+            Room(6, 10, "Di [3],", new Hashtable { ["levelName"] = "Gone" });   // a map this game lacks
             var list = SplashUI.s.roomBtnsParentTF;
             Until(() => list.childCount == 4);
+            Assert.DoesNotContain(list.Cast<Transform>(), t => Text(t, "Text_Room") == "6");
             Assert.Equal("1 / 8", Text(Row(list, "7"), "Text_Players"));
             Assert.True(Row(list, "7").GetComponent<Button>().interactable);
             Assert.Equal("[LOCKED]", Text(Row(list, "8"), "Text_Players"));

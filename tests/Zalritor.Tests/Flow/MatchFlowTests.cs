@@ -166,6 +166,7 @@ namespace Zalritor.Tests.Flow
             InputField min = Field("min", "7"), max = Field("max", "1");
             levels.setRoomMinLevel(min);
             EngineHost.Step();
+            Assert.Equal(-1, menu.SetRoomMaxLevel(-1));        // no maximum stays none above a minimum
             levels.setRoomMaxLevel(max);
             EngineHost.Step();
             Assert.Equal("3", min.text);                       // no higher than one's own level
