@@ -548,7 +548,7 @@ namespace Zalritor {
 				if ((y - x) == 0) {
 					int result = y - x;
 					if (result == 0)
-						return 1;
+						return 0;
 					else return result;
 				} else return y - x;
 

@@ -178,7 +178,7 @@ namespace Zalritor
 					int num1 = otherPhotonIdX - photonIdX;
 					if ( num1 != 0 )
 						return num1;
-					return 1;
+					return 0;
 				}
 				else {
 					return otherPhotonIdX - photonIdX;

@@ -196,6 +196,17 @@ namespace Zalritor.Tests.Mode
             return ball;
         }
 
+        // Two teammates of one id line up for the next soccer round: each gets its own place.
+        [Fact]
+        public void MODE_2_TeammatesOfOneIdLineUpApart()
+        {
+            EngineHost.Reset();
+            Player.players.Clear();
+            Player a = Go("A").Add<Player>(), b = Go("B").Add<Player>();
+            Player.players.AddRange(new[] { a, b });
+            Assert.NotEqual(a.getTeamPositionIndex(out _), b.getTeamPositionIndex(out _));
+        }
+
         // Soccer: the client touches the ball and it crosses the blue goal line: the red team scores, the ball
         // goes home and is locked in goal mode, and 5 s later the round resets.
         [Fact]
