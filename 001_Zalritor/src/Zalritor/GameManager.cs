@@ -178,7 +178,7 @@ namespace Zalritor {
 				return;
 			}
 			if(assignEntityChoiceByTeamChoice || !GameData.s.settings.hasGarage && Game.chosenCarNum==0) {
-				Game.chosenCarNum = chooseTeamName=="blue" ? 1 : 2;
+				Game.chosenCarNum = chooseTeamName.ToLower()=="blue" ? 1 : 2;
 			}
 			chooseTeamName = chooseTeamName.ToLower();
 			print("startClient()  chooseTeamName=" + chooseTeamName);
