@@ -408,7 +408,7 @@ namespace Zalritor {
 			//this is the first time, choose highest resolution possible
 			setPlayerPreferredScreenResolutionIndex( screenResolutions.Length );
 		}else{
-			playerPreferredScreenResolutionIndexPlusOne=savedResolutionIndexPlusOne;
+			playerPreferredScreenResolutionIndexPlusOne=Mathf.Clamp( savedResolutionIndexPlusOne, 0, screenResolutions.Length ); // saved on a larger display
 		}
 	}
 
@@ -418,6 +418,10 @@ namespace Zalritor {
 	}
 
 	public void applyPlayerPreferredScreenResolutionToFullScreen () {
+		if(playerPreferredScreenResolutionIndexPlusOne==0){ // no 16:9 resolution: fullscreen as the display is
+			Screen.fullScreen=true;
+			return;
+		}
 		Screen.SetResolution( s.screenResolutions[ playerPreferredScreenResolutionIndexPlusOne-1 ].width , s.screenResolutions[ playerPreferredScreenResolutionIndexPlusOne-1 ].height , true );
 	}
 
@@ -932,9 +936,7 @@ namespace Zalritor {
 	public delegate void SavedXPCallback();
 
 	public void updateAndSaveClientXP( int newXP, SavedXPCallback savedXPCallback=null){
-		if(savedXPCallback!=null){
-			this.savedXPCallback = savedXPCallback;
-		}
+		this.savedXPCallback = savedXPCallback;
 
 		phpLogin.curXP=newXP;
 
@@ -945,6 +947,9 @@ namespace Zalritor {
 		phpLogin.updateXPstats();
 
 		startSavePlayerData();
+		if(!savingData && this.savedXPCallback!=null){ // the save ended without a request
+			this.savedXPCallback();
+		}
 	}
 
 	public void startSavePlayerData(){
@@ -1353,7 +1358,7 @@ namespace Zalritor {
 	public void setCursor(bool toDefault){
 		cursorIsDefault=toDefault;
 
-		if( (s != null && GameData.s.preferredReticle == null) || (hasClient && !client.isInCar) ){
+		if( (s != null && GameData.s.preferredReticle == null) || (hasClient && !client.isInCar && !client.soldier) ){
 			Cursor.visible = toDefault;
 			Cursor.SetCursor(null, Vector2.zero, CursorMode.Auto);
 			Cursor.lockState = CursorLockMode.None;

@@ -59,6 +59,7 @@ namespace Zalritor.Tests.Ui
             EngineHost.Reset();
             CanvasGame hud = null;
             GameObject inst = null;
+            PlayerPrefs.SetInt("Zalritor.ScreenResIndexPlusOne", 5);   // chosen on a larger display
             Scene("Map", s => s.displayVersion = "7", () =>
             {
                 Go("Tools").Add<Framerate>();
@@ -67,11 +68,12 @@ namespace Zalritor.Tests.Ui
                 inst.Add<RectTransform>(); inst.Add<InstructionsPanel>();
                 hud = c.Add<CanvasGame>(x =>
                 {
-                    x.healthBar = Go("healthBar", c); x.panelTeamInfo = Go("panelTeamInfo", c); x.bFullscreen = Btn(c, "bFullscreen");
+                    x.healthBar = Go("healthBar", c); x.panelTeamInfo = Go("panelTeamInfo", c); x.bFullscreen = Btn(c, "bFullscreen"); x.centeredReticle = Go("reticle", c);
                     x.txtClock = Txt(c, "clock"); x.txtAltitude = Txt(c, "alt"); x.tVersion = Txt(c, "ver"); x.tFPS = Txt(c, "fps"); x.pingTxt = Txt(c, "ping");
                 });
             }, true);
             Game.s.gameState = GameState.Battle;
+            Game.s.fullscreenBtnEnabled = Screen.fullScreen = true;
             hud.init();
             EngineHost.Step();
             Assert.Equal("v7", hud.tVersion.text);
@@ -95,6 +97,16 @@ namespace Zalritor.Tests.Ui
             Cursor.lockState = CursorLockMode.Locked;
             EngineHost.SetKey(KeyCode.Escape, true); EngineHost.Step();
             Assert.Equal(CursorLockMode.None, Cursor.lockState);
+
+            Screen.fullScreen = false;   // windowed: the button shows again and works
+            EngineHost.StepSeconds(1);
+            Assert.True(EngineHost.Click(hud.bFullscreen.gameObject));
+            Assert.True(Screen.fullScreen && Screen.width == 1920);
+            GameData.s.preferredReticle = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
+            Game.s.client = Go("Me").Add<Player>(p => p.soldier = Go("Soldier", null, false).Add<mgSoldier>());   // on foot
+            Game.s.setCursor(false);     // the battle starts
+            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+            Assert.True(hud.centeredReticle.activeSelf);
             NoErrors();
         }
     }
