@@ -178,6 +178,12 @@ namespace Zalritor
         void RPCanalyzePlayer(PhotonPlayer analyzer)
         {
             mgCar car = g.client.curEntity as mgCar;
+            if (car == null)
+            {
+                // On foot as a soldier: there is no car to analyze, but the analyzer still gets an answer.
+                photonView.RPC("RPCreceiveAnalysis", analyzer, new object[] {"============ " + g.client.nickname + " ============\n on foot", phpLogin.loggedWithIP.Length > 0 ? phpLogin.loggedWithIP : phpLogin.formLogin});
+                return;
+            }
             RTCTankController tank = car.GetComponent<RTCTankController>();
             mgProjectile proj = car.gun.weaponLauncher.projectilePrefab.GetComponent<mgProjectile>();
             string login = phpLogin.loggedWithIP.Length > 0 ? phpLogin.loggedWithIP : phpLogin.formLogin;

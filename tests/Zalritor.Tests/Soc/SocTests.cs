@@ -198,6 +198,11 @@ namespace Zalritor.Tests.Soc
             rp.showMainPanel();
             EngineHost.Step();
             Assert.Equal("Bob  [REPORTED]", rp.btnsContainer.GetChild(0).GetComponentInChildren<Text>().text);
+            var car = me.curEntity;
+            me.curEntity = Go("Soldier", null, false).Add<mgSoldier>();   // A is out of the car, on foot: still answers
+            me.GetComponent<HackOff>().Call("RPCanalyzePlayer", a.GetPlayerById(2));
+            me.curEntity = car;
+            CK.Until(() => OnB(me).GetComponent<SocGhost>().Heard.Contains("============ Ann ============\n on foot"));
             NoErrors();
         }
 
