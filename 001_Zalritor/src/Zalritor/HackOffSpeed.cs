@@ -44,7 +44,7 @@ namespace Zalritor
             if (g == null)
                 yield return new WaitForSeconds(0.5f);
 
-            if (!g.hasClient)
+            while (!g.hasClient)
                 yield return new WaitForSeconds(0.5f);
 
             WWWForm form = new WWWForm();

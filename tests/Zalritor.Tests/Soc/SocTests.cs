@@ -83,9 +83,9 @@ namespace Zalritor.Tests.Soc
             c.SetActive(true);
         }
 
-        void Spawn()
+        void Spawn(bool room = true)
         {
-            Room();
+            if (room) Room();
             (a, b) = CK.Room(url);
             Resources.Load<GameObject>("NetPlayer").AddComponent<HackOff>();
             (me, other, _) = CK.Spawn(a, b, Props("red", "Ann"), Props("blue", "Bob"), 30000);
@@ -255,16 +255,19 @@ namespace Zalritor.Tests.Soc
             NoErrors();
         }
 
-        // A detected speed hack reports the client itself (the site bans the login) and sends it to "Banned".
+        // A detected speed hack reports the client itself (the site bans the login) and sends it to "Banned",
+        // also when detected before the client's player is spawned.
         [Fact]
         public void SOC_6_SpeedHackReportReachesTheSiteAndBans()
         {
             EngineHost.Reset();
-            Spawn();
+            Room();
             EngineHost.RegisterScene("Banned", () => { });
-            me.gameObject.Add<HackOffSpeed>();
+            var hack = Go("Tools").Add<HackOffSpeed>();
             EngineHost.Step();
-            me.GetComponent<HackOffSpeed>().OnSpeedHackDetected();
+            hack.OnSpeedHackDetected();
+            EngineHost.StepSeconds(0.6f);
+            Spawn(false);
             CK.Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Banned");
             Assert.Equal("ann", PlayerPrefs.GetString("PL"));
             Assert.Equal("SpeedHack", Data.GetProperty("reports")[0].GetProperty("fields").GetProperty("type").GetString());
