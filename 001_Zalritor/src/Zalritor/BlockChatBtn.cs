@@ -70,11 +70,12 @@ namespace Zalritor
                 yield break;
             }
 
-            UnityWebRequest www = UnityWebRequest.Post(url, form);
+            using UnityWebRequest www = UnityWebRequest.Post(url, form);
             yield return www.SendWebRequest();
             if (www.hasError())
             {
                 print(url + " : " + www.error + " : " + www.downloadHandler.text);
+                phpLogin.blockedLogins.Remove(login);
                 Game.s.inform("OOPS!  The Chat Block Failed!  Please contact:  support@studio.example");
                 yield break;
             }

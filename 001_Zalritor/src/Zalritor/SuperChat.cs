@@ -52,6 +52,10 @@ public class SuperChat : MonoBehaviour {
 
 		phpLogin.OnLoggedOut.AddListener(delegate {
 			lastMsgID = 0;
+			foreach (MsgBtn msgBtn in msgBtns) {
+				if (msgBtn) Destroy (msgBtn.gameObject);	// fetched again from the first message on the next login
+			}
+			msgBtns.Clear ();
 			chatPanel.SetActive(false);
 		});
 	}
@@ -134,6 +138,9 @@ public class SuperChat : MonoBehaviour {
 		yield return www.SendWebRequest ();
 		if (www.hasError()) {
 			print (url + " : " + www.error + " : " + www.downloadHandler.text);
+			if (command == "block") {
+				phpLogin.blockedLogins.Remove (msgBtn.login);
+			}
 		} else {
 			switch (command) {
 			case "delete":
@@ -272,6 +279,7 @@ public class SuperChat : MonoBehaviour {
 			yield break;
 		}
 		string nicknames = www.text();
+		www.Dispose ();
 		lobbyNicknames = nicknames.Split ("~"[0]);
 		string display = "";
 		if (lobbyNicknames.Length > 0) {

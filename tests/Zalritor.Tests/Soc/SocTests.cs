@@ -348,6 +348,10 @@ namespace Zalritor.Tests.Soc
             var chat = Lobby(url);
             LogIn("mod", "Big Mod", 3);
             CK.Until(() => chat.isMod && chat.msgBtns.Count == 2 && SplashUI.s.tLobbyNicknames.text == "Big_Mod\n");
+            typeof(phpLogin).GetProperty("logged").SetValue(null, false);   // log out and in again: the lines are listed once
+            Assert.Empty(chat.msgBtns);
+            LogIn("mod", "Big Mod", 3);
+            CK.Until(() => chat.msgBtns.Count == 2);
             Enter(chat.inputField, "hey ~ you");
             CK.Until(() => chat.msgBtns.Count == 3);
             MsgBtn troll = chat.msgBtns[0], ann = chat.msgBtns[1], mine = chat.msgBtns[2];
