@@ -28,7 +28,7 @@ public class DropdownFillOptions : MonoBehaviour, ISpriteHolder
 		if (sprites == null)
 			return null;
 		foreach (Sprite sp in sprites) {
-			if ( sp.name == spName )
+			if ( sp && sp.name == spName )
 				return sp;
 		}
 		return null;
@@ -60,6 +60,8 @@ public class DropdownFillOptions : MonoBehaviour, ISpriteHolder
 			//put the default if not already set
 			setPref.Set( defaultPrefValue );
 		}
+		if (sprites == null)
+			return;	// no sprite source set: no options to list
 		// Seeds the caption once, with the first sprite, only if it is not already shown.
 		if (sprites.Length > 0 && !dropdown.captionImage.enabled )
 		{
@@ -69,7 +71,7 @@ public class DropdownFillOptions : MonoBehaviour, ISpriteHolder
 			
 		foreach (Sprite sp in sprites) {
 			// Names already listed are skipped, so calling reload again adds no duplicate options.
-			if (dropdownContains( sp.name ) == false ) {
+			if (dropdownContains( sp ? sp.name : "" ) == false ) {
 				
 				if ( sp == null ) {
 					dropdown.options.Add( new Dropdown.OptionData( "" ) );

@@ -163,7 +163,7 @@ public class DropdownFillOptionsWeb : MonoBehaviour, ISpriteHolder
 			var webTexture = DownloadHandlerTexture.GetContent(req2);
 			webTexture.filterMode = FilterMode.Point;
 			// Convert Texture --> Sprite
-			var newWebSprite = Sprite.Create( webTexture, new Rect(0.0f, 0.0f, 32f, 32f), new Vector2(0.5f, 0.5f) );
+			var newWebSprite = Sprite.Create( webTexture, new Rect(0.0f, 0.0f, webTexture.width, webTexture.height), new Vector2(0.5f, 0.5f) );
 			newWebSprite.name = fileName;
 			if ( SpriteListContainsName( fileName ) == false ) {
 				spriteList.Add( newWebSprite );

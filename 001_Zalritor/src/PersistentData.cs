@@ -46,10 +46,8 @@ public static class PersistentData
             Texture2D tex2d = new Texture2D(32, 32, TextureFormat.ARGB32, false);       // Create Texture in ARGB32 Format
             tex2d.filterMode = FilterMode.Point;                // explicitly set the texture's filter mode
             tex2d.LoadImage(bytes);                             // Load the imagedata into the texture (size is set automatically)
-            // The sprite rect is always 0,0 to 32,32 in pixels from the lower-left corner,
-            // whatever the image size, so a 64x64 icon shows only its lower-left quarter; the
-            // pivot is the centre.
-            return Sprite.Create(tex2d, new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f));
+            // The sprite covers the whole image, whatever its size; the pivot is the centre.
+            return Sprite.Create(tex2d, new Rect(0, 0, tex2d.width, tex2d.height), new Vector2(0.5f, 0.5f));
         }
         return null;
     }
