@@ -1,7 +1,7 @@
 /*
  * Floats a rigidbody at Game.s.waterY minus offsetY. Below that level, each physics step pushes it
- * up in proportion to depth, damps its vertical speed and its spin, and turns it part way toward
- * facing the world point (0,1,0).
+ * up in proportion to depth, damps its vertical speed and its spin, and turns it part way upright
+ * (its up axis toward the world's), keeping its heading.
  */
 using Zalritor;
 using UnityEngine;
@@ -49,7 +49,7 @@ public class BuoyancySimple : MonoBehaviour {
 
 
             Quaternion oldRot = rb.rotation;
-            tf.LookAt(Vector3.up);
+            tf.rotation = Quaternion.FromToRotation(tf.up, Vector3.up) * tf.rotation;
             tf.rotation = Quaternion.Slerp(oldRot, tf.rotation, -yDelta * uprightForce);
  
             // yDelta is negative here, so at 2 units deep with angDamp 0.005 the spin is scaled by

@@ -183,11 +183,14 @@ namespace Zalritor.Tests.Veh
             EngineHost.Reset();
             Scene();
             Game.s.waterY = 10;
-            var box = Go("Crate", null, 0, 5, 0);
+            var box = Go("Crate", null, 20, 5, 0);
+            box.transform.rotation = Quaternion.Euler(0, 0, 30);   // rolled, away from the world's origin
             box.Add<Rigidbody>(r => r.mass = 2);
             box.Add<BuoyancySimple>();
             EngineHost.StepSeconds(0.5f);
             Assert.True(box.transform.position.y > 5.5f, "y " + box.transform.position.y);
+            Assert.InRange(Vector3.Angle(Vector3.up, box.transform.up), 0, 20);   // righted, keeping its heading
+            Assert.InRange(Vector3.Angle(Vector3.forward, box.transform.forward), 0, 1);
         }
 
         [Fact]
