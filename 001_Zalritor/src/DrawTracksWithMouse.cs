@@ -54,7 +54,7 @@ public class DrawTracksWithMouse : MonoBehaviour
     {
         if (Input.GetMouseButton(0))
         {
-            if (Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out hit))
+            if (Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out hit) && hit.collider.gameObject == gameObject)
             {
                 drawMat.SetVector("_Coordinate", new Vector4(hit.textureCoord.x, hit.textureCoord.y, 0, 0));
                 RenderTexture temp = RenderTexture.GetTemporary(splatMap.width, splatMap.height, 0, RenderTextureFormat.ARGBFloat);

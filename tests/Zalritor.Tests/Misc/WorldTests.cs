@@ -84,6 +84,9 @@ namespace Zalritor.Tests.Misc
             Assert.Equal((0.5f, 0.5f), ((float)System.Math.Round(uv.x, 3), (float)System.Math.Round(uv.y, 3)));
             EngineHost.SetMouseButton(0, false); EngineHost.SetMouseButton(1, true); EngineHost.Step();
             Assert.True((db.shapes[1].from - new Vector3(0, 0.05f, 0)).magnitude < 1e-3f);
+            var rock = M.Go("rock"); rock.AddComponent<BoxCollider>().size = new Vector3(20, 0.1f, 20); rock.transform.position = new Vector3(2, 1, 0);
+            EngineHost.SetMouseButton(0, true); EngineHost.Step();
+            Assert.Equal(uv, draw["_Coordinate"]);   // another collider in front paints nothing here
             M.NoErrors();
         }
 
