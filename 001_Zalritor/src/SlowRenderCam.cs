@@ -1,6 +1,6 @@
 /*
  * Limits a camera to about FPS renders per second. A coroutine enables the camera on each tick,
- * and OnPostRender switches it off after it draws.
+ * and switches it off at the end of that frame, after it draws.
  */
 using UnityEngine;
 using System.Collections;
@@ -28,6 +28,9 @@ public class SlowRenderCam : MonoBehaviour {
     IEnumerator renderLoop() {
         while (enabled) {
             render();
+            // OnPostRender arrives only when renderCam is on this object, so the frame's end switches it off too.
+            yield return new WaitForEndOfFrame();
+            renderCam.enabled = false;
             // The wait is 1/FPS seconds, so the default of 10 gives 0.1 s between renders.
             yield return new WaitForSeconds(1f / FPS);
         }

@@ -26,11 +26,13 @@ namespace Zalritor.Tests.Misc
             var slow = M.Go("slow", false); var sc = slow.AddComponent<Camera>();
             var slowSpy = slow.AddComponent<RenderSpy>(); slow.AddComponent<SlowRenderCam>().FPS = 10;
             slow.SetActive(true);
+            var far = M.Go("far"); var fc = far.AddComponent<Camera>(); var farSpy = far.AddComponent<RenderSpy>();
+            var rate = M.Go("rate", false); rate.AddComponent<SlowRenderCam>().renderCam = fc; rate.SetActive(true);   // a camera on another object
             EngineHost.StepSeconds(1f);
             Assert.Equal((DepthTextureMode.Depth, 75f), (dc.depthTextureMode, dc.fieldOfView));
             Assert.True(spy.inverted); Assert.False(GL.invertCulling);
             Assert.True(dc.projectionMatrix.m11 < 0);
-            Assert.InRange(slowSpy.renders, 10, 11);
+            Assert.InRange(slowSpy.renders, 10, 11); Assert.InRange(farSpy.renders, 10, 11);
             Assert.False(sc.enabled);
             M.NoErrors();
         }
