@@ -37,9 +37,8 @@ public class Pedestrian : MonoBehaviour
 
     void Start()
     {
-        // Integer Random.Range excludes its upper bound, so with 4 children the index is 0, 1 or
-        // 2.
-        childTypeObj = transform.GetChild(Random.Range(0, transform.childCount - 1)).gameObject;
+        // Integer Random.Range excludes its upper bound, so with 4 children the index is 0 to 3.
+        childTypeObj = transform.GetChild(Random.Range(0, transform.childCount)).gameObject;
         childTypeObj.SetActive(true);
         revive();
     }
