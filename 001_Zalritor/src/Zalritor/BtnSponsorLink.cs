@@ -58,7 +58,9 @@ namespace Zalritor {
 			if (btnTexture) {
 				GetComponent<Renderer>().material.mainTexture = btnTexture;
 			}
-			GetComponent<Renderer>().material.color = new Color(br, br, br);
+			if (!btnTextureOV) {
+				GetComponent<Renderer>().material.color = new Color(br, br, br);
+			}
 		}
 
 		void OnMouseUp() {
