@@ -40,7 +40,7 @@ namespace Zalritor
 
         public void OnPointerExit(PointerEventData eventData)
         {
-            if (!btn || btn.IsInteractable()) {
+            if (isHovering) {   // also when the button was switched off while hovered
                 isHovering = false;
                 setCursorHover(false);
                 if (txt) {

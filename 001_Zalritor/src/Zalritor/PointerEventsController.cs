@@ -21,9 +21,7 @@ namespace Zalritor {
 		}
 
 		public void OnPointerExit(UnityEngine.EventSystems.PointerEventData eventData) {
-			if (btn == null || btn.IsInteractable ()) {
-				Game.setCursorHover(false);
-			}
+			Game.setCursorHover(false);	// also when the button was switched off while hovered
 		}
 	}
 
