@@ -41,6 +41,7 @@ namespace Zalritor.Tests.Ui
             EngineHost.Step();
             Assert.Equal(new[] { "XX", "US", "GB", "" }, flags.options.Select(o => o.text));   // a missing sprite gives an empty option
             Assert.Equal(new[] { 16f, 64f }, icons.options.Select(o => ((Rect)o.image.Get("m_Rect")).width).OrderBy(w => w));
+            System.IO.Directory.Delete(path, true);
             Assert.Equal(2, flags.value);
             Assert.Equal("XX", PlayerPrefs.GetString("reticle"));   // nothing stored: the default is written
             reticle.GetComponent<SetPref>().Set(reticle.options[1].text);
