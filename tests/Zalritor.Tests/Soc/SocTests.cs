@@ -83,9 +83,9 @@ namespace Zalritor.Tests.Soc
             c.SetActive(true);
         }
 
-        void Spawn()
+        void Spawn(bool room = true)
         {
-            Room();
+            if (room) Room();
             (a, b) = CK.Room(url);
             Resources.Load<GameObject>("NetPlayer").AddComponent<HackOff>();
             (me, other, _) = CK.Spawn(a, b, Props("red", "Ann"), Props("blue", "Bob"), 30000);
@@ -198,6 +198,11 @@ namespace Zalritor.Tests.Soc
             rp.showMainPanel();
             EngineHost.Step();
             Assert.Equal("Bob  [REPORTED]", rp.btnsContainer.GetChild(0).GetComponentInChildren<Text>().text);
+            var car = me.curEntity;
+            me.curEntity = Go("Soldier", null, false).Add<mgSoldier>();   // A is out of the car, on foot: still answers
+            me.GetComponent<HackOff>().Call("RPCanalyzePlayer", a.GetPlayerById(2));
+            me.curEntity = car;
+            CK.Until(() => OnB(me).GetComponent<SocGhost>().Heard.Contains("============ Ann ============\n on foot"));
             NoErrors();
         }
 
@@ -250,16 +255,19 @@ namespace Zalritor.Tests.Soc
             NoErrors();
         }
 
-        // A detected speed hack reports the client itself (the site bans the login) and sends it to "Banned".
+        // A detected speed hack reports the client itself (the site bans the login) and sends it to "Banned",
+        // also when detected before the client's player is spawned.
         [Fact]
         public void SOC_6_SpeedHackReportReachesTheSiteAndBans()
         {
             EngineHost.Reset();
-            Spawn();
+            Room();
             EngineHost.RegisterScene("Banned", () => { });
-            me.gameObject.Add<HackOffSpeed>();
+            var hack = Go("Tools").Add<HackOffSpeed>();
             EngineHost.Step();
-            me.GetComponent<HackOffSpeed>().OnSpeedHackDetected();
+            hack.OnSpeedHackDetected();
+            EngineHost.StepSeconds(0.6f);
+            Spawn(false);
             CK.Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Banned");
             Assert.Equal("ann", PlayerPrefs.GetString("PL"));
             Assert.Equal("SpeedHack", Data.GetProperty("reports")[0].GetProperty("fields").GetProperty("type").GetString());
@@ -340,6 +348,10 @@ namespace Zalritor.Tests.Soc
             var chat = Lobby(url);
             LogIn("mod", "Big Mod", 3);
             CK.Until(() => chat.isMod && chat.msgBtns.Count == 2 && SplashUI.s.tLobbyNicknames.text == "Big_Mod\n");
+            typeof(phpLogin).GetProperty("logged").SetValue(null, false);   // log out and in again: the lines are listed once
+            Assert.Empty(chat.msgBtns);
+            LogIn("mod", "Big Mod", 3);
+            CK.Until(() => chat.msgBtns.Count == 2);
             Enter(chat.inputField, "hey ~ you");
             CK.Until(() => chat.msgBtns.Count == 3);
             MsgBtn troll = chat.msgBtns[0], ann = chat.msgBtns[1], mine = chat.msgBtns[2];
