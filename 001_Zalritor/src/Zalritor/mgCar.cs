@@ -1224,7 +1224,7 @@ namespace Zalritor
 				return;
 			}
 			
-			if( Input.GetMouseButtonDown(1) && player.cFreezeMode==0 ) { 
+			if( hasPlayer && player.isClient && Input.GetMouseButtonDown(1) && player.cFreezeMode==0 ) { 
 
                 if ( steer == 0 && throttle == 0 ) {
                     

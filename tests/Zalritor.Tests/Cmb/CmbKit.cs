@@ -147,7 +147,7 @@ namespace Zalritor.Tests.Cmb
             b.SetActive(true);
         }
 
-        static GameObject InfoTag()
+        internal static GameObject InfoTag()
         {
             var tag = Go("PlayerInfoTag");
             tag.AddComponent<RectTransform>();

@@ -102,7 +102,11 @@ namespace Zalritor.Tests.Veh
         [Fact]
         public void VEH_3_RightClickWhileSteeringRolls()
         {
-            var car = Car();
+            var car = Car(c => Go("NametagPos", c, 0, 3, 0));
+            GameData.s.settings.playerInfoTagPrefab = EngineHost.MakeAsset(Cmb.CmbKit.InfoTag);
+            var other = Go("Other", null, 10).Add<Player>();   // a remote player's car and a vacant one stay put
+            other.init(false, 2, 2, "blue");
+            var (remote, vacant) = ((mgCar)other.curEntity, Object.Instantiate(GameData.s.settings.carPrefabs[0], new Vector3(20, 0.01f, 0), Quaternion.identity).GetComponent<mgCar>());
             EngineHost.StepSeconds(1);
             EngineHost.SetAxis("Horizontal", 1);
             EngineHost.SetMouseButton(1, true);
@@ -110,6 +114,8 @@ namespace Zalritor.Tests.Veh
             EngineHost.SetMouseButton(1, false);
             Assert.True(car.isStuntRolling);
             Assert.False(car.reachedRollTorqueGoal);
+            Assert.Equal((false, false, false), (remote.isStuntRolling, remote.isJumping, vacant.isStuntRolling));
+            Assert.DoesNotContain("checkRollStatus", Errors());
             EngineHost.StepSeconds(1.2f);
             Assert.True(car.reachedRollTorqueGoal);
         }
