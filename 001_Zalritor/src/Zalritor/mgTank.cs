@@ -254,7 +254,7 @@ namespace Zalritor
                     }
                     else if (Game.isSinglePlayer)
                     {
-                        if (player.isBot && botTurboAlwaysOn) turboDesired = true;
+                        turboDesired = player.isBot && botTurboAlwaysOn;
                     }
                     else
                     {

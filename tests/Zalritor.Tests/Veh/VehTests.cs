@@ -270,6 +270,13 @@ namespace Zalritor.Tests.Veh
             EngineHost.Step(30);
             Assert.Equal((1f, 1f, 4), (tank.throttle, tank.steer, tank.wheelsOnGround));
             Assert.True(tank.transform.eulerAngles.y > 1, "yaw " + tank.transform.eulerAngles.y);
+            var botTank = Object.Instantiate(prefab, new Vector3(10, 0.01f, 0), Quaternion.identity).GetComponent<mgTank>();
+            var bot = botTank.gameObject.Add<Player>();        // a bot's super turbo burns below 20 in 1.4 s, then its turbo stops
+            bot.isBot = true;
+            botTank.GetComponent<PlayerEntity>().insertPlayer(bot);
+            botTank.superTurboActive = true;
+            EngineHost.StepSeconds(1.5f);
+            Assert.False(botTank.turboActive || botTank.superTurboActive);
             Assert.Equal("", Errors());
         }
     }
