@@ -159,6 +159,7 @@ namespace Zalritor
                 player = pentity.player;
                 rb = pentity.rb;
             } else {
+                pentity = GetComponentInParent<mgSoldier>();
                 player = pentity.GetComponent<mgSoldier>().player;
                 rb = pentity.GetComponent<Rigidbody>();
             }
@@ -572,7 +573,7 @@ namespace Zalritor
         public void showFire(Vector3 _aimPos, Vector3? dir)
         {
             aimPos = _aimPos;
-            if (curGunController != null) { curGunController.showFire(this, shootDir); }
+            if (curGunController != null) { curGunController.showFire(this, dir ?? shootDir); }
             if (weaponLauncher != null) { weaponLauncher.Shoot(this, dir); }
             timeOfLastShowFire = Time.time;
             if (turret) {

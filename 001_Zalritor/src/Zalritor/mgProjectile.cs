@@ -114,7 +114,7 @@ namespace Zalritor {
         float normalFrameTime = 0.0167f;
         if (Time.deltaTime > normalFrameTime) {
           float fpsRatio = Time.deltaTime / normalFrameTime;
-          float dmgIncreasedByFPS = damage *= fpsRatio;
+          float dmgIncreasedByFPS = damage * fpsRatio;
           damage = Mathf.Lerp(damage, dmgIncreasedByFPS, GameData.s.settings.multiplyBulletDmgByFPSCoef);
         }
       }

@@ -64,6 +64,43 @@ namespace Zalritor.Tests.Cmb
             Assert.InRange(next.y, 300, 500);
         }
 
+        // A remote shot shows along the direction it came with; a slow frame scales a bullet's damage by the blend.
+        [Fact]
+        public void CMB_3_RemoteShotKeepsItsDirectionAndSlowFrameDamageBlends()
+        {
+            EngineHost.Reset();
+            Start();
+            var gun = enemy.curEntity.gun;
+            var ctl = Go("Rifle").AddComponent<TestGun>();
+            gun.curGunController = ctl;
+            gun.showFire(Vector3.zero, Vector3.left);
+            Assert.Equal(Vector3.left, ctl.shown);
+            Settings.multiplyBulletDmgByFPS = true;
+            Settings.multiplyBulletDmgByFPSCoef = 0.5f;
+            EngineHost.FrameDelta = 0.0334f;                          // twice the normal frame time
+            EngineHost.Step();
+            var b = BulletOf(me, Vector3.zero);
+            float d = b.damage;
+            b.fire(me, b.gameObject);
+            Assert.Equal(d * 1.5f, b.damage, 3);
+        }
+
+        // A soldier's gun that turns an aim object outside the soldier finds its soldier all the same.
+        [Fact]
+        public void CMB_3_SoldierGunTurningAnOutsideObjectFindsItsSoldier()
+        {
+            EngineHost.Reset();
+            Map();
+            var s = Go("Soldier");
+            s.AddComponent<Rigidbody>();
+            var soldier = s.AddComponent<mgSoldier>();
+            soldier.camHolderTF = Go("CamHolder", s).transform;
+            var gun = Go("Gun", s).AddComponent<mgGun>();
+            gun.rotateObj = Go("Aim");
+            gun.init();
+            Assert.Same(soldier, gun.pentity);
+        }
+
         // A mine (a bot entity carrying its projectile) dropped by the client near the enemy.
         static ExplosiveMine Mine(Vector3 at)
         {
@@ -141,6 +178,8 @@ namespace Zalritor.Tests.Cmb
     public class TestGun : GunController
     {
         public bool equipped;
+        public Vector3? shown;
+        public override void showFire(mgGun g, Vector3? dir) => shown = dir;
         public override mgProjectile projectile => null;
         public override bool isAiming { get; set; }
         public override int totalAmmo { get; set; }
