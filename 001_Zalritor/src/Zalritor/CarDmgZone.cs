@@ -32,7 +32,7 @@ internal class CarDmgZone : MonoBehaviour {
             return;
         }
 
-        if (victim.isPickUp || ((victim.hasPlayer && victim.player.teamName == "neutral") || (clientPentity.player.teamName != victim.player.teamName || clientPentity.player.teamName == "neutral" ) ) ) {
+        if (victim.isPickUp || ((victim.hasPlayer && victim.player.teamName == "neutral") || (victim.hasPlayer && (clientPentity.player.teamName != victim.player.teamName || clientPentity.player.teamName == "neutral" )) ) ) {
             if (clientPentity.player.secsSinceKilled < 2f || (victim.hasPlayer && victim.player.secsSinceKilled < 2f)) {
                 print("No Damage during SPAWN!");
                 return;

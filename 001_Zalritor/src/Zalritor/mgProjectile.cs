@@ -243,7 +243,7 @@ namespace Zalritor {
     private float getDistToEnemy(PlayerEntity enemy) {
       float dist = Mathf.Infinity;
       if (pentity.scaleWithDist) {
-        if (enemy.player.isClient || (enemy.distToCam) >= minDistForWarping) {
+        if ((enemy.player && enemy.player.isClient) || (enemy.distToCam) >= minDistForWarping) {
           dist = Vector3.Distance(tf.position, enemy.warpedPos);
           dist /= 1 + enemy.tf.localScale.x * scaleDistHitArea;
         } else {
@@ -483,7 +483,7 @@ namespace Zalritor {
             int i = fromEntity.player.teamNameEnum == TeamName.Blue ? 0 : 1;
             Vector3 damageBlastPos = reversedWarpedPos;
 
-            if (player.isBot && damagedEntity.player.isClient) {
+            if (player.isBot && damagedEntity.player && damagedEntity.player.isClient) {
               damagedEntity.showDamageBlast(fromEntity, this, damageBlastPos);
             } else {
               newObj = Instantiate(damageBlasts[i], damageBlastPos, tf.rotation);

@@ -101,6 +101,36 @@ namespace Zalritor.Tests.Cmb
             Assert.Same(soldier, gun.pentity);
         }
 
+        // A bot's bullet with team blasts hits a vacant pickup car; the client rams a car nobody drives that is no pickup.
+        [Fact]
+        public void CMB_6_DriverlessCarsTakeBotShotsAndRamsWithoutFault()
+        {
+            EngineHost.Reset();
+            Start(false);
+            var spawns = Go("CarSpawns");
+            Go("s1", spawns, 50);
+            GameManager.s.OnGameStarted.RemoveAllListeners();           // the flags' part is MODE-1's
+            var cm = Go("CarManager").AddComponent<CarManager>();
+            cm.Set("carSpawnsObj", spawns);
+            cm.carPrefabs = Settings.carPrefabs;
+            GameManager.s.OnGameStarted.Invoke();
+            var bot = NewPlayer("blue", false, 2);
+            bot.isBot = true;
+            var b = BulletOf(bot, Vector3.zero);
+            b.pentity = bot.curEntity;
+            b.damageBlasts = new[] { EngineHost.MakeAsset(() => Go("Blast")) };
+            b.causeDamage(bot.curEntity, cm.cars[0], -20, Vector3.zero);
+            Assert.Equal(80, cm.cars[0].health);
+            EngineHost.SetLayerName(10, "Vehicle");
+            var car = Object.Instantiate(Settings.carPrefabs[0], new Vector3(0, 0, 3), Quaternion.identity);
+            var zone = Go("DmgZone", car);
+            zone.layer = 10;
+            zone.AddComponent<BoxCollider>();
+            zone.AddComponent("Zalritor.CarDmgZone");
+            Assert.True(EngineHost.Contact(me.curEntity.GetComponent<BoxCollider>(), zone.GetComponent<BoxCollider>()));
+            Assert.DoesNotContain(EngineHost.Logs, l => l.Contains("CarDmgZone"));
+        }
+
         // A mine (a bot entity carrying its projectile) dropped by the client near the enemy.
         static ExplosiveMine Mine(Vector3 at)
         {
