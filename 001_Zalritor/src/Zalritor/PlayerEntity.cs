@@ -941,7 +941,7 @@ namespace Zalritor {
 					}
 
 					if (mbt) {
-						float distToBase = Vector3.Distance(relativePos, mbt.position);
+						float distToBase = Vector3.Distance(relativePos, spawnTF.position);
 						if (isVehicle && closestDist > distToBase * 1.5f) {
 							print("Base*1.5f is closer than closestDist: " + closestDist + "     distToBase=" + distToBase);
 							mbt = spawnTF;

@@ -104,7 +104,8 @@ namespace Zalritor.Tests.Cmb
             var me = Join("red", true, 1);
             var car = me.curEntity;
             car.transform.position = Vector3.zero;
-            car.carCam = car.gameObject.AddComponent<CarCam>();       // as GameManager.startClient gives it
+            car.spawnTF = Go("start", null, 0, 0, -300).transform;   // as GameManager.startClient gives them
+            car.carCam = car.gameObject.AddComponent<CarCam>();
             car.carCam.init();
             EngineHost.Step();
             car.addHealth(-60, PlayerEntity.InjuryCause.Projectile);
@@ -119,6 +120,10 @@ namespace Zalritor.Tests.Cmb
             Assert.True(car.isAlive && me.isAlive);
             Assert.Equal(100, car.health);
             Assert.Equal(400, car.transform.position.z, 1);
+            car.transform.position = new Vector3(0, 0, -250);          // dies nearer its start than any spawn: revives there
+            car.addHealth(-100, PlayerEntity.InjuryCause.Projectile);
+            EngineHost.StepSeconds(Settings.respawnDelay + 0.1f);
+            Assert.Equal(-300, car.transform.position.z, 1);
             car.startFreezeMode();
             car.addHealth(-30);
             Assert.Equal(100, car.health);
