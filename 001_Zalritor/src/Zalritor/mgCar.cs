@@ -1067,7 +1067,6 @@ namespace Zalritor
 				}
 				
 				if (newPathNum > curPathNum) {
-					cPathsMetCurLap ++;
 					cPathsMetCurLap += newPathNum - curPathNum;
 				}
 
