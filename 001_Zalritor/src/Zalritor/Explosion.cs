@@ -46,20 +46,21 @@ namespace Zalritor {
 				AudioSource.PlayClipAtPoint(Sounds[Random.Range(0, Sounds.Length)], transform.position);
 			}
 
+			var pushed = new System.Collections.Generic.HashSet<Rigidbody>();
 			foreach (Collider col in cols) {
 
 				float dist = force;
-				dist *= playerForceCoef;
 
 				PlayerEntity pe = col.transform.root.GetComponent<PlayerEntity>();
+				if (pe != null) dist *= playerForceCoef;
 
 				if (!hitPlayersOnly || pe != null) {
 
-					if (col.GetComponent<Rigidbody>()) {
+					if (col.GetComponent<Rigidbody>() && pushed.Add(col.GetComponent<Rigidbody>())) {
 						col.GetComponent<Rigidbody>().AddExplosionForce(dist, transform.position, radius, 1F);
 					}
 
-					if (col.transform.root.GetComponent<Rigidbody>()) {
+					if (col.transform.root.GetComponent<Rigidbody>() && pushed.Add(col.transform.root.GetComponent<Rigidbody>())) {
 						col.transform.root.GetComponent<Rigidbody>().AddExplosionForce(dist, transform.position, radius, 1F);
 					}
 				}
