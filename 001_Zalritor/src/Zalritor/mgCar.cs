@@ -1067,7 +1067,6 @@ namespace Zalritor
 				}
 				
 				if (newPathNum > curPathNum) {
-					cPathsMetCurLap ++;
 					cPathsMetCurLap += newPathNum - curPathNum;
 				}
 
@@ -1224,7 +1223,7 @@ namespace Zalritor
 				return;
 			}
 			
-			if( Input.GetMouseButtonDown(1) && player.cFreezeMode==0 ) { 
+			if( hasPlayer && player.isClient && Input.GetMouseButtonDown(1) && player.cFreezeMode==0 ) { 
 
                 if ( steer == 0 && throttle == 0 ) {
                     

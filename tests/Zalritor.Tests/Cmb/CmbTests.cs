@@ -64,6 +64,73 @@ namespace Zalritor.Tests.Cmb
             Assert.InRange(next.y, 300, 500);
         }
 
+        // A remote shot shows along the direction it came with; a slow frame scales a bullet's damage by the blend.
+        [Fact]
+        public void CMB_3_RemoteShotKeepsItsDirectionAndSlowFrameDamageBlends()
+        {
+            EngineHost.Reset();
+            Start();
+            var gun = enemy.curEntity.gun;
+            var ctl = Go("Rifle").AddComponent<TestGun>();
+            gun.curGunController = ctl;
+            gun.showFire(Vector3.zero, Vector3.left);
+            Assert.Equal(Vector3.left, ctl.shown);
+            Settings.multiplyBulletDmgByFPS = true;
+            Settings.multiplyBulletDmgByFPSCoef = 0.5f;
+            EngineHost.FrameDelta = 0.0334f;                          // twice the normal frame time
+            EngineHost.Step();
+            var b = BulletOf(me, Vector3.zero);
+            float d = b.damage;
+            b.fire(me, b.gameObject);
+            Assert.Equal(d * 1.5f, b.damage, 3);
+        }
+
+        // A soldier's gun that turns an aim object outside the soldier finds its soldier all the same.
+        [Fact]
+        public void CMB_3_SoldierGunTurningAnOutsideObjectFindsItsSoldier()
+        {
+            EngineHost.Reset();
+            Map();
+            var s = Go("Soldier");
+            s.AddComponent<Rigidbody>();
+            var soldier = s.AddComponent<mgSoldier>();
+            soldier.camHolderTF = Go("CamHolder", s).transform;
+            var gun = Go("Gun", s).AddComponent<mgGun>();
+            gun.rotateObj = Go("Aim");
+            gun.init();
+            Assert.Same(soldier, gun.pentity);
+        }
+
+        // A bot's bullet with team blasts hits a vacant pickup car; the client rams a car nobody drives that is no pickup.
+        [Fact]
+        public void CMB_6_DriverlessCarsTakeBotShotsAndRamsWithoutFault()
+        {
+            EngineHost.Reset();
+            Start(false);
+            var spawns = Go("CarSpawns");
+            Go("s1", spawns, 50);
+            GameManager.s.OnGameStarted.RemoveAllListeners();           // the flags' part is MODE-1's
+            var cm = Go("CarManager").AddComponent<CarManager>();
+            cm.Set("carSpawnsObj", spawns);
+            cm.carPrefabs = Settings.carPrefabs;
+            GameManager.s.OnGameStarted.Invoke();
+            var bot = NewPlayer("blue", false, 2);
+            bot.isBot = true;
+            var b = BulletOf(bot, Vector3.zero);
+            b.pentity = bot.curEntity;
+            b.damageBlasts = new[] { EngineHost.MakeAsset(() => Go("Blast")) };
+            b.causeDamage(bot.curEntity, cm.cars[0], -20, Vector3.zero);
+            Assert.Equal(80, cm.cars[0].health);
+            EngineHost.SetLayerName(10, "Vehicle");
+            var car = Object.Instantiate(Settings.carPrefabs[0], new Vector3(0, 0, 3), Quaternion.identity);
+            var zone = Go("DmgZone", car);
+            zone.layer = 10;
+            zone.AddComponent<BoxCollider>();
+            zone.AddComponent("Zalritor.CarDmgZone");
+            Assert.True(EngineHost.Contact(me.curEntity.GetComponent<BoxCollider>(), zone.GetComponent<BoxCollider>()));
+            Assert.DoesNotContain(EngineHost.Logs, l => l.Contains("CarDmgZone"));
+        }
+
         // A mine (a bot entity carrying its projectile) dropped by the client near the enemy.
         static ExplosiveMine Mine(Vector3 at)
         {
@@ -141,6 +208,8 @@ namespace Zalritor.Tests.Cmb
     public class TestGun : GunController
     {
         public bool equipped;
+        public Vector3? shown;
+        public override void showFire(mgGun g, Vector3? dir) => shown = dir;
         public override mgProjectile projectile => null;
         public override bool isAiming { get; set; }
         public override int totalAmmo { get; set; }

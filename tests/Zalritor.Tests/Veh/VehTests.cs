@@ -102,7 +102,11 @@ namespace Zalritor.Tests.Veh
         [Fact]
         public void VEH_3_RightClickWhileSteeringRolls()
         {
-            var car = Car();
+            var car = Car(c => Go("NametagPos", c, 0, 3, 0));
+            GameData.s.settings.playerInfoTagPrefab = EngineHost.MakeAsset(Cmb.CmbKit.InfoTag);
+            var other = Go("Other", null, 10).Add<Player>();   // a remote player's car and a vacant one stay put
+            other.init(false, 2, 2, "blue");
+            var (remote, vacant) = ((mgCar)other.curEntity, Object.Instantiate(GameData.s.settings.carPrefabs[0], new Vector3(20, 0.01f, 0), Quaternion.identity).GetComponent<mgCar>());
             EngineHost.StepSeconds(1);
             EngineHost.SetAxis("Horizontal", 1);
             EngineHost.SetMouseButton(1, true);
@@ -110,6 +114,8 @@ namespace Zalritor.Tests.Veh
             EngineHost.SetMouseButton(1, false);
             Assert.True(car.isStuntRolling);
             Assert.False(car.reachedRollTorqueGoal);
+            Assert.Equal((false, false, false), (remote.isStuntRolling, remote.isJumping, vacant.isStuntRolling));
+            Assert.DoesNotContain("checkRollStatus", Errors());
             EngineHost.StepSeconds(1.2f);
             Assert.True(car.reachedRollTorqueGoal);
         }
@@ -267,6 +273,13 @@ namespace Zalritor.Tests.Veh
             EngineHost.Step(30);
             Assert.Equal((1f, 1f, 4), (tank.throttle, tank.steer, tank.wheelsOnGround));
             Assert.True(tank.transform.eulerAngles.y > 1, "yaw " + tank.transform.eulerAngles.y);
+            var botTank = Object.Instantiate(prefab, new Vector3(10, 0.01f, 0), Quaternion.identity).GetComponent<mgTank>();
+            var bot = botTank.gameObject.Add<Player>();        // a bot's super turbo burns below 20 in 1.4 s, then its turbo stops
+            bot.isBot = true;
+            botTank.GetComponent<PlayerEntity>().insertPlayer(bot);
+            botTank.superTurboActive = true;
+            EngineHost.StepSeconds(1.5f);
+            Assert.False(botTank.turboActive || botTank.superTurboActive);
             Assert.Equal("", Errors());
         }
     }
