@@ -196,6 +196,11 @@ namespace Zalritor
 			{
 				init();
 			}
+			// In the garage init removed the component and made no sources.
+			if (!carAudio)
+			{
+				return;
+			}
 
 			audioPlaying = true;
 			// Skid always begins on the Mud clip at zero volume; Skid raises it and FixedUpdate
@@ -313,7 +318,9 @@ namespace Zalritor
 		{
 			fadeJumpVol = false;
 			_jumpVol = jumpVol;
-			AudioSource.PlayClipAtPoint(jumpSound, transform.position, _jumpVol);
+			sndJump.clip = jumpSound;
+			sndJump.volume = _jumpVol;
+			sndJump.Play();
 		}
 
 		public void stopJump()

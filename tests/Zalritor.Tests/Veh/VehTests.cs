@@ -204,6 +204,21 @@ namespace Zalritor.Tests.Veh
             Assert.True(mid.pitch > 0.5f);
             car.turnOffEngine();
             Assert.Equal(0, car.throttle);
+            // A jump plays on the car's jump source, and a released jump fades it out and stops it.
+            var jump = (AudioSource)Get(car.carSound, "sndJump");
+            car.carSound.jumpSound = AudioClip.Create("jump", 441000, 1, 44100, false);
+            car.carSound.jump();
+            car.carSound.stopJump();
+            EngineHost.Step(10);
+            Assert.True(jump.isPlaying && jump.volume < car.carSound.jumpVol, "jump " + jump.volume);
+            EngineHost.StepSeconds(2);
+            Assert.False(jump.isPlaying);
+            // In the garage the sound removes itself when the car gets its player.
+            EngineHost.Reset();
+            Scene().isInGarage = true;
+            Drive(CarPrefab());
+            EngineHost.Step();
+            Assert.DoesNotContain("CarSound", Errors());
         }
 
         [Fact]
