@@ -82,6 +82,9 @@ namespace Zalritor
             if (col.transform.name != "NetSphere")
                 return;
             
+            if (!car)
+                return;
+
             car.isInLake = false;
         }
 
