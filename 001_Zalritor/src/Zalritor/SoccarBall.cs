@@ -326,7 +326,7 @@ namespace Zalritor {
 								if (curBallToucher == null) {
 									db.p("toucherPhotonID doesn't exist:" + photonID.ToString());
 								} else {
-									if (curBallToucher.photonID != photonID) {
+									if (lastTouchedBy != curBallToucher) {
 										assignToucher(curBallToucher);
 									}		
 								}
