@@ -9,7 +9,7 @@ namespace Zalritor
 		public GameObject[] spawnOnExplode;
 		public GameObject orbPrefab;
 		float heat;
-		public float Heat { get { return heat; } set { heat = value; if (heat > heatExplode) { explode(); } } } // fire shot, Explosion(), etc.
+		public float Heat { get { return heat; } set { bool wasHot = heat > heatExplode; heat = value; if (heat > heatExplode && !wasHot) { explode(); } } } // fire shot, Explosion(), etc.; explodes on passing heatExplode
 
 		public void doHit(float dmg)
 		{

@@ -118,6 +118,8 @@ namespace Zalritor.Tests.Cmb
             Assert.False(target.gameObject.activeSelf);               // burst into fragments
             Assert.NotNull(GameObject.Find("Fragments(Clone)"));
             Assert.Equal(4, Object.FindObjectsOfType<Asteroid>().Length);
+            target.doHit(1);                                           // hit again before it is gone: no second burst
+            Assert.Equal(4, Object.FindObjectsOfType<Asteroid>().Length);
             EngineHost.StepSeconds(4);
             Assert.Empty(Object.FindObjectsOfType<Orb>());
             Assert.Equal(Mathf.Min(100, 50 + 10 * orbs), car.health, 0.01);
