@@ -475,6 +475,13 @@ namespace Zalritor
 			}
 
 			
+			if (currentAmmo == 0) {
+				outOfAmmo = true;
+				Reload();
+			} else if (currentAmmo > 0) {
+				outOfAmmo = false;
+			}
+
 			if (soldier.player.isClient == false)
 				return;
 
@@ -517,13 +524,6 @@ namespace Zalritor
 				if (soldier.grenadeThrower.isGrenadeReloading == false) {
 					anim.Play("Jump");
 				}
-			}
-
-			if (currentAmmo == 0) {
-				outOfAmmo = true;
-				Reload();
-			} else if (currentAmmo > 0) {
-				outOfAmmo = false;
 			}
 		}
 

@@ -160,6 +160,39 @@ namespace Zalritor.Tests.Cmb
             return s;
         }
 
+        // A bot's kit rifle fires its magazine empty and reloads (each shot's animation ends within the frame).
+        [Fact]
+        public void CMB_4_BotFiresItsMagazineEmptyThenReloads()
+        {
+            EngineHost.Reset();
+            Start();
+            Settings.soldierGuns = new GunController[] { EngineHost.MakeAsset(() =>
+            {
+                var r = Go("Rifle");
+                r.AddComponent<Animator>();
+                var a = r.AddComponent<ArmControllerScript>();
+                a.teamColorRenderer = r.AddComponent<MeshRenderer>();
+                a.ShootSettings.ammo = 3;
+                a.Components.sideMuzzle = a.Components.topMuzzle = a.Components.frontMuzzle = Go("Muzzle", r);
+                a.Components.sideMuzzle.AddComponent<SpriteRenderer>();
+                a.Components.lightFlash = Go("Flash", r).AddComponent<Light>();
+                a.Spawnpoints.bulletSpawnPoint = r.transform;
+                a.AudioClips.mainAudioSource = r.AddComponent<AudioSource>();
+                return a;
+            }) };
+            var s = Object.Instantiate(EngineHost.MakeAsset(Soldier));
+            var g = s.GetComponentInChildren<mgGun>();
+            g.weaponLauncher = g.gameObject.AddComponent<WeaponLauncher>();
+            var bot = s.AddComponent<Player>();                        // a bot's player sits on its soldier
+            bot.init(false, 2, 2, "blue", 1, true);
+            var arm = (ArmControllerScript)bot.soldier.gun.curGunController;
+            bot.soldier.gun.isFiring = true;
+            for (int i = 0; i < 5; i++) { arm.GetComponent<Animator>().Play("Idle"); EngineHost.Step(); }
+            Assert.Equal(0, arm.currentAmmo);
+            EngineHost.Step();                                          // the reload animation refills the magazine
+            Assert.Equal(3, arm.currentAmmo);
+        }
+
         // B asks the master for the car A is driving: the master keeps A in it.
         [Fact]
         public void CMB_7_MasterRefusesAnOccupiedCar()
