@@ -56,7 +56,7 @@ namespace Zalritor
             {
                 rb.isKinematic = false;
 
-                if (distFromPlayer < absorbDist)
+                if (distFromPlayer < absorbDist * absorbDist)
                 {
                     Audio.Play(absorbSnds[Random.Range(0, absorbSnds.Length)], absorbSndVol);
                     Game.s.client.curEntity.suckOrb(this);
