@@ -16,7 +16,8 @@ public class DebriBurst : MonoBehaviour {
 
 		Transform tf = this.transform;
 
-		for (int i=0; i<maxChunks; i++) {
+		int numChunks = Random.Range(minChunks, maxChunks + 1);
+		for (int i=0; i<numChunks; i++) {
 
 			float randX = Random.Range(-area,area);
 			float randY = Random.Range(-area,area);
