@@ -435,7 +435,7 @@ public class CarCam : MonoBehaviour
 
         if (g.gameState == GameState.FlagCaptured)
         {
-            if (g.winningTeam.Length > 0 && Time.time - g.client.curEntity.prevFlagDroppedTime < 1)
+            if (eventCam != null && g.winningTeam.Length > 0 && Time.time - g.client.curEntity.prevFlagDroppedTime < 1)
             {
                 showEventCam();
             }
