@@ -426,6 +426,7 @@ namespace Zalritor // mgSoldier
 
         void LateUpdate()
         {
+            if (player == null) return;
             if (!player.isClient) return;
 
             if (!hasCamAimPos) return;
@@ -582,7 +583,7 @@ namespace Zalritor // mgSoldier
             {
                 isOnWater = false;
             }
-            if (player.isBot)
+            if (player != null && player.isBot)
             {
                 FixedUpdateBot();
             }
