@@ -126,6 +126,8 @@ namespace Zalritor {
 				}
 				else {
 					Debug.LogError("NametagPos is missing on PlayerEntity: " + pentity);
+					InvokeRepeating("doUpdate", 0, updateFreq);
+					return;
 				}
 				
 				if (nameTagPos) {
