@@ -59,6 +59,7 @@ namespace Zalritor {
             g = Game.s;
             avatarConfig = "";
             // Put all the elements in dictionaries to make randomizing and changing them easy
+            availableCharacters.Clear();
             availableCharacters.Add("male");
             availableCharacters.Add("female");
 
