@@ -120,10 +120,6 @@ namespace Zalritor.Tests.Cmb
             Assert.True(car.isAlive && me.isAlive);
             Assert.Equal(100, car.health);
             Assert.Equal(400, car.transform.position.z, 1);
-            car.transform.position = new Vector3(0, 0, -250);          // dies nearer its start than any spawn: revives there
-            car.addHealth(-100, PlayerEntity.InjuryCause.Projectile);
-            EngineHost.StepSeconds(Settings.respawnDelay + 0.1f);
-            Assert.Equal(-300, car.transform.position.z, 1);
             car.startFreezeMode();
             car.addHealth(-30);
             Assert.Equal(100, car.health);

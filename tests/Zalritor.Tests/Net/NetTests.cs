@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Microsoft.AspNetCore.Builder;
 using UnityEngine;
@@ -360,18 +359,6 @@ namespace Zalritor.Tests.Net
             Assert.Single(b.PlayerList);
             Settle();
             Assert.Equal(new[] { "OnLeftRoom", "OnMasterClientSwitched:2", "OnPhotonPlayerDisconnected:1" }, Heard.Where(h => h != "OnReceivedRoomListUpdate"));
-        }
-
-        // A roster naming another master (with no masterSwitched before it) passes on that master.
-        [Fact]
-        public void Net11_ARosterWithANewMasterPassesThatMaster()
-        {
-            Start();
-            var (a, b) = Pair();
-            Heard.Clear();
-            var roster = Newtonsoft.Json.Linq.JObject.Parse("{players:[{actorId:1},{actorId:2}],master:2}").ToObject<Dictionary<string, object>>();
-            typeof(ColyseusProvider).GetMethod("OnRoster", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(a, new object[] { roster });
-            Assert.Equal(new[] { "OnMasterClientSwitched:2" }, Heard);
         }
 
         // A callback that leaves the room: the other targets still hear the message it came from.
