@@ -136,11 +136,11 @@ namespace Zalritor
 
                     if (photonView.owner.CustomProperties["drivingCarID"] != null)
                     {
-                        int num = int.Parse((string)photonView.owner.CustomProperties["drivingCarID"]);
-                        if (num > 0)
+                        int drivingCarID = int.Parse((string)photonView.owner.CustomProperties["drivingCarID"]);
+                        if (drivingCarID > 0)
                         {
                             print("insert player viewID: " + this.photonView.viewID);
-                            CarManager.s.insertPlayer(num, this.photonView.viewID);
+                            CarManager.s.insertPlayer(drivingCarID, this.photonView.viewID);
                         }
                     }
 
@@ -149,7 +149,7 @@ namespace Zalritor
 
             
             name += photonView.viewID.ToString();
-            string roomPropFlagOwner = (string)((RoomInfo)PhotonNetwork.room).CustomProperties[PhotonPropertyKeys.FlagOwner(player.enemyTeamName)];
+            string roomPropFlagOwner = (string)PhotonNetwork.room.CustomProperties[PhotonPropertyKeys.FlagOwner(player.enemyTeamName)];
             if (roomPropFlagOwner != null && roomPropFlagOwner.Length > 0)
             {
                 
@@ -408,7 +408,7 @@ namespace Zalritor
             if (PhotonNetwork.isMasterClient)
             {
                 
-                string flagOwnerPhotonID = (string)((RoomInfo)PhotonNetwork.room).CustomProperties[PhotonPropertyKeys.FlagOwner(flagToBeDropped.teamNameTxt)];
+                string flagOwnerPhotonID = (string)PhotonNetwork.room.CustomProperties[PhotonPropertyKeys.FlagOwner(flagToBeDropped.teamNameTxt)];
                 db.log("I am MasterClient .. flagOwner Room Prop = " + flagOwnerPhotonID);
                 if (flagOwnerPhotonID != null && flagOwnerPhotonID.Length > 0)
                 {
@@ -443,18 +443,18 @@ namespace Zalritor
 
             if (g.hasClient && g.winningTeam == g.client.teamName)
             {
-                int num = Mathf.FloorToInt(g.client.damageICausedSinceCapture * 3f);
-                int num2 = Mathf.FloorToInt(GameData.s.settings.flagWinBonusCoef * (g.getTeamEnemies(g.client).Length + 1) * 0.75f);
-                num2 = Mathf.RoundToInt((float)num2 * GameData.s.settings.distBetweenBasesFlagWinBonusCoef * g.distBetweenBases);
-                if (num > num2)
+                int assistXP = Mathf.FloorToInt(g.client.damageICausedSinceCapture * 3f);
+                int maxAssistXP = Mathf.FloorToInt(GameData.s.settings.flagWinBonusCoef * (g.getTeamEnemies(g.client).Length + 1) * 0.75f);
+                maxAssistXP = Mathf.RoundToInt(maxAssistXP * GameData.s.settings.distBetweenBasesFlagWinBonusCoef * g.distBetweenBases);
+                if (assistXP > maxAssistXP)
                 {
-                    print("--->captureAssistXP is bigger than half the winner's earning.  Clamping to:" + num2);
-                    num = num2;
+                    print("--->captureAssistXP is bigger than half the winner's earning.  Clamping to:" + maxAssistXP);
+                    assistXP = maxAssistXP;
                 }
-                if (num >= 10)
+                if (assistXP >= 10)
                 {
-                    g.client.addXPearned(num);
-                    g.gameManager.informXPEarned(Mathf.FloorToInt(num * Game.xpCoef), "Flag");
+                    g.client.addXPearned(assistXP);
+                    g.gameManager.informXPEarned(Mathf.FloorToInt(assistXP * Game.xpCoef), "Flag");
                 }
             }
 
@@ -473,9 +473,9 @@ namespace Zalritor
         }
 
         [PunRPC]
-        void RPCrankWon(int rankWonCarName,double elapsedTime)
+        void RPCrankWon(int rankWonCarPhotonID,double elapsedTime)
         {
-            print("MasterClient=> RPCrankWon: " + rankWonCarName + " ... elapsedTime:" + elapsedTime);
+            print("MasterClient=> RPCrankWon: " + rankWonCarPhotonID + " ... elapsedTime:" + elapsedTime);
 
             //first, check cheat option.
             if(elapsedTime < g.elapsedTime )
@@ -488,13 +488,13 @@ namespace Zalritor
             }
             if(g.gameManager.prevRankTime  <= elapsedTime)
             {
-                print("RPCrankWon=> WARNING: prevRankTime<elapsedTime for this player! (ADJUSTING) " + rankWonCarName);
+                print("RPCrankWon=> WARNING: prevRankTime<elapsedTime for this player! (ADJUSTING) " + rankWonCarPhotonID);
                 elapsedTime = g.gameManager.prevRankTime -.1;
             }
 
             Game.rankCount++;
-            photonView.RPC("RPCrankWonInform",PhotonTargets.All,rankWonCarName,Game.rankCount,elapsedTime);
-            print("XXXX CALL:RPCrankWonInform: " + rankWonCarName + ":  Game.rankCount=" + Game.rankCount + ":" + elapsedTime);
+            photonView.RPC("RPCrankWonInform",PhotonTargets.All,rankWonCarPhotonID,Game.rankCount,elapsedTime);
+            print("XXXX CALL:RPCrankWonInform: " + rankWonCarPhotonID + ":  Game.rankCount=" + Game.rankCount + ":" + elapsedTime);
         }
 
         [PunRPC]
@@ -930,17 +930,17 @@ namespace Zalritor
             g.gameManager.setMyCustomProp("goalsWon", (g.client.goalsWon.ToString()));
             g.addTeamGoal(g.client.teamNameEnum, g.client);
 
-            int num = g.getTeamEnemies(g.client).Length;
-            if (num > 0)
+            int numEnemies = g.getTeamEnemies(g.client).Length;
+            if (numEnemies > 0)
             {
-                int num2 = Mathf.FloorToInt((float)(GameData.s.settings.xpEarnedForGoal * (num + 1)));
-                num2 = Mathf.RoundToInt((float)num2 * GameData.s.settings.earnXPcoef);
+                int xpWon = Mathf.FloorToInt(GameData.s.settings.xpEarnedForGoal * (numEnemies + 1));
+                xpWon = Mathf.RoundToInt(xpWon * GameData.s.settings.earnXPcoef);
                 if (BotManager.s && BotManager.s.bots.Count > 0)
                 {
-                    num2 = Mathf.RoundToInt((float)num2 * .1f);
+                    xpWon = Mathf.RoundToInt(xpWon * .1f);
                 }
-                g.client.addXPearned(num2);
-                g.gameManager.informXPEarned(Mathf.FloorToInt(num2 * Game.xpCoef), "Goal");
+                g.client.addXPearned(xpWon);
+                g.gameManager.informXPEarned(Mathf.FloorToInt(xpWon * Game.xpCoef), "Goal");
             }
         } // goalWon
 
@@ -1153,8 +1153,7 @@ namespace Zalritor
                 {
                     mgCar playerCar = player.drivingCar;
 
-                    Vector3 constrainedPos = playerCar.tf.position;
-                    stream.SendNext(constrainedPos);
+                    stream.SendNext(playerCar.tf.position);
 
                     stream.SendNext(playerCar.tf.rotation);
                     stream.SendNext(playerCar.rb.angularVelocity);
