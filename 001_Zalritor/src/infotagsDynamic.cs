@@ -61,9 +61,9 @@ public class InfotagsDynamic : MonoBehaviour
 
         // Any team name other than "red" gets the blue prefab and the blue panel.
         if (_teamName == "red")
-            infoGO = Instantiate(playerInfoTxtObjRed) as GameObject;
+            infoGO = Instantiate(playerInfoTxtObjRed);
         else
-            infoGO = Instantiate(playerInfoTxtObjBlue) as GameObject;
+            infoGO = Instantiate(playerInfoTxtObjBlue);
 
         UnityEngine.UI.Text playerInfoTxt = infoGO.GetComponent<UnityEngine.UI.Text>();
         playerInfoTxts.Add(playerInfoTxt);

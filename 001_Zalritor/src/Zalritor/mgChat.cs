@@ -130,15 +130,15 @@ namespace Zalritor
 
 					if(PhotonNetwork.connected)
 					{
-						string msg2 = "[" + phpLogin.formNickname + "] " + msg;
+						string nickMsg = "[" + phpLogin.formNickname + "] " + msg;
 
 						if (!phpLogin.chatBanned)
 						{
-							g.client.netPlayer.photonView.RPC("ReceiveProtectedChatMessage", target, new object[] { msg2, phpLogin.formLogin, phpLogin.loggedWithIP });
+							g.client.netPlayer.photonView.RPC("ReceiveProtectedChatMessage", target, new object[] { nickMsg, phpLogin.formLogin, phpLogin.loggedWithIP });
 						}
 						else
 						{
-							s.AddMessage(msg2);
+							s.AddMessage(nickMsg);
 						}	
 					}
 				}

@@ -305,8 +305,7 @@ namespace Zalritor
                 if (g.client.curEntity.isAlive) {
                     //fire more often at vehicle if too far behind path node
                     if (pentity != null && pentity.isVehicle && pentity.player.drivingCar.isRaceBot) {
-                        var c = g.client;
-                        int pathDist = c.drivingCar.curPathNum - pentity.curPathNum;
+                        int pathDist = g.client.drivingCar.curPathNum - pentity.curPathNum;
                         var absPathDist = Mathf.Abs(pathDist);
                         var maxPathDist = 10f;
                         var minPathDist = 0.5f;
@@ -362,11 +361,11 @@ namespace Zalritor
                 //default towards player position, if this failed above to shoot nearer then default bot AI behavior is to fire anyways (at their will)
                 var client = g.client;
                 var vel = client.curEntity.rb.linearVelocity;
-                var coefVel2 = enemyFireAheadCoef;
-                if (client.curEntity.curVelMag < 2) { coefVel2 = 0; }
+                var fireAheadCoef = enemyFireAheadCoef;
+                if (client.curEntity.curVelMag < 2) { fireAheadCoef = 0; }
                 
                 var clientShotPos = client.curEntity.bestShotPos;
-                aimPos = clientShotPos + ((vel * distToClient * coefVel2) + (client.tf.forward * distToClient* coefVel2));
+                aimPos = clientShotPos + ((vel * distToClient * fireAheadCoef) + (client.tf.forward * distToClient* fireAheadCoef));
                 
 
                 aimPos = aimPos.newY(clientShotPos.y + pentity.botBrain.aimOffsetY + (pentity.botBrain.offsetYDistCoef * distToClient));

@@ -100,10 +100,7 @@ namespace Zalritor
 
                 Vector3 difDist = rb.position - planetPos;
                 Vector3 forceDir = -difDist.normalized;
-                float forceMagnitude = 0;
-
-
-                forceMagnitude = G * (mass * rb.mass / radius / radius);
+                float forceMagnitude = G * (mass * rb.mass / radius / radius);
 
 
                 if (difDist.magnitude <= radius)

@@ -141,8 +141,8 @@ namespace Zalritor {
 
       velocity = (speed * tf.forward);
       if (pentity && pentity.rb) {
-        float speedManitude = (velocity.magnitude + pentity.rb.linearVelocity.magnitude);
-        velocity = velocity.normalized * speedManitude;
+        float speedMagnitude = (velocity.magnitude + pentity.rb.linearVelocity.magnitude);
+        velocity = velocity.normalized * speedMagnitude;
       }
 
       spawnPos = tf.position;
@@ -579,10 +579,10 @@ namespace Zalritor {
       RaycastHit[] hits;
       if (raycastDist > minIncrementRaycastDist) {
         if (sphereCastRadius <= 0) {
-          hits = Physics.RaycastAll(prevRayEndPoint, raycastVec.normalized, raycastDist, (int)GameData.s.settings.bulletLayerMask, QueryTriggerInteraction.Collide);
+          hits = Physics.RaycastAll(prevRayEndPoint, raycastVec.normalized, raycastDist, GameData.s.settings.bulletLayerMask, QueryTriggerInteraction.Collide);
           hits = hits.OrderBy(h => h.distance).ToArray();
         } else {
-          hits = Physics.SphereCastAll(prevRayEndPoint, sphereCastRadius, raycastVec.normalized, raycastDist, (int)GameData.s.settings.bulletLayerMask, QueryTriggerInteraction.Collide);
+          hits = Physics.SphereCastAll(prevRayEndPoint, sphereCastRadius, raycastVec.normalized, raycastDist, GameData.s.settings.bulletLayerMask, QueryTriggerInteraction.Collide);
           hits = hits.OrderBy(h => h.distance).ToArray();
         }
 

@@ -507,7 +507,7 @@ namespace Zalritor // mgSoldier
             if (tf == null) return;
 
             if (!GameManager.s.isShuttingDown) { 
-				GameObject ragdollObj = (GameObject)Instantiate(ragdollPrefab, tf.position, tf.localRotation);
+				GameObject ragdollObj = Instantiate(ragdollPrefab, tf.position, tf.localRotation);
 				if (deathCause == InjuryCause.CarExplosion)
 				{
 					ragdollObj.transform.Translate(0, 2, 0, Space.World);
@@ -524,9 +524,9 @@ namespace Zalritor // mgSoldier
 
 				if (lastImpact.rigAssemblyIndex >=0)
 				{
-					Rigidbody rb2 = rigAssembly.joints[lastImpact.rigAssemblyIndex].GetComponent<Rigidbody>();
+					Rigidbody hitJointRB = rigAssembly.joints[lastImpact.rigAssemblyIndex].GetComponent<Rigidbody>();
 					Vector3 forceVec = lastImpact.impactDir * lastImpact.impactMag;
-					rb2.AddForceAtPosition(forceVec, rb2.position + lastImpact.hitPoint, ForceMode.Impulse);
+					hitJointRB.AddForceAtPosition(forceVec, hitJointRB.position + lastImpact.hitPoint, ForceMode.Impulse);
 
 				}
 			}
@@ -594,14 +594,14 @@ namespace Zalritor // mgSoldier
             if (!g.hasClient) return;
 
 
-            float dist = Vector3.SqrMagnitude(tf.position - g.client.tf.position);
+            float sqrDist = Vector3.SqrMagnitude(tf.position - g.client.tf.position);
             float timeSinceShoot = gun != null ? Time.time - gun.timeOfLastShot : 0;
 
             Quaternion startQuat;
 
             float rotateSpeed = 3;
 
-            if (dist < 225 || timeSinceShoot < 3)
+            if (sqrDist < 225 || timeSinceShoot < 3)
             {
                 if (Mathf.Abs((tf.position.y - g.client.tf.position.y))<2)
                 {

@@ -206,8 +206,7 @@ namespace Zalritor
                             steer = Input.GetAxisRaw("Horizontal");
                         }
 
-                        var t = 0f;
-                        t = Input.GetAxisRaw("Vertical");
+                        var t = Input.GetAxisRaw("Vertical");
 
                         if (t == 0 && Input.GetKey(KeyCode.Z))
                         {
@@ -599,9 +598,7 @@ namespace Zalritor
                     
                     tf.LookAt(wPointToLookAt, pentity.localPlanetUp);
 
-                    var spring = uprightSpringCoef;
-                    
-                    tf.rotation = Quaternion.Slerp(prevTfRot, tf.rotation, spring * 0.002f);
+                    tf.rotation = Quaternion.Slerp(prevTfRot, tf.rotation, uprightSpringCoef * 0.002f);
                 }
                 else 
                 {

@@ -13,7 +13,7 @@ namespace Zalritor {
         ParticleSystem.EmissionModule emitter;
         ParticleSystem.MainModule pSysMain;
         Transform tf;
-        float tireTadius;
+        float tireRadius;
         mgCar car;
         SuperWheel superWheel;
         float dustiness = 0;
@@ -35,11 +35,11 @@ namespace Zalritor {
             {
                 wCol = tf.root.Find("Collider_" + tf.name).GetComponent<WheelCollider>();
             }
-            tireTadius = wCol.radius;
+            tireRadius = wCol.radius;
             superWheel = this.GetComponent<SuperWheel>();
             smoke = GameObject.Instantiate(smokePrefab);
             smoke.transform.parent = tf;
-            smoke.transform.localPosition = new Vector3(0f, -tireTadius, 0f);
+            smoke.transform.localPosition = new Vector3(0f, -tireRadius, 0f);
         }
 
         void Start() 
