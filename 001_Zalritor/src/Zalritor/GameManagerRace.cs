@@ -112,24 +112,23 @@ namespace Zalritor {
             else {
                 if (PhotonNetwork.isMasterClient) {
                     g.startTimeRaceCountdown = PhotonNetwork.time;
-                    ((ExitGames.Client.Photon.Hashtable) PhotonNetwork.room.CustomProperties)["startTimeRaceCountdown"] = g.startTimeRaceCountdown;
+                    PhotonNetwork.room.CustomProperties["startTimeRaceCountdown"] = g.startTimeRaceCountdown;
                     PhotonNetwork.room.SetCustomProperties(PhotonNetwork.room.CustomProperties);
                 }
                 else {
-                    g.startTimeRaceCountdown = (double) ((ExitGames.Client.Photon.Hashtable) PhotonNetwork.room.CustomProperties)["startTimeRaceCountdown"];
-                    if ((int) ((ExitGames.Client.Photon.Hashtable) PhotonNetwork.room.CustomProperties)["curGameState"] != (int) GameState.Countdown) {
+                    g.startTimeRaceCountdown = (double) PhotonNetwork.room.CustomProperties["startTimeRaceCountdown"];
+                    if ((int) PhotonNetwork.room.CustomProperties["curGameState"] != (int) GameState.Countdown) {
                         print ("PROBLEM:  Mode is NOT countdown .. assume Race Already Started - Go Back To Lobby");
                         LeaveRoom(false);
                     }
                 }
             }
 
-            GameObject raceStartClone = (GameObject) Instantiate(raceStartObj, g.paths.points[0].position, g.client.tf.rotation);
+            GameObject raceStartClone = Instantiate(raceStartObj, g.paths.points[0].position, g.client.tf.rotation);
 
-            GameObject raceFinishClone = (GameObject) Instantiate(raceFinishObj,g.paths.points[0].position, g.client.tf.rotation);
+            GameObject raceFinishClone = Instantiate(raceFinishObj,g.paths.points[0].position, g.client.tf.rotation);
             finishBox = raceFinishClone.GetComponentInChildren<FinishBox>();
             if (Game.chosenPhase==Game.kPhaseFreeRoam) { //if no race, just go!
-                GameObject clientObj = g.client.gameObject;
                 NetCar nc = g.client.drivingCar.netcar; // on the car, not the player object
                 nc.startRace();
             }
@@ -206,13 +205,13 @@ namespace Zalritor {
                         g.startTimeRaceCountdown = PhotonNetwork.time;
                         if (g.startTimeRaceCountdown > 0) {
                             print ("__NEW startTime:" +g.startTimeRaceCountdown);
-                            ((ExitGames.Client.Photon.Hashtable) PhotonNetwork.room.CustomProperties)["startTimeRaceCountdown"] = g.startTimeRaceCountdown;
+                            PhotonNetwork.room.CustomProperties["startTimeRaceCountdown"] = g.startTimeRaceCountdown;
                             PhotonNetwork.room.SetCustomProperties(PhotonNetwork.room.CustomProperties);
                         }
                     }
                     else {
                         if (PhotonNetwork.room != null)
-                            g.startTimeRaceCountdown = (double) ((ExitGames.Client.Photon.Hashtable) PhotonNetwork.room.CustomProperties)["startTimeRaceCountdown"];
+                            g.startTimeRaceCountdown = (double) PhotonNetwork.room.CustomProperties["startTimeRaceCountdown"];
                         else //hackish - for the hackish Lobby stuff in Start()
                             g.startTimeRaceCountdown = 0;
                     }
@@ -259,7 +258,6 @@ namespace Zalritor {
                     print ("Start Race!");
                     raceStarted = true;
                     if (Game.isSinglePlayer || PhotonNetwork.isMasterClient || g.curTimeLeft < -1) {
-                        GameObject clientObj = g.client.gameObject;
                         NetCar nc = g.client.drivingCar.netcar; // on the car, not the player object
                         nc.startRace();
                     }
@@ -354,36 +352,36 @@ namespace Zalritor {
                 int killsWon = photonPlayer.CustomProperties["killsWon"] != null ? int.Parse((string) photonPlayer.CustomProperties["killsWon"]) : 0;
                 int rankWon = photonPlayer.CustomProperties["rankWon"] != null ? int.Parse((string) photonPlayer.CustomProperties["rankWon"]) : 999;
 
-                mgCar player = g.getPlayerWithActorID(photonPlayer.ID).drivingCar;
-                if (player == null) continue; //seems to happen on crash
+                mgCar car = g.getPlayerWithActorID(photonPlayer.ID).drivingCar;
+                if (car == null) continue; //seems to happen on crash
                 if (getCarByActorID(photonPlayer.ID)==null)
-                    createCarInfoFor(player);
-                if (player.player.isClient) { //simply copy client(player) over
-                    updateCarInfo(player);
+                    createCarInfoFor(car);
+                if (car.player.isClient) { //simply copy client(player) over
+                    updateCarInfo(car);
                 }
                 else {
-                    player.player.killsWon = 0;
-                    player.rankWon = 999;
+                    car.player.killsWon = 0;
+                    car.rankWon = 999;
                     if (photonPlayer.CustomProperties["killsWon"] != null) {
-                        player.player.killsWon = killsWon;
+                        car.player.killsWon = killsWon;
                     }
                     if (photonPlayer.CustomProperties["rankWon"] != null) {
-                        player.rankWon = rankWon;
+                        car.rankWon = rankWon;
                     }
                     if (photonPlayer.CustomProperties["rankWonElapsedTime"] != null) {
-                        player.rankWonElapsedTime=double.Parse((string)photonPlayer.CustomProperties["rankWonElapsedTime"]);
+                        car.rankWonElapsedTime=double.Parse((string)photonPlayer.CustomProperties["rankWonElapsedTime"]);
                     }
 
                     if (photonPlayer.CustomProperties["xpEarned"] != null) {
-                        player.player.xpEarned = int.Parse((string) photonPlayer.CustomProperties["xpEarned"]);
+                        car.player.xpEarned = int.Parse((string) photonPlayer.CustomProperties["xpEarned"]);
                     }
                     if (photonPlayer.CustomProperties["xp"] != null) {
-                        player.player.curXP = int.Parse((string) photonPlayer.CustomProperties["xp"]) + player.player.xpEarned;
+                        car.player.curXP = int.Parse((string) photonPlayer.CustomProperties["xp"]) + car.player.xpEarned;
                     }
 
-                    player.player.assignLevel(player.player.curXP);
+                    car.player.assignLevel(car.player.curXP);
 
-                    updateCarInfo(player);
+                    updateCarInfo(car);
                 }
             }
         }
@@ -414,7 +412,6 @@ namespace Zalritor {
                 string txtKills=carInfoTemp.killsWon.ToString();
                 string txtTime = carInfoTemp.rankWonElapsedTime.ToString();
                 string txtXP = "+" +total;
-                int txtTotal = total;
                 string txtLevel = carInfoTemp.curLevel.ToString();
 
                 sortedPlayerListResults[i] = new ExitGames.Client.Photon.Hashtable();
@@ -423,7 +420,7 @@ namespace Zalritor {
                 if (!carInfoTemp.isBot) {
                     sortedPlayerListResults[i]["kills"] = txtKills;
                     sortedPlayerListResults[i]["xp"] = txtXP;
-                    sortedPlayerListResults[i]["total"] = txtTotal.ToString();
+                    sortedPlayerListResults[i]["total"] = total.ToString();
                     sortedPlayerListResults[i]["level"] = txtLevel;
                 }
                 sortedPlayerListResults[i]["isClient"] = carInfoTemp.isClient;

@@ -95,12 +95,12 @@ public class GunTurret : MonoBehaviour {
 
 
 
-		Vector3 tipTF = gunTipObj.transform.localPosition;
+		Vector3 tipPos = gunTipObj.transform.localPosition;
 
 		// slowly unretract the gun tip to prepare for the next shot
-		if (tipTF.z<gunTipZ) {
-			tipTF.z = Mathf.Lerp( tipTF.z, gunTipZ, Time.deltaTime*unRetractSpeed*0.7f );
-			gunTipObj.transform.localPosition = tipTF;
+		if (tipPos.z<gunTipZ) {
+			tipPos.z = Mathf.Lerp( tipPos.z, gunTipZ, Time.deltaTime*unRetractSpeed*0.7f );
+			gunTipObj.transform.localPosition = tipPos;
 		}
 
 		// slowly unretract the turret to prepare for the next shot

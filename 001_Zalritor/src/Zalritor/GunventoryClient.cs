@@ -43,25 +43,25 @@ namespace Zalritor
             if (!Game.s.client.curEntity.isAlive) return;
             ammoLeftText.text = currentGun.currentAmmo.ToString();
             if (lockGunChange || Game.s.isChatFocused) return;
-            int num = -1;
+            int newGunID = -1;
             if (Input.anyKeyDown)
             {
                 for (int i = 1; i <= gunContainer.guns.Length.Max(9); i++)
                 {
                     if (Input.GetKeyDown(i + ""))
                     {
-                        num = i - 1;
+                        newGunID = i - 1;
                     }
                 }
             }
 
-            var num2 = Input.GetAxis("Mouse ScrollWheel");
-            if (num2 != 0f)
-                num = num2 > 0f
+            var scroll = Input.GetAxis("Mouse ScrollWheel");
+            if (scroll != 0f)
+                newGunID = scroll > 0f
                     ? Mathf.Clamp(currentGunID + 1, 0, gunContainer.guns.Length - 1)
                     : Mathf.Clamp(currentGunID - 1, 0, gunContainer.guns.Length - 1);
 
-            if (num >= 0) changeGun(num);
+            if (newGunID >= 0) changeGun(newGunID);
         }
     }
 }

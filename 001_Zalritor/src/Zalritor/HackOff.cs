@@ -52,7 +52,7 @@ namespace Zalritor
                 }
                 
                 long curTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
-                float roundedTall = Mathf.RoundToInt(curTime - timeOfLastSample) * 0.001f;
+                float elapsedSecs = Mathf.RoundToInt(curTime - timeOfLastSample) * 0.001f;
                 Vector3 curPos = player.drivingCar.tf.position;
                 curPos.y = 0;
                 int distTraveled = Mathf.FloorToInt(Vector3.Distance(curPos, prevAvgSpeedPos));
@@ -69,7 +69,7 @@ namespace Zalritor
                     cPrevAvgSpeedSamples = 1;
                 }
                 
-                prevAvgSpeedSamples[cPrevAvgSpeedSamples - 1] = Mathf.FloorToInt(distTraveled / roundedTall);
+                prevAvgSpeedSamples[cPrevAvgSpeedSamples - 1] = Mathf.FloorToInt(distTraveled / elapsedSecs);
                 timeOfLastSample = curTime;
                 
                 avgSpeed = 0;

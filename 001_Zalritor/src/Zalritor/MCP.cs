@@ -190,9 +190,8 @@ namespace Zalritor
 
                         foreach (var curLogin in curGameLogins)
                         {
-                            int xIndex = i;
                             pixCount++;
-                            texture.SetPixel(xIndex, pixCount, curGameColor);
+                            texture.SetPixel(i, pixCount, curGameColor);
                         }
                     }
                 }

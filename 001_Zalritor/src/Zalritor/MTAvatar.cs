@@ -318,7 +318,7 @@ namespace Zalritor {
                 if (element == null) {
                     throw new System.Exception("Element not found: " + elementName);
                 }
-                currentConfiguration.Add(block, (CharacterElement)element);
+                currentConfiguration.Add(block, element);
 
             }
         }
@@ -326,7 +326,7 @@ namespace Zalritor {
         public string GetConfig () {
 		    string config = currentCharacter;      
             foreach (KeyValuePair<string, CharacterElement> pair in currentConfiguration) {
-                config += "|" + pair.Key +  "|" + ((CharacterElement)pair.Value).name; // Append the category and element name from currentConfiguration
+                config += "|" + pair.Key +  "|" + pair.Value.name; // Append the category and element name from currentConfiguration
             }
             return config;
 	    }

@@ -236,10 +236,10 @@ namespace Zalritor
                     int? displayId = Zalritor.Net.RoomIdGenerator.CoerceDisplayId(thisRoomData.CustomProperties["displayId"]);
                     displayName = displayId.HasValue ? displayId.Value.ToString() : roomName;
                     if (displayId.HasValue && displayIdCounts[displayId.Value] > 1) {
-                        int curDisplayIdOccurrure;
-                        displayIdOccurrences.TryGetValue(displayId.Value, out curDisplayIdOccurrure);
-                        displayIdOccurrences[displayId.Value] = ++curDisplayIdOccurrure;
-                        displayName += " (" + curDisplayIdOccurrure + ")";
+                        int curDisplayIdOccurrence;
+                        displayIdOccurrences.TryGetValue(displayId.Value, out curDisplayIdOccurrence);
+                        displayIdOccurrences[displayId.Value] = ++curDisplayIdOccurrence;
+                        displayName += " (" + curDisplayIdOccurrence + ")";
                     }
                 }
 				if (thisRoomData.CustomProperties["countdownToRace"]!=null && (int)Convert.ToDouble(thisRoomData.CustomProperties["countdownToRace"])<11){
@@ -285,7 +285,7 @@ namespace Zalritor
 							if (roomNicknames != null) {
 								string[] listOfNicknames = roomNicknames.Split(",".ToCharArray());
 								int curPlayersFound = 0;
-								int totalPlayersInRoom = (int)thisRoomData.PlayerCount;
+								int totalPlayersInRoom = thisRoomData.PlayerCount;
 								if (totalPlayersInRoom > 0) {
 									foreach (string nickname in listOfNicknames) {
 										if (nickname == "")
@@ -453,8 +453,8 @@ namespace Zalritor
 
 			public override int Compare(RoomBtnData roomA, RoomBtnData roomB)
 			{
-				int playersX = parseLevelFromName(roomA.playerNickname);
-				return parseLevelFromName(roomB.playerNickname) - playersX;
+				int levelA = parseLevelFromName(roomA.playerNickname);
+				return parseLevelFromName(roomB.playerNickname) - levelA;
 			}
 		}
 

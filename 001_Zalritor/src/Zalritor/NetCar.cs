@@ -97,17 +97,17 @@ namespace Zalritor
 			}
 
 			print (Game.rankCount+". rankWonBot:"+rankWonPhotonID);
-			mgCar rankWonCarName = g.getPlayerWithPhotonID(rankWonPhotonID).drivingCar;
-			rankWonCarName.rankWon = Game.rankCount;
-			rankWonCarName.rankWonElapsedTime = g.elapsedTime;
+			mgCar rankWonCar = g.getPlayerWithPhotonID(rankWonPhotonID).drivingCar;
+			rankWonCar.rankWon = Game.rankCount;
+			rankWonCar.rankWonElapsedTime = g.elapsedTime;
 
-			g.gameManager.updateCarInfo (rankWonCarName);
+			g.gameManager.updateCarInfo (rankWonCar);
 
 			print ("BOT! ---RPCrankWonInform-----------");
 
 			print ("BOT! rankWonCarName:"+rankWonPhotonID);
-			print ("BOT! rankWon:"+rankWonCarName.rankWon);
-			print ("BOT! rankWonElapsedTime:"+rankWonCarName.rankWonElapsedTime);
+			print ("BOT! rankWon:"+rankWonCar.rankWon);
+			print ("BOT! rankWonElapsedTime:"+rankWonCar.rankWonElapsedTime);
 
 			string rankStr="";
             switch(Game.rankCount){
@@ -117,7 +117,7 @@ namespace Zalritor
             	default: rankStr = Game.rankCount+"th"; break;
             }
 
-			string gridDisplay = rankWonCarName.player.nickname+" finished "+rankStr+" place!";
+			string gridDisplay = rankWonCar.player.nickname+" finished "+rankStr+" place!";
 			g.inform(gridDisplay, 4f);
 
 			g.gameManager.sortThePlayerList();

@@ -51,12 +51,12 @@ namespace Zalritor
             try { path = Game.s.client.tf.position - rb.position; }
             catch { return; }
 
-            float distFromPlayer = path.sqrMagnitude; // Slightly faster w/o sqrt
-            if (distFromPlayer < distThresh)
+            float sqrDistFromPlayer = path.sqrMagnitude; // Slightly faster w/o sqrt
+            if (sqrDistFromPlayer < distThresh)
             {
                 rb.isKinematic = false;
 
-                if (distFromPlayer < absorbDist * absorbDist)
+                if (sqrDistFromPlayer < absorbDist * absorbDist)
                 {
                     Audio.Play(absorbSnds[Random.Range(0, absorbSnds.Length)], absorbSndVol);
                     Game.s.client.curEntity.suckOrb(this);

@@ -171,17 +171,17 @@ namespace Zalritor
 		public class PlayerCompareID : Comparer<Player> {
 			public override int Compare( Player playerX, Player playerY ) {
 				int photonIdX = playerX.photonID;
-				int otherPhotonIdX = playerY.photonID;
+				int photonIdY = playerY.photonID;
 				
 				// For newly joined players
-				if ( otherPhotonIdX - photonIdX == 0 ) {
-					int num1 = otherPhotonIdX - photonIdX;
-					if ( num1 != 0 )
-						return num1;
+				if ( photonIdY - photonIdX == 0 ) {
+					int idDiff = photonIdY - photonIdX;
+					if ( idDiff != 0 )
+						return idDiff;
 					return 0;
 				}
 				else {
-					return otherPhotonIdX - photonIdX;
+					return photonIdY - photonIdX;
 				}
 			}
 			
@@ -240,7 +240,7 @@ namespace Zalritor
                         print("OOPS! This player chose a car this version of the game does not yet have, so defaulting to: "+_chosenEntityNum);
                     }
 
-                    GameObject carGO = GameObject.Instantiate(GameData.s.settings.carPrefabs[_chosenEntityNum - 1], tf.position, tf.rotation) as GameObject;
+                    GameObject carGO = GameObject.Instantiate(GameData.s.settings.carPrefabs[_chosenEntityNum - 1], tf.position, tf.rotation);
                     curEntity = carGO.GetComponent<PlayerEntity>();
                 }
             }

@@ -251,12 +251,12 @@ namespace Zalritor {
 		public Vector3 warpedPos {
 			get {
 				if (pentityType == PentityType.Jet) {
-					Vector3 trithaPos = tf.position;
+					Vector3 warpedPosition = tf.position;
 					if (GameData.s.settings.warpPosToCam > 0) {
-						Vector3 warpVector = (g.cam.transform.position - trithaPos);
-						trithaPos += warpVector * GameData.s.settings.warpPosToCam;
+						Vector3 warpVector = (g.cam.transform.position - warpedPosition);
+						warpedPosition += warpVector * GameData.s.settings.warpPosToCam;
 					}
-					return trithaPos;
+					return warpedPosition;
 				}
 				return tf.position;
 			}
@@ -326,7 +326,7 @@ namespace Zalritor {
 			OnInited.Invoke();
 		}
 
-		virtual public void insertPlayer(Player _player, bool isOverridem = false) {
+		virtual public void insertPlayer(Player _player, bool isOverridden = false) {
 			hasPlayer = true;
 			isPickUp = false;
 			player = _player;
@@ -368,7 +368,7 @@ namespace Zalritor {
 
 			setAlive(true);
 
-			if (!isOverridem) {
+			if (!isOverridden) {
 				OnPlayerInserted.Invoke();
 			}
 		}
@@ -382,10 +382,10 @@ namespace Zalritor {
 
 		virtual public void assignTeam(string newTeamName) {
 			newTeamName = newTeamName.ToLower();
-			string oldTeamName = newTeamName == "red" ? "blue" : "red";
+			string enemyTeamName = newTeamName == "red" ? "blue" : "red";
 
-			if (player.isClient && GameObject.FindGameObjectWithTag("ForceField-" + oldTeamName) != null) {
-				GameObject enemyField = GameObject.FindGameObjectWithTag("ForceField-" + oldTeamName).gameObject;
+			if (player.isClient && GameObject.FindGameObjectWithTag("ForceField-" + enemyTeamName) != null) {
+				GameObject enemyField = GameObject.FindGameObjectWithTag("ForceField-" + enemyTeamName).gameObject;
 				enemyField.layer = LayerMask.NameToLayer("ForceField-on");
 				enemyField.SendMessage("setOrigAlpha", 0.2f);
 			}
@@ -486,8 +486,8 @@ namespace Zalritor {
 						spawnTF.localRotation = g.client.tf.localRotation;
 					}
 					else {
-						Vector3 spawnTrans = player.teamNameEnum == TeamName.Blue ? Base.blue.spawnPos : Base.red.spawnPos;
-						spawnTF.match(gotoBestSpawnPoint(spawnTrans));
+						Vector3 baseSpawnPos = player.teamNameEnum == TeamName.Blue ? Base.blue.spawnPos : Base.red.spawnPos;
+						spawnTF.match(gotoBestSpawnPoint(baseSpawnPos));
 					}
 				}
 				else if (Game.playMode == PlayMode.Race) {
@@ -633,8 +633,8 @@ namespace Zalritor {
 					Invoke("revive", m_BotBrain.respawnDelay);
 				}
 				else {
-					bool a = BotManager.s.countEnemySpawn(player);
-					if (a) {
+					bool maySpawn = BotManager.s.countEnemySpawn(player);
+					if (maySpawn) {
 						Invoke("revive", m_BotBrain.respawnDelay);
 					}
 					else {
@@ -647,20 +647,20 @@ namespace Zalritor {
 			}
 		}
 
-		virtual protected void setAlive(bool _isAive) {
-			isAlive = _isAive;
+		virtual protected void setAlive(bool alive) {
+			isAlive = alive;
 			if (hasPlayer && (player.soldier || player.curEntity == this)) {
-				player.isAlive = _isAive;
+				player.isAlive = alive;
 			}
 			if (tf.root.GetComponent<Collider>() != null) {
-				tf.root.GetComponent<Collider>().enabled = _isAive;
+				tf.root.GetComponent<Collider>().enabled = alive;
 			}
 			rb.constraints = (isAlive ? RigidbodyConstraints.None : RigidbodyConstraints.FreezeAll);
 
 			foreach (GameObject obj in deactivateOnDeathObjs) {
 				if (obj) {
 					if (!player || ((player.isClient || !enableIfClient.Contains(obj)) && (!player.isClient || !enableIfNotClient.Contains(obj)))) {
-						obj.SetActive(_isAive);
+						obj.SetActive(alive);
 					}
 				}
 			}
@@ -670,14 +670,14 @@ namespace Zalritor {
 				if (gun && gun.isPanning) {
 					gun.setPanning(false);
 				}
-				CanvasGame.s.showHealthBar(_isAive);
+				CanvasGame.s.showHealthBar(alive);
 			}
 
-			if (!_isAive && hasPlayer) {
+			if (!alive && hasPlayer) {
 				player.deathsDone++;
 			}
 
-			if (!_isAive) {
+			if (!alive) {
 				OnDeath.Invoke();
 			}
 		}
@@ -785,10 +785,7 @@ namespace Zalritor {
 		}
 
 		public int getXPEarnedForKill(PlayerEntity pentityKiller) {
-			PlayerEntity pentity = this;
-			int xpEarned = 0;
-
-			xpEarned = pentity.xpEarnedForDeath;
+			int xpEarned = xpEarnedForDeath;
 
 			if (deathOrbPrefab) {
 				int numOrbs = Mathf.RoundToInt(xpEarned * deathOrbCountCoef);
@@ -799,20 +796,20 @@ namespace Zalritor {
 			}
 
 			if (Game.upgradesEnabled) {
-				xpEarned += pentity.player.curLevel * 4; //veteran bonus
-				xpEarned += XpMath.LevelDiffBonus(g.client.curLevel, pentity.player.curLevel);
+				xpEarned += player.curLevel * 4; //veteran bonus
+				xpEarned += XpMath.LevelDiffBonus(g.client.curLevel, player.curLevel);
 			}
 
 			//---------------KILL-STREAK------------------
-			int killStreakBonus = (int)Mathf.Clamp(pentity.player.killsWon * 100, 0, 1000);
+			int killStreakBonus = Mathf.Clamp(player.killsWon * 100, 0, 1000);
 			xpEarned += killStreakBonus;
 
 			//------------super-assist----------------
 			if (Game.arenaMode == ArenaMode.CaptureTheFlag) {
-				PlayerEntity enentity = g.getTeamFlagger(g.client.enemyTeamName);
-				if (enentity != null) {
-					if (!enentity.player.isClient) {
-						float distToFlagger = Vector3.Distance(pentity.tf.position, enentity.tf.position);
+				PlayerEntity enemyFlagger = g.getTeamFlagger(g.client.enemyTeamName);
+				if (enemyFlagger != null) {
+					if (!enemyFlagger.player.isClient) {
+						float distToFlagger = Vector3.Distance(tf.position, enemyFlagger.tf.position);
 						if (distToFlagger < 3000) {		// if we get within a certain range
 							int assistBonus = Mathf.FloorToInt((3000 - distToFlagger) * 0.2f);
 							assistBonus += Mathf.FloorToInt(xpEarned * 2);                          // times 2 reward
@@ -825,15 +822,15 @@ namespace Zalritor {
 
 			}
 			//======QUICK COLLECTION BONUS===============
-			if (xpEarned > 0 && pentity.player.secsSinceKilled < 200) {
-				xpEarned = (int)(xpEarned * (pentity.player.secsSinceKilled * 0.005f));
+			if (xpEarned > 0 && player.secsSinceKilled < 200) {
+				xpEarned = (int)(xpEarned * (player.secsSinceKilled * 0.005f));
 			}
 
 			if (xpEarned < 10) xpEarned = 10;
 
-			if (pentity.player.killedHoldingFlag) xpEarned = Mathf.RoundToInt(xpEarned * Game.xpEarnedForKillingFlagHolderCoef);
+			if (player.killedHoldingFlag) xpEarned = Mathf.RoundToInt(xpEarned * Game.xpEarnedForKillingFlagHolderCoef);
 			if (!(pentityKiller.player.isClient)) {
-				int otherPlayerXP = Mathf.FloorToInt(xpEarned * pentity.player.dmgLocalPlayerCaused * 0.01f);
+				int otherPlayerXP = Mathf.FloorToInt(xpEarned * player.dmgLocalPlayerCaused * 0.01f);
 				if (otherPlayerXP > xpEarned) otherPlayerXP = xpEarned;
 				xpEarned = otherPlayerXP; //divert xp
 				if (xpEarned <= 10) {
@@ -841,7 +838,7 @@ namespace Zalritor {
 				}
 			}
 
-			if (pentity.player.isBot) {
+			if (player.isBot) {
 				xpEarned = Mathf.RoundToInt(xpEarned / 8f);
 			}
 
@@ -907,7 +904,7 @@ namespace Zalritor {
 				botBrain.cStuckframes = 0;
 			}
 
-			Transform mbt = null;
+			Transform bestSpawnTF = null;
 			float closestDist = 999999;
 
 			Transform spawnsParent = GameManager.s.spawnsParent;
@@ -922,7 +919,7 @@ namespace Zalritor {
 
 				Vector3 spawnPosOffset = Vector3.zero;
 				if(GameData.s.settings.isSoccarGame) {
-					mbt = player.teamNameEnum == TeamName.Blue ? spawnsParent.Find("spawnPos_blue") : spawnsParent.Find("spawnPos_red");
+					bestSpawnTF = player.teamNameEnum == TeamName.Blue ? spawnsParent.Find("spawnPos_blue") : spawnsParent.Find("spawnPos_red");
 				}
 				else { 
 				//-----------use closest dock-------------------------
@@ -935,21 +932,21 @@ namespace Zalritor {
 							float minRespawnDist = isVehicle ? GameData.s.settings.carMinRespawnDist : GameData.s.settings.soldierMinRespawnDist;
 							if (tDist > minRespawnDist && tDist < closestDist) {
 								closestDist = tDist;
-								mbt = tTrans;
+								bestSpawnTF = tTrans;
 							}
 						}
 					}
 
-					if (mbt) {
+					if (bestSpawnTF) {
 						float distToBase = Vector3.Distance(relativePos, spawnTF.position);
 						if (isVehicle && closestDist > distToBase * 1.5f) {
 							print("Base*1.5f is closer than closestDist: " + closestDist + "     distToBase=" + distToBase);
-							mbt = spawnTF;
+							bestSpawnTF = spawnTF;
 							spawnPosOffset = (Vector3.up * 15) + (tf.right * UnityEngine.Random.Range(-10f, 10f));
 						}
 					}
 					else {
-						mbt = spawnTF;
+						bestSpawnTF = spawnTF;
 					}
 				}
 				else {
@@ -962,12 +959,12 @@ namespace Zalritor {
 				}
 			}
 
-				if (mbt) {
-					tf.position = mbt.transform.position + spawnPosOffset;
-					tf.rotation = mbt.transform.rotation;
-					prevRespawnTF = mbt;
+				if (bestSpawnTF) {
+					tf.position = bestSpawnTF.transform.position + spawnPosOffset;
+					tf.rotation = bestSpawnTF.transform.rotation;
+					prevRespawnTF = bestSpawnTF;
 
-					tf.rotation = mbt.transform.rotation;
+					tf.rotation = bestSpawnTF.transform.rotation;
 				}
 				else {
 					print(this + " No ideal spawn point found in within min/max range, so spawning at: " + spawnTF);
@@ -1000,7 +997,7 @@ namespace Zalritor {
 		private Vector3 getRndSpawnPosNear(Vector3 nearPos, float areaSize = 0, bool preferCenter = false, bool usePadding = true) {
 
 			float minY = 30;
-			if (GetType() == typeof(mgCar) && ((mgCar)this).pentityType == PentityType.Jet) {
+			if (GetType() == typeof(mgCar) && pentityType == PentityType.Jet) {
 				minY = nearPos.y + 4000;
 			}
 

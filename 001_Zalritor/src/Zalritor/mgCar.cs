@@ -572,7 +572,7 @@ namespace Zalritor
 
 
 
-		public override void insertPlayer( Player driverPlayer, bool isOverriden=false ) {
+		public override void insertPlayer( Player driverPlayer, bool isOverridden=false ) {
             base.insertPlayer( driverPlayer, false );
 
             if( driverPlayer.soldier ) {
@@ -606,7 +606,7 @@ namespace Zalritor
                 Invoke("spawnMinions",0);
             }
 
-            if ( !isOverriden ) {
+            if ( !isOverridden ) {
                 OnPlayerInserted.Invoke();
             }
             

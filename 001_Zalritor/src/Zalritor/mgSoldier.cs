@@ -109,7 +109,7 @@ namespace Zalritor // mgSoldier
             OnEnterCar.RemoveAllListeners();
         }
 
-        public override void insertPlayer(Player _player, bool isOverridem = false)
+        public override void insertPlayer(Player _player, bool isOverridden = false)
         {
             base.insertPlayer(_player, true);
 
@@ -151,7 +151,7 @@ namespace Zalritor // mgSoldier
             GetComponent<NavMeshController>().enabled = _player.isBot;
             GetComponent<UnityEngine.AI.NavMeshAgent>().enabled = _player.isBot;
 
-            if (!isOverridem)
+            if (!isOverridden)
                 OnPlayerInserted.Invoke();
         }
 
