@@ -107,10 +107,10 @@ public class BotManager : MonoBehaviour
             else if ( totalCars <= 1 ) // total < 2 bug, for testing
                 carChoiceNum = 1;
             else {
-                int overflow = difficultyLevel-cBotSpawn; 
-                if ( overflow < 0 )
-                    overflow = 0;
-                carChoiceNum = GameData.s.settings.carLevelOrder[overflow];
+                int carLevelIndex = difficultyLevel-cBotSpawn; 
+                if ( carLevelIndex < 0 )
+                    carLevelIndex = 0;
+                carChoiceNum = GameData.s.settings.carLevelOrder[carLevelIndex];
             }
             spawnBot( carChoiceNum, g.client.enemyTeamName );
         }
@@ -118,9 +118,9 @@ public class BotManager : MonoBehaviour
 
     /// <summary>
     /// Both the training sim and bots use this "client" to spawn themselves, so the following 
-    /// defaults are intended effector the training sim:
+    /// defaults are intended for the training sim:
     /// 1) The bots speed is purposefully slightly slower than the hosts speed.
-    /// 2) The bots effective damageDealt and armor is set to default when effector: less isEnemy
+    /// 2) The bots effective damageDealt and armor is set to default when for: less isEnemy
     /// </summary>
     public Player spawnBot( int carChoiceNum, string teamAssignment, Transform botSpawnTF = null )
     {

@@ -69,7 +69,7 @@ namespace Zalritor
 
             g = Game.s;
 
-            var instPanel = base.gameObject.GetComponentInChildren<InstructionsPanel>(true);
+            var instPanel = gameObject.GetComponentInChildren<InstructionsPanel>(true);
             if (instPanel)
             {
                 panelInst = instPanel.gameObject;
@@ -174,9 +174,9 @@ namespace Zalritor
         /// <summary>
         /// Shows the info panel, which shows what team you are on, kills, and links to web features.
         /// </summary>
-        public void showPanelTeamInfo(bool _bool)
+        public void showPanelTeamInfo(bool show)
         {
-            panelTeamInfo.SetActive(_bool);
+            panelTeamInfo.SetActive(show);
         }
 
         public void showHealthBar(bool b)

@@ -251,18 +251,18 @@ public class CarCam : MonoBehaviour
             deathTime += Time.fixedDeltaTime;
             dist = origDist + deathCam.Evaluate(deathTime*deathCamSpeed)*deathCamDist;
         }
-        Vector3 right = carTF.forward;
+        Vector3 forward = carTF.forward;
         Vector3 velocity = car.rb.linearVelocity;
         if (car.isStuntRolling) {
-            right = car.rollForwardDir;
+            forward = car.rollForwardDir;
         }
         if (useLocalY) {
-            goalPos = carTF.position - right * dist + carTF.up * height ;
+            goalPos = carTF.position - forward * dist + carTF.up * height ;
         } else {
             if (car.pentityType == PentityType.Jet) {
-                goalPos = carTF.position - right * dist + Vector3.up * height;
+                goalPos = carTF.position - forward * dist + Vector3.up * height;
             } else {
-                goalPos = carTF.position.ClampY0() - right.ClampY0().normalized * dist ;
+                goalPos = carTF.position.ClampY0() - forward.ClampY0().normalized * dist ;
                 if (deathTime > 0) {
                     goalPos.y = g.client.curEntity.deathPos.y + height;
                 }
@@ -284,9 +284,9 @@ public class CarCam : MonoBehaviour
         camTF.position = Vector3.Lerp(camTF.position, goalPos, approachSpeed * Time.fixedDeltaTime);
 
         if (useLocalY) {
-            newTargetPosition = carTF.position + carTF.up * lookUp + right * lookAhead;
+            newTargetPosition = carTF.position + carTF.up * lookUp + forward * lookAhead;
         } else {
-            newTargetPosition = carTF.position + Vector3.up * lookUp + right * lookAhead;
+            newTargetPosition = carTF.position + Vector3.up * lookUp + forward * lookAhead;
         }
 
         if (usePlanetY) {
@@ -372,24 +372,24 @@ public class CarCam : MonoBehaviour
         if (focusOnTargetMode || Game.s.gameState == GameState.GoalWon)
         {
             arrowPointer.SetActive(false);
-            Vector3 ballTrans = Game.s.gameState == GameState.GoalWon || SoccarBall.s.inGoalMode ? soccarBall.hitGoalPos : (soccarBall.tf.position + Vector3.up * focusModeAimY);
+            Vector3 ballPos = Game.s.gameState == GameState.GoalWon || SoccarBall.s.inGoalMode ? soccarBall.hitGoalPos : (soccarBall.tf.position + Vector3.up * focusModeAimY);
             if (GameManager.s.countingToNextRound) {
-                ballTrans = Vector3.zero + Vector3.up * 3.5f;
+                ballPos = Vector3.zero + Vector3.up * 3.5f;
             }
             float newDist = dist;
-            float camZDif = ballTrans.y - camTF.position.y;
-            float goalZDist = (camTF.position.ClampY0() - ballTrans.ClampY0()).magnitude;
-            if (camZDif > 0)
+            float camYDif = ballPos.y - camTF.position.y;
+            float goalZDist = (camTF.position.ClampY0() - ballPos.ClampY0()).magnitude;
+            if (camYDif > 0)
             {
-                newDist += camZDif / 8;
+                newDist += camYDif / 8;
                 if (goalZDist < dist * 2) {
                     newDist += dist*2 - goalZDist;
                 }
             }
 
-            Vector3 targetPos = carTF.position + ((carTF.position - ballTrans).normalized * newDist).ClampY0() + Vector3.up * height;
+            Vector3 targetPos = carTF.position + ((carTF.position - ballPos).normalized * newDist).ClampY0() + Vector3.up * height;
             camTF.position = targetPos;
-            camTF.LookAt(ballTrans);
+            camTF.LookAt(ballPos);
 
             float newX = Mathf.LerpAngle(prevRot.eulerAngles.x, camTF.eulerAngles.x, focusOnTargetSpeed);
             camTF.eulerAngles = camTF.eulerAngles.newX(newX);

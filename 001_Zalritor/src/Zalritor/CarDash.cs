@@ -48,10 +48,10 @@ public class CarDash : MonoBehaviour {
 		turboBubblesRT.offsetMax = new Vector2(offsetMax.x, offsetMax.y + (clientCar.turboJuice*2-200));
 		turboBubblesOVRT.offsetMin = turboBubblesRT.offsetMin;
 		turboBubblesOVRT.offsetMax = turboBubblesRT.offsetMax;
-		float jui = clientCar.turboJuice;
+		float turboJuice = clientCar.turboJuice;
 		if (hasTurboSlider) {
-			turboSlider.value = jui/100;
-				turboJuiceTxt.text = Mathf.RoundToInt(jui).ToString();
+			turboSlider.value = turboJuice/100;
+				turboJuiceTxt.text = Mathf.RoundToInt(turboJuice).ToString();
 		}
 		if (turboBubblesOV.color.a > 0.01f) {
 			turboBubblesOV.color = new Color(1, 1, 1, turboBubblesOV.color.a*0.99f);

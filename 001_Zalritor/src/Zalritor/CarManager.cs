@@ -58,8 +58,7 @@ namespace Zalritor
             foreach (var spawnObj in spawnObjects)
             {
                 // Index 0, so every spawn point gets the first prefab.
-                var cp = 0;
-                var newCar = Instantiate(carPrefabs[cp], spawnObj.transform.position, spawnObj.transform.rotation);
+                var newCar = Instantiate(carPrefabs[0], spawnObj.transform.position, spawnObj.transform.rotation);
                 
                 // IDs follow child order: with three spawn children the cars get 1, 2 and 3.
                 newCar.GetComponent<PlayerEntity>().netID = cCarNetID;
@@ -70,12 +69,12 @@ namespace Zalritor
                 newMgCar.isBuilt = true;
 
                 //Override spawnTF!
-                var extra = new GameObject().transform;
-                extra.position = spawnObj.transform.position;
-                extra.rotation = spawnObj.transform.rotation;
+                var spawnTF = new GameObject().transform;
+                spawnTF.position = spawnObj.transform.position;
+                spawnTF.rotation = spawnObj.transform.rotation;
                 // The spawn pose is held by a separate, unparented transform copied from the spawn
                 // point at creation.
-                newCar.GetComponent<PlayerEntity>().spawnTF = extra;
+                newCar.GetComponent<PlayerEntity>().spawnTF = spawnTF;
 
                 cars.Add(newCar.GetComponent<PlayerEntity>());
                 cCarNetID++;

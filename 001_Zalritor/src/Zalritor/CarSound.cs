@@ -444,7 +444,7 @@ namespace Zalritor
 			skidAudio.volume = Mathf.Clamp01(vol);
 		}
 
-		void crash(double v)
+		void crash(double impact)
 		{
 			if (!carAudio)
 			{
@@ -457,39 +457,39 @@ namespace Zalritor
 			}
 			// The low bands overlap, so 0.245 fires both crashSnd1 and crashSnd2; below 0.22
 			// nothing plays. Clips rotate over three sources so they can overlap.
-			if (v >= 0.22 && v < 0.25)
+			if (impact >= 0.22 && impact < 0.25)
 			{
 				carAudio.PlayOneShot(crashSnd1, 1);
 			}
-			if (v >= 0.24 && v < 0.27)
+			if (impact >= 0.24 && impact < 0.27)
 			{
 				carAudio2.PlayOneShot(crashSnd2, 1);
 			}
-			if (v >= 0.26 && v < 0.31)
+			if (impact >= 0.26 && impact < 0.31)
 			{
 				carAudio3.PlayOneShot(crashSnd3, 1);
 			}
-			if (v >= 0.3 && v < 0.4)
+			if (impact >= 0.3 && impact < 0.4)
 			{
 				carAudio.PlayOneShot(crashSnd4, 1);
 			}
-			if (v >= 0.4 && v < 0.5)
+			if (impact >= 0.4 && impact < 0.5)
 			{
 				carAudio2.PlayOneShot(crashSnd5, 1);
 			}
-			if (v >= 0.5 && v < 0.6)
+			if (impact >= 0.5 && impact < 0.6)
 			{
 				carAudio3.PlayOneShot(crashSnd6, 1);
 			}
-			if (v >= 0.6 && v < 0.7)
+			if (impact >= 0.6 && impact < 0.7)
 			{
 				carAudio.PlayOneShot(crashSnd7, 1);
 			}
-			if (v >= 0.7 && v < 0.8)
+			if (impact >= 0.7 && impact < 0.8)
 			{
 				carAudio2.PlayOneShot(crashSnd8, 1);
 			}
-			if (v >= 0.8)
+			if (impact >= 0.8)
 			{
 				carAudio3.PlayOneShot(crashSnd9, 1);
 			}
@@ -511,29 +511,29 @@ namespace Zalritor
 			// Impact strength is speed times crashSndVelSens, clamped to 0..1, then scaled by how
 			// head-on the hit is. Speed 5 with sens 0.1 gives 0.5, and a hit 60° off the normal
 			// halves it to 0.25, which falls only in the crashSnd2 band.
-			float i = Mathf.Clamp01(col.relativeVelocity.magnitude * crashSndVelSens);
+			float impact = Mathf.Clamp01(col.relativeVelocity.magnitude * crashSndVelSens);
 
 			if (col.contacts.Length > 0)
 			{
-				i *= Mathf.Clamp01(Mathf.Abs(Vector3.Dot(col.relativeVelocity.normalized, col.contacts[0].normal)));
+				impact *= Mathf.Clamp01(Mathf.Abs(Vector3.Dot(col.relativeVelocity.normalized, col.contacts[0].normal)));
 
 				if (car.fx_spark != null)
 				{
 					GameObject spark;
 					if (col.transform.root.tag == "Grass")
 					{
-						spark = Instantiate(car.fx_grass, col.contacts[0].point, Quaternion.identity) as GameObject;
+						spark = Instantiate(car.fx_grass, col.contacts[0].point, Quaternion.identity);
 					}
 					else
 					{
-						spark = Instantiate(car.fx_spark, col.contacts[0].point, Quaternion.identity) as GameObject;
+						spark = Instantiate(car.fx_spark, col.contacts[0].point, Quaternion.identity);
 					}
 					// Turns the effect to face along the contact normal; it is destroyed after two
 					// seconds.
 					spark.transform.LookAt(spark.transform.position + col.contacts[0].normal);
 					Destroy(spark, 2.0f);
 				}
-				crash(i);
+				crash(impact);
 			}
 		}
 

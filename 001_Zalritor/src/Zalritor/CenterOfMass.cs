@@ -9,7 +9,7 @@ namespace Zalritor
 {
 	public class CenterOfMass : MonoBehaviour
 	{
-		[RangeAttribute(0, 1)]
+		[Range(0, 1)]
 		public float angDamp = 0.1f;
 		public float angleMoveYCoef = -1.0f;
 		[NonSerialized]
@@ -18,7 +18,7 @@ namespace Zalritor
 		Rigidbody rb;
 		Vector3 origPos;
 		float origY;
-		float ang;
+		float tilt;
 		bool doFixedUpdate;
 
 		void Start()
@@ -36,17 +36,17 @@ namespace Zalritor
 		{
 			// Tilt measure is 0 when level and at most about 1.41; with angDamp 0.1 and tilt 1,
 			// spin keeps 98%, 95% and 90% on local x, y and z.
-			ang = Mathf.Abs(tf.forward.y) + Mathf.Abs(tf.right.y); 
+			tilt = Mathf.Abs(tf.forward.y) + Mathf.Abs(tf.right.y); 
 			
 			if (car.wheelsOnGround == 0)
-				ang *= 2;
+				tilt *= 2;
 			
 			Vector3 av = tf.InverseTransformDirection(rb.angularVelocity);
-			av.x *= Mathf.Clamp01(1 - angDamp * ang * 0.2f);
-			av.y *= Mathf.Clamp01(1 - angDamp * ang * 0.5f);
-			av.z *= Mathf.Clamp01(1 - angDamp * ang);
+			av.x *= Mathf.Clamp01(1 - angDamp * tilt * 0.2f);
+			av.y *= Mathf.Clamp01(1 - angDamp * tilt * 0.5f);
+			av.z *= Mathf.Clamp01(1 - angDamp * tilt);
 			rb.angularVelocity = tf.TransformDirection(av);
-			tf.localPosition = tf.localPosition.newY(origY + ang * angleMoveYCoef);
+			tf.localPosition = tf.localPosition.newY(origY + tilt * angleMoveYCoef);
 			rb.centerOfMass = tf.localPosition;
         }
 

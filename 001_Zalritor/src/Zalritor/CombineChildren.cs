@@ -15,9 +15,9 @@ namespace Zalritor
 			Transform parent = obj.transform;
 			if (parent.childCount == 0) { return; }
 
-			Vector3 agentPos = parent.position;
-			Quaternion agentRot = parent.rotation;
-			Vector3 agentScale = parent.localScale;
+			Vector3 origPos = parent.position;
+			Quaternion origRot = parent.rotation;
+			Vector3 origScale = parent.localScale;
 			parent.position = Vector3.zero;
 			parent.rotation = Quaternion.identity;
 			parent.localScale = Vector3.one;
@@ -48,9 +48,9 @@ namespace Zalritor
 		    parent.GetComponent<MeshFilter>().mesh.CombineMeshes(combine, mergeSubMeshes, useMatrices, hasLightmapData);
 
 
-			parent.position = agentPos;
-			parent.rotation = agentRot;
-			parent.localScale = agentScale;
+			parent.position = origPos;
+			parent.rotation = origRot;
+			parent.localScale = origScale;
 
 			obj.SetActive (true);
 		}

@@ -57,21 +57,21 @@ public class DebriManager : MonoBehaviour
         }
     }
 
-    public void spawnDebri( Vector3 pos, float sc, Vector3 vel ) 
+    public void spawnDebri( Vector3 pos, float scale, Vector3 vel ) 
     {
-        sc *= 0.2f;
+        scale *= 0.2f;
         if ( !skidChunksEnabled )
             return;
-        sc += Random.value * sc;
+        scale += Random.value * scale;
         if ( GameData.s )
-            sc *= GameData.s.settings.worldScaleCoef;
+            scale *= GameData.s.settings.worldScaleCoef;
         if ( cSkidChunk >= skidChunks.Length )
             cSkidChunk = 0;
         skidChunks[cSkidChunk].transform.position = pos;
-        skidChunks[cSkidChunk].transform.localScale = new Vector3( sc, sc, sc );
+        skidChunks[cSkidChunk].transform.localScale = new Vector3( scale, scale, scale );
         Rigidbody rb = skidChunks[cSkidChunk].GetComponent<Rigidbody>();
-        rb.linearVelocity = vel * sc;
-        rb.mass = sc;
+        rb.linearVelocity = vel * scale;
+        rb.mass = scale;
         if ( Framerate.s )
         {
             if ( Framerate.s.fpsAvg < 50 )

@@ -33,7 +33,7 @@ public class DisableDist : ExposableMonobehaviour
         camTF = Camera.main.transform;
         maxDistSqr = MaxDist * MaxDist;
         pentity = GetComponent<PlayerEntity>();
-        hasPentity = ( bool )pentity;
+        hasPentity = pentity;
         if ( checkRate > 0 )
             InvokeRepeating( "slowUpdate", 0, checkRate );
         else

@@ -49,19 +49,19 @@ namespace Zalritor {
 			var pushed = new System.Collections.Generic.HashSet<Rigidbody>();
 			foreach (Collider col in cols) {
 
-				float dist = force;
+				float pushForce = force;
 
 				PlayerEntity pe = col.transform.root.GetComponent<PlayerEntity>();
-				if (pe != null) dist *= playerForceCoef;
+				if (pe != null) pushForce *= playerForceCoef;
 
 				if (!hitPlayersOnly || pe != null) {
 
 					if (col.GetComponent<Rigidbody>() && pushed.Add(col.GetComponent<Rigidbody>())) {
-						col.GetComponent<Rigidbody>().AddExplosionForce(dist, transform.position, radius, 1F);
+						col.GetComponent<Rigidbody>().AddExplosionForce(pushForce, transform.position, radius, 1F);
 					}
 
 					if (col.transform.root.GetComponent<Rigidbody>() && pushed.Add(col.transform.root.GetComponent<Rigidbody>())) {
-						col.transform.root.GetComponent<Rigidbody>().AddExplosionForce(dist, transform.position, radius, 1F);
+						col.transform.root.GetComponent<Rigidbody>().AddExplosionForce(pushForce, transform.position, radius, 1F);
 					}
 				}
 			}
@@ -72,7 +72,7 @@ namespace Zalritor {
 					print("WARNING: Prefab Missing: #" + r);
 					return;
 				}
-				fxObj = Instantiate(fxPrefabs[r], transform.position + Vector3.up * scaleFX, Quaternion.identity) as GameObject;
+				fxObj = Instantiate(fxPrefabs[r], transform.position + Vector3.up * scaleFX, Quaternion.identity);
 				fxObj.transform.localScale = Vector3.one * scaleFX;
 				fxObj.transform.parent = tf;
 

@@ -20,7 +20,7 @@ public class ExplosiveMine : MonoBehaviour {
 
 	private mgProjectile mgProj;
 
-	private PlayerEntity car;
+	private PlayerEntity pentity;
 	private Player player;
 
 	public static int projID = 100;
@@ -43,8 +43,8 @@ public class ExplosiveMine : MonoBehaviour {
 
 		Invoke("explode", explodeDelay);
 
-		car = GetComponent<PlayerEntity>();
-		car.init();
+		pentity = GetComponent<PlayerEntity>();
+		pentity.init();
 
 		player = GetComponent<Player>();
 
@@ -55,9 +55,9 @@ public class ExplosiveMine : MonoBehaviour {
 		player.isBot = true;
 
 
-		car.insertPlayer(player);
+		pentity.insertPlayer(player);
 
-		car.gameObject.tag = "Concrete";
+		pentity.gameObject.tag = "Concrete";
 
 		mgProj = GetComponent<mgProjectile>();
 

@@ -302,7 +302,7 @@ namespace Zalritor {
 		s=this;
 
 		cam=Camera.main;
-		ClientData clientData=new ClientData();
+		new ClientData();
 
 		// get version details from the GameData file
 		gameVersion=GameData.s.settings.photonVersion;
@@ -580,15 +580,15 @@ namespace Zalritor {
 
 		float sc=GameData.s.settings.dmgInfoTxtScale;
 		float dist=Vector3.Distance(carCam.carTF.position,informTxt.transform.position);
-		float calcDist=sc*.2f + dist*.01f;
+		float distScale=sc*.2f + dist*.01f;
 
 
 		if(dmg==-999999){
 			txt="(TeamMate)";
 		}else{
-			calcDist*=1f+(Mathf.Abs(dmg) + Mathf.Abs( Mathf.Pow(dmg,2) )) *.001f ;
+			distScale*=1f+(Mathf.Abs(dmg) + Mathf.Abs( Mathf.Pow(dmg,2) )) *.001f ;
 		}
-		sc=calcDist*GameData.s.settings.dmgInfoTxtScale;
+		sc=distScale*GameData.s.settings.dmgInfoTxtScale;
 		informTxt.transform.localScale=new Vector3(sc,sc,sc);
 		informTxt.text=txt;
 
@@ -1146,13 +1146,11 @@ namespace Zalritor {
 
 	public static string getClockTxt(float secs,bool showMillisecs) {
 		
-		float timeLeft=secs;
-		
 		int milliseconds=0;
 		if(showMillisecs){
-			milliseconds=Mathf.FloorToInt( timeLeft*100 ) % 100;
+			milliseconds=Mathf.FloorToInt( secs*100 ) % 100;
 		}
-		int totalSeconds=Mathf.FloorToInt( timeLeft );
+		int totalSeconds=Mathf.FloorToInt( secs );
 		int minutes=totalSeconds / 60;
 		int seconds=totalSeconds % 60;
 		
@@ -1234,20 +1232,20 @@ namespace Zalritor {
 		OnOtherPlayerRemoved.Invoke(removePlayer);
 	}
 
-	public void showChildren(Transform t, bool _bool){
+	public void showChildren(Transform t, bool show){
 		if(t && t.gameObject)
-			showChildren(t.gameObject,_bool);
+			showChildren(t.gameObject,show);
 	}
 
-	public void showChildren(GameObject obj, bool _bool){
+	public void showChildren(GameObject obj, bool show){
 		if(obj==null) return;
-		if(obj.GetComponent<Renderer>()) obj.GetComponent<Renderer>().enabled=_bool;
-		if(obj.GetComponent<Collider>()) obj.GetComponent<Collider>().enabled=_bool;
+		if(obj.GetComponent<Renderer>()) obj.GetComponent<Renderer>().enabled=show;
+		if(obj.GetComponent<Collider>()) obj.GetComponent<Collider>().enabled=show;
 		for(int i=0; i<obj.transform.childCount; i++) {
 			Transform c = obj.transform.GetChild(i);
-			c.GetComponent<Renderer>().enabled=_bool;
+			c.GetComponent<Renderer>().enabled=show;
 			for(int j=0; j<c.transform.childCount; j++) {
-				c.transform.GetChild(j).GetComponent<Renderer>().enabled=_bool;
+				c.transform.GetChild(j).GetComponent<Renderer>().enabled=show;
 			}
 		}
 	}
@@ -1294,19 +1292,19 @@ namespace Zalritor {
 	}
 
 	public Player tryGetPlayer(Collider col, bool onlyIfClient=false){
-		PlayerEntity pGO = col.transform.GetComponentInParent<PlayerEntity>();
-		if(pGO){
-			if(pGO.player)
-				if(pGO.player.isClient || !onlyIfClient) return pGO.player;
+		PlayerEntity pentity = col.transform.GetComponentInParent<PlayerEntity>();
+		if(pentity){
+			if(pentity.player)
+				if(pentity.player.isClient || !onlyIfClient) return pentity.player;
 		}
 		return null;
 	}
 
 	public Player tryGetPlayer(Collision col,bool onlyIfClient=false){
-		PlayerEntity pGo = col.transform.GetComponentInParent<PlayerEntity>();
-		if(pGo){
-			if(pGo.player)
-				if(pGo.player.isClient || !onlyIfClient) return pGo.player;
+		PlayerEntity pentity = col.transform.GetComponentInParent<PlayerEntity>();
+		if(pentity){
+			if(pentity.player)
+				if(pentity.player.isClient || !onlyIfClient) return pentity.player;
 		}
 		return null;
 	}
@@ -1372,8 +1370,8 @@ namespace Zalritor {
 					}else{
 						Cursor.lockState = CursorLockMode.Confined;	
 					}
-					Texture2D ct = GameData.s.preferredReticle.texture;
-					Cursor.SetCursor ( ct, Vector2.one*ct.width/2, CursorMode.Auto );
+					Texture2D reticleTex = GameData.s.preferredReticle.texture;
+					Cursor.SetCursor ( reticleTex, Vector2.one*reticleTex.width/2, CursorMode.Auto );
 				}
 			}
 		}else{

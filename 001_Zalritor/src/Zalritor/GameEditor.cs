@@ -10,7 +10,7 @@ namespace Zalritor {
         public int targetFPS;
         public int forceLag;
         private BotManager botManager;
-        private bool maxUpgrades = false;
+        private bool upgradesMaxed = false;
         [System.NonSerialized]
         public bool disableBotShooting;
         [System.NonSerialized]
@@ -347,8 +347,8 @@ namespace Zalritor {
                 return;
             if(null == GameData.s)
                 return;
-            if(maxUpgrades == false) {
-                maxUpgrades = true;
+            if(upgradesMaxed == false) {
+                upgradesMaxed = true;
 
                 // Rather than muck with our own array, we'll cheat a bit:                
                 int lvl = GameData.s.settings.maxUpgradeLevelPerStat;

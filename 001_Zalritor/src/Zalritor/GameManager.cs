@@ -191,13 +191,13 @@ namespace Zalritor {
 				myProps.Add("goalsWon", "0");
 			}
 			myProps.Add("flagsWon", "0");
-			myProps.Add("xp", phpLogin.curXP.ToString()??"");
+			myProps.Add("xp", phpLogin.curXP.ToString());
 			string login = phpLogin.formLogin.Length > 0 ? phpLogin.formLogin : phpLogin.loggedWithIP;
 			myProps.Add("login", login ?? "");
 			myProps.Add("nickname", phpLogin.formNickname ?? "");
 			myProps.Add("upgrades", phpLogin.getUpgradesTxt());
 			myProps.Add("drivingCarID", "0");
-			myProps.Add("chosenCarNum", Game.chosenCarNum.ToString()??"");
+			myProps.Add("chosenCarNum", Game.chosenCarNum.ToString());
 			myProps.Add("isBot", "0");
 			if(MTAvatar.prefName.Length > 0) {
 				myProps.Add("avatarConfig", PlayerPrefs.GetString(MTAvatar.prefName));
@@ -304,22 +304,17 @@ namespace Zalritor {
 
 
 			object value;
-			int tmpRedFlags, tmpBlueFlags, tmpRedKills, tmpBlueKills;
 			value = curRoomProps["redFlags"];
-			if (value is int) tmpRedFlags = (int)value; else tmpRedFlags = 0;
-			redFlags = tmpRedFlags;
+			if (value is int) redFlags = (int)value; else redFlags = 0;
 
 			value = curRoomProps["blueFlags"];
-			if (value is int) tmpBlueFlags = (int)value; else tmpBlueFlags = 0;
-			blueFlags = tmpBlueFlags;
+			if (value is int) blueFlags = (int)value; else blueFlags = 0;
 
 			value = curRoomProps["redKills"];
-			if (value is int) tmpRedKills = (int)value; else tmpRedKills = 0;
-			redKills = tmpRedKills;
+			if (value is int) redKills = (int)value; else redKills = 0;
 
 			value = curRoomProps["blueKills"];
-			if (value is int) tmpBlueKills = (int)value; else tmpBlueKills = 0;
-			blueKills = tmpBlueKills;
+			if (value is int) blueKills = (int)value; else blueKills = 0;
 
 			int redPlayers = 0, bluePlayers = 0;
 			float redExperience = 0, blueExperience = 0;
@@ -571,12 +566,12 @@ namespace Zalritor {
 						earnedXP*=2;  // DOUBLE XP for WINNING TEAM!!
 					}
 					string nickname = p.nickname;
-					string flagsWon = p.flagsWon.ToString()??"";
-					string killsWon = p.killsWon.ToString()??"";
-					string goalsWon = p.goalsWon.ToString()??"";
+					string flagsWon = p.flagsWon.ToString();
+					string killsWon = p.killsWon.ToString();
+					string goalsWon = p.goalsWon.ToString();
 					string xp = "+"+Mathf.FloorToInt(earnedXP*Game.xpCoef).ToString();
-					string total = totalXP.ToString()??"";
-					string level = Game.calcLevel(totalXP).ToString()??"";
+					string total = totalXP.ToString();
+					string level = Game.calcLevel(totalXP).ToString();
 					
 					sortedPlayerListResults[i]=new ExitGames.Client.Photon.Hashtable();
 					sortedPlayerListResults[i]["name"]=nickname;
@@ -947,7 +942,7 @@ namespace Zalritor {
 				}
 				go.transform.Find("Text_Kills").GetComponent<Text>().text = kills;
 				go.transform.Find("Text_Kills").GetComponent<Text>().color = objColor;
-				int xpValue = Mathf.FloorToInt((float)System.Int32.Parse(xp));
+				int xpValue = Mathf.FloorToInt(System.Int32.Parse(xp));
 				go.transform.Find("Text_XP").GetComponent<Text>().text = mgExtensions.Commas(xpValue);
 				go.transform.Find("Text_XP").GetComponent<Text>().color = objColor;
 				go.transform.Find("Text_XPTotal").GetComponent<Text>().text = total;
@@ -1000,24 +995,24 @@ namespace Zalritor {
 				g.teamBlueFlags++;
 			}
 			g.updateTeamStats();
-			setMyCustomProp("flagsWon",g.client.flagsWon.ToString()??"");
+			setMyCustomProp("flagsWon",g.client.flagsWon.ToString());
 
 			int numOpposingPlayers = g.getTeamEnemies(g.client).Length;
 			if (BotManager.s && BotManager.s.bots != null && BotManager.s.bots.Count > 0) { // Cancels out XP reward from EnemyCount if they are just bots
 				numOpposingPlayers = Mathf.Clamp(numOpposingPlayers, 1, Mathf.FloorToInt(BotManager.s.bots.Count / 4f));
 			}
-			int secondsInXP = Mathf.FloorToInt(GameData.s.settings.flagWinBonusCoef*(numOpposingPlayers+1));  // We add 1 since they are playing, but they are not include in getTeamEnemies count!
-			secondsInXP = Mathf.RoundToInt(secondsInXP * GameData.s.settings.distBetweenBasesFlagWinBonusCoef * g.distBetweenBases * GameData.s.curMapInfo.flagXPRewardCoef);
+			int xpWon = Mathf.FloorToInt(GameData.s.settings.flagWinBonusCoef*(numOpposingPlayers+1));  // We add 1 since they are playing, but they are not include in getTeamEnemies count!
+			xpWon = Mathf.RoundToInt(xpWon * GameData.s.settings.distBetweenBasesFlagWinBonusCoef * g.distBetweenBases * GameData.s.curMapInfo.flagXPRewardCoef);
 			// Slow the earning progress by this number
-			secondsInXP = Mathf.RoundToInt(secondsInXP * GameData.s.settings.earnXPcoef);
-			g.client.addXPearned(secondsInXP);
-			informXPEarned(Mathf.FloorToInt(secondsInXP*Game.xpCoef),"Flag");
+			xpWon = Mathf.RoundToInt(xpWon * GameData.s.settings.earnXPcoef);
+			g.client.addXPearned(xpWon);
+			informXPEarned(Mathf.FloorToInt(xpWon*Game.xpCoef),"Flag");
 			g.client.damageICausedSinceCapture=0;  // So no rewards are added from assist using a flag
 		}
 
 		public void UpdateRoomPropDropFlag(Player droppingPlayer, string flagName) {
 			if(droppingPlayer && PhotonNetwork.isMasterClient) {
-				if ((string)PhotonNetwork.room.CustomProperties[Zalritor.Core.Keys.PhotonPropertyKeys.FlagOwner(flagName)]==(droppingPlayer.photonID.ToString()??"")) {
+				if ((string)PhotonNetwork.room.CustomProperties[Zalritor.Core.Keys.PhotonPropertyKeys.FlagOwner(flagName)]==droppingPlayer.photonID.ToString()) {
 					db.log(flagName+" MASTERCLIENT: UpdateRoomPropDropFlag()");
 					updateRoomPropFlagOwner(flagName, null);
 				}
@@ -1031,7 +1026,7 @@ namespace Zalritor {
 			Flag flag = flagName=="red" ? FlagManager.s.flagRed : FlagManager.s.flagBlue;
 			if (grabPlayer) {
 				print("grabPlayer: " + grabPlayer.nickname + ":" + grabPlayer.photonID);
-				PhotonNetwork.room.CustomProperties [Zalritor.Core.Keys.PhotonPropertyKeys.FlagOwner(flagName)] = grabPlayer.photonID.ToString()??"";
+				PhotonNetwork.room.CustomProperties [Zalritor.Core.Keys.PhotonPropertyKeys.FlagOwner(flagName)] = grabPlayer.photonID.ToString();
 			} else {
 				PhotonNetwork.room.CustomProperties [Zalritor.Core.Keys.PhotonPropertyKeys.FlagOwner(flagName)] = "";  // otherwise it owner resets...
 			}

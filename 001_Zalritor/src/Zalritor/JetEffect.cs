@@ -44,15 +44,15 @@ namespace Zalritor
 			InvokeRepeating("slowUpdate", 0.1f, 0.1f);
 		}
 
-		void setEnabled(bool _bool)
+		void setEnabled(bool enable)
 		{
-			isEnabled = _bool;
+			isEnabled = enable;
 			if (isPlayer)
 			{
-				_lensFlare.enabled = _bool;
+				_lensFlare.enabled = enable;
 				if (_halo != null)
 				{
-					_halo.enabled = _bool;
+					_halo.enabled = enable;
 				}
 			}
 		}

@@ -22,7 +22,7 @@ namespace Zalritor
 				print ("Enter STEP 1 - 2/2 - NetCar: enterCar");
 				print ("PhotonNetwork.masterClient="+PhotonNetwork.masterClient?.ToString()+":"+PhotonNetwork.masterClient.UserId);
 				print (_car+":"+_car.player+":"+_car.player.netPlayer+":"+_car.player.netPlayer.photonView);
-				GameManager.s.setMyCustomProp("drivingCarID", _car.netID.ToString() ?? "");
+				GameManager.s.setMyCustomProp("drivingCarID", _car.netID.ToString());
 				_car.player.netPlayer.photonView.RPC("RPCenterCar", PhotonTargets.MasterClient, _car.netID,_car.player.netPlayer.photonView.viewID);
 			}
 		}

@@ -133,8 +133,8 @@ namespace Zalritor
         }
 
 
-        private void setVisible(bool _bool){
-            isVisible = _bool;
+        private void setVisible(bool visible){
+            isVisible = visible;
             Game.s.pauseMenuVisible = isVisible;
             btnsPanel.SetActive(isVisible);
             playerInfoPanel.SetActive(isVisible);

@@ -389,8 +389,8 @@ namespace Zalritor
             curLevel = Game.calcLevel(curXP);
 
             if (isClient) {
-                g.gameManager.setMyCustomProp("xp", curXP.ToString() ?? "");
-                g.gameManager.setMyCustomProp("xpEarned", xpEarned.ToString() ?? "");
+                g.gameManager.setMyCustomProp("xp", curXP.ToString());
+                g.gameManager.setMyCustomProp("xpEarned", xpEarned.ToString());
             }
         }
 
@@ -585,7 +585,7 @@ namespace Zalritor
 			g.gameManager.playerKilledEnemy(this);
 
 			if (Game.isMultiplayer && isClient) {
-				g.gameManager.setMyCustomProp("killsWon", g.client.killsWon.ToString() ?? "");
+				g.gameManager.setMyCustomProp("killsWon", g.client.killsWon.ToString());
 			}
 
 			int xpEarned = botEntity.getXPEarnedForKill(curEntity);

@@ -1146,37 +1146,37 @@ namespace Zalritor {
 
 		}
 
-		public void showChildren(GameObject obj, bool _bool) {
+		public void showChildren(GameObject obj, bool show) {
 			if (obj == null) {
 				return;
 			}
 
-			showChildren(obj.transform, _bool);
+			showChildren(obj.transform, show);
 		}
 
-		public void showChildren(Transform obj, bool _bool) {
+		public void showChildren(Transform obj, bool show) {
 			if (obj == null) {
 				return;
 			}
 
 			if (obj.GetComponent<Renderer>()) {
-				obj.GetComponent<Renderer>().enabled = _bool;
+				obj.GetComponent<Renderer>().enabled = show;
 			}
 
 			for (int i = 0; i < obj.transform.childCount; i++) {
 				Transform trans = obj.transform.GetChild(i);
 				if (trans.GetComponent<Renderer>()) {
-					trans.GetComponent<Renderer>().enabled = _bool;
+					trans.GetComponent<Renderer>().enabled = show;
 				}
 				for (int m2 = 0; m2 < trans.transform.childCount; m2++) {
 					Transform trans2 = trans.transform.GetChild(m2);
 					if (trans2.GetComponent<Renderer>()) {
-						trans2.GetComponent<Renderer>().enabled = _bool;
+						trans2.GetComponent<Renderer>().enabled = show;
 					}
 					for (int m3 = 0; m3 < trans2.transform.childCount; m3++) {
 						Transform trans3 = trans2.transform.GetChild(m3);
 						if (trans3.GetComponent<Renderer>()) {
-							trans3.GetComponent<Renderer>().enabled = _bool;
+							trans3.GetComponent<Renderer>().enabled = show;
 						}
 					}
 				}

@@ -149,11 +149,11 @@ namespace Zalritor
 			}
 			if (tf.childCount > 0)
 			{
-				wheelGraphic = base.transform.GetChild(0);
+				wheelGraphic = transform.GetChild(0);
 			}
 			else
 			{
-				wheelGraphic = base.transform;
+				wheelGraphic = transform;
 			}
 			rotDir = 1;
 			if (tf.name.EndsWith("FL") || tf.name.EndsWith("FR"))
