@@ -1,7 +1,7 @@
 // Stand-in for the PTM tank-construction asset's part scripts (plain marker components: they build nothing).
 using UnityEngine;
 
-namespace RenveVex.PTM
+namespace ChobiAssets.PTM
 {
     public partial class Create_IdlerWheel_CS : MonoBehaviour { }
     public partial class Create_RoadWheel_CS : MonoBehaviour { }

@@ -96,14 +96,14 @@ namespace Zalritor.Tests.Misc
             EngineHost.Reset();
             var tank = M.Go("tank", false);
             var rb = tank.AddComponent<Rigidbody>(); rb.useGravity = false; rb.linearDamping = 0.1f;
-            var body = M.Go("body", true, tank.transform).AddComponent<RenveVex.PTM.MainBody_Setting_CS>();
+            var body = M.Go("body", true, tank.transform).AddComponent<ChobiAssets.PTM.MainBody_Setting_CS>();
             body.Soft_Landing_Flag = true; body.Landing_Time = 0.5f;
-            var wheel = M.Go("wheel", true, tank.transform).AddComponent<RenveVex.PTM.Wheel_Resize_CS>();
-            M.Go("light", true, tank.transform).AddComponent<RenveVex.PTM.Main_Light_Control_CS>();
+            var wheel = M.Go("wheel", true, tank.transform).AddComponent<ChobiAssets.PTM.Wheel_Resize_CS>();
+            M.Go("light", true, tank.transform).AddComponent<ChobiAssets.PTM.Main_Light_Control_CS>();
             var wc = M.Go("wc", true, tank.transform).AddComponent<WheelCollider>(); wc.transform.localPosition = new Vector3(1, 0, 0);
             var mesh = M.Go("mesh", true, tank.transform).AddComponent<TankWheel>(); mesh.followTF = wc.transform;
             tank.SetActive(true);
-            Assert.NotNull(RenveVex.PTM.Main_Light_Control_CS.Instance.Main_Light);
+            Assert.NotNull(ChobiAssets.PTM.Main_Light_Control_CS.Instance.Main_Light);
             EngineHost.Step();
             Assert.Equal((14, 23, 20f), (rb.solverIterations, body.gameObject.layer, rb.linearDamping));
             Assert.Equal(Vector3.one * 0.55f, wheel.transform.localScale);
@@ -112,7 +112,7 @@ namespace Zalritor.Tests.Misc
             EngineHost.StepSeconds(0.5f);
             Assert.Equal((0.1f, RigidbodyConstraints.None), (rb.linearDamping, rb.constraints));
             Assert.Equal(Vector3.one, wheel.transform.localScale);
-            Assert.Null(wheel.GetComponent<RenveVex.PTM.Wheel_Resize_CS>());
+            Assert.Null(wheel.GetComponent<ChobiAssets.PTM.Wheel_Resize_CS>());
             M.NoErrors();
         }
 

@@ -7,7 +7,7 @@
  */
 using UnityEngine;
 
-namespace RenveVex.PTM
+namespace ChobiAssets.PTM
 {
     public class Utility_Update_Layer_Settings_CS : MonoBehaviour
     {

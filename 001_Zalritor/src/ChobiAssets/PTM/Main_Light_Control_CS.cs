@@ -4,7 +4,7 @@
  */
 using UnityEngine;
 
-namespace RenveVex.PTM
+namespace ChobiAssets.PTM
 {
 	[RequireComponent(typeof(Light))]
 

@@ -7,7 +7,7 @@
 using UnityEngine;
 using System.Collections;
 
-namespace RenveVex.PTM
+namespace ChobiAssets.PTM
 {
 	[RequireComponent(typeof(MeshFilter))]
 	[RequireComponent(typeof(MeshRenderer))]

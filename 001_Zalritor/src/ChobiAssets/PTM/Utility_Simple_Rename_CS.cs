@@ -4,7 +4,7 @@
  */
 using UnityEngine;
 
-namespace RenveVex.PTM
+namespace ChobiAssets.PTM
 {
     public class Utility_Simple_Rename_CS : MonoBehaviour
     {

@@ -3,7 +3,7 @@
  */
 using UnityEngine;
 
-namespace RenveVex.PTM
+namespace ChobiAssets.PTM
 {
 	[System.Serializable]
 	internal class TextProp
