@@ -9,8 +9,8 @@ public class Audio : MonoBehaviour {
 
     public static void Play(AudioClip clip, float vol = 1) {
         GameObject obj = new GameObject("AudioObj");
-        AudioSource t = obj.AddComponent<AudioSource>();
-        t.PlayOneShot(clip, vol);
+        AudioSource source = obj.AddComponent<AudioSource>();
+        source.PlayOneShot(clip, vol);
         WaitForDestroy destroyT = obj.AddComponent<WaitForDestroy>();
         destroyT.lifeTime = clip.length;
     }

@@ -33,7 +33,7 @@ public class DropdownFillOptionsWeb : MonoBehaviour, ISpriteHolder
 	List<Sprite> spriteList;
 	string defaultReticleName;
 	
-	private SetPref SetPref;
+	private SetPref setPref;
 	private Dropdown dropdown;
 	
 	public Sprite GetSprite(string spriteName)
@@ -61,7 +61,7 @@ public class DropdownFillOptionsWeb : MonoBehaviour, ISpriteHolder
 	void Start ()
 	{
 		dropdown = GetComponent<Dropdown>();
-		SetPref = GetComponent<SetPref>();
+		setPref = GetComponent<SetPref>();
 		if (spriteList == null) {
 			spriteList = new List<Sprite>();
 		}
@@ -88,16 +88,16 @@ public class DropdownFillOptionsWeb : MonoBehaviour, ISpriteHolder
 		// An empty string means no preference is stored yet. In that case defaultReticleName is
 		// written through SetPref, whose change event also reaches listeners such as
 		// SetReticlePref.
-		var valBefore = PlayerPrefs.GetString( SetPref.prefName );
+		var valBefore = PlayerPrefs.GetString( setPref.prefName );
 		GameData.s.preferredReticle = GetSprite( valBefore );
 		defaultReticleName = GameData.s.lobbySettings.defaultReticle.name;
 
 		if ( valBefore.Length > 0 ) {
-			SetPref.Set( valBefore );
+			setPref.Set( valBefore );
 		}
 		else {
 			//put the default if not already set
-			SetPref.Set( defaultReticleName );
+			setPref.Set( defaultReticleName );
 		}
 		
 		dropdown.captionImage.sprite = GameData.s.preferredReticle;
@@ -127,18 +127,18 @@ public class DropdownFillOptionsWeb : MonoBehaviour, ISpriteHolder
 		var uri = urlPath + phpGetFileList;
 		print(">>> LoadSprites: "+uri);
 
-		UnityWebRequest req1 = UnityWebRequest.Get( uri );
-		yield return req1.SendWebRequest();
+		UnityWebRequest listReq = UnityWebRequest.Get( uri );
+		yield return listReq.SendWebRequest();
 
-		if ( req1.hasError() ) {
-			Debug.LogError (  req1.error + ":" + req1.downloadHandler.text );
+		if ( listReq.hasError() ) {
+			Debug.LogError (  listReq.error + ":" + listReq.downloadHandler.text );
 			yield break;
 		}
 		
 		// The reply is split on commas. For example ",a.png,b.png" gives an empty first entry,
 		// which the loop skips.
-		var fileNames = req1.text().Split( "," [0] );
-		req1.Dispose();
+		var fileNames = listReq.text().Split( "," [0] );
+		listReq.Dispose();
 		if (fileNames == null)
 		{
 			Debug.LogError("FileNames==null");
@@ -149,18 +149,18 @@ public class DropdownFillOptionsWeb : MonoBehaviour, ISpriteHolder
 			if (fileName.Length == 0) //skip first empty string
 				continue;
 			
-			var uri2 = urlPath + filePath + fileName;
-			UnityWebRequest req2 = UnityWebRequestTexture.GetTexture(uri2);
-			yield return req2.SendWebRequest();
+			var imgUri = urlPath + filePath + fileName;
+			UnityWebRequest imgReq = UnityWebRequestTexture.GetTexture(imgUri);
+			yield return imgReq.SendWebRequest();
 			
-			if ( req2.hasError() ) {
-				Debug.LogError (  req2.error + ":" + req2.downloadHandler.text );
+			if ( imgReq.hasError() ) {
+				Debug.LogError (  imgReq.error + ":" + imgReq.downloadHandler.text );
 				// One failed image ends the loop without setting isLoadedFromWeb or refreshing,
 				// but sprites already added stay in the list.
 				yield break;
 			}
 			
-			var webTexture = DownloadHandlerTexture.GetContent(req2);
+			var webTexture = DownloadHandlerTexture.GetContent(imgReq);
 			webTexture.filterMode = FilterMode.Point;
 			// Convert Texture --> Sprite
 			var newWebSprite = Sprite.Create( webTexture, new Rect(0.0f, 0.0f, webTexture.width, webTexture.height), new Vector2(0.5f, 0.5f) );

@@ -52,7 +52,7 @@ public class EnabledFPS : MonoBehaviour {
     void slowUpdate() {
         // Taking the square root damps growth with distance: 100 units with a ratio of 0.5 gives a
         // factor of 5.
-        var dist = Mathf.Sqrt(Vector3.Distance(transform.position, camTF.position)) * camDistRatio;
-        foreach (var e in enableGroups) e.slowUpdate(dist);
+        var camDistFactor = Mathf.Sqrt(Vector3.Distance(transform.position, camTF.position)) * camDistRatio;
+        foreach (var e in enableGroups) e.slowUpdate(camDistFactor);
     }
 }

@@ -21,11 +21,11 @@ public class FlareFade : MonoBehaviour
 
 	void FixedUpdate()
 	{
-		float distSqr = Vector3.Dot(tf.position - camTF.position, camTF.forward);
+		float forwardDist = Vector3.Dot(tf.position - camTF.position, camTF.forward);
 
-		if (distSqr < maxDist)
+		if (forwardDist < maxDist)
 		{
-			flare.brightness = Mathf.Clamp01(brightness / distSqr) * 0.5f;
+			flare.brightness = Mathf.Clamp01(brightness / forwardDist) * 0.5f;
 			return;
 		}
 		flare.brightness *= 0.9f;

@@ -5,7 +5,7 @@ public class InstaFab : MonoBehaviour {
 	public GameObject _prefab;
 	
 	void Awake () {
-		GameObject go = (GameObject) Instantiate(_prefab);
+		GameObject go = Instantiate(_prefab);
 		go.transform.parent = transform;
 		go.transform.localPosition = Vector3.zero;
 		go.transform.localRotation = Quaternion.identity;

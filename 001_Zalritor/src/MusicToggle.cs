@@ -36,7 +36,7 @@ public class MusicToggle : MonoBehaviour
 	{
 		mutePref = newPref;
 		PlayerPrefs.SetInt("muteMusic", mutePref );
-		asrc.enabled = (mutePref == 1 ? 0 : 1 ) == 1;
+		asrc.enabled = mutePref != 1;
 		bMusic.image.sprite = mutePref == 1 ? offSprite : onSprite;
 	}
 }

@@ -8,36 +8,36 @@ public class RTCCreateAudioSource : MonoBehaviour
 {
     public static AudioSource NewAudioSource(GameObject go, string audioName, float minDistance, float volume, AudioClip audioClip, bool loop, bool playNow, bool destroyAfterFinished)
     {
-        GameObject go2 = new GameObject(audioName);
-        go2.transform.position = go.transform.position;
-        go2.transform.rotation = go.transform.rotation;
+        GameObject audioObj = new GameObject(audioName);
+        audioObj.transform.position = go.transform.position;
+        audioObj.transform.rotation = go.transform.rotation;
 
         // As a child the sound follows the parent and is destroyed along with it.
-        go2.transform.parent = go.transform;
+        audioObj.transform.parent = go.transform;
 
-        go2.AddComponent<AudioSource>();
-        go2.GetComponent<AudioSource>().minDistance = minDistance;
-        go2.GetComponent<AudioSource>().volume = volume;
-        go2.GetComponent<AudioSource>().clip = audioClip;
-        go2.GetComponent<AudioSource>().loop = loop;
+        audioObj.AddComponent<AudioSource>();
+        audioObj.GetComponent<AudioSource>().minDistance = minDistance;
+        audioObj.GetComponent<AudioSource>().volume = volume;
+        audioObj.GetComponent<AudioSource>().clip = audioClip;
+        audioObj.GetComponent<AudioSource>().loop = loop;
         // A value of 1 makes the sound fully positional, with volume falling off beyond
         // minDistance.
-        go2.GetComponent<AudioSource>().spatialBlend = 1;
-        if (playNow) go2.GetComponent<AudioSource>().Play();
+        audioObj.GetComponent<AudioSource>().spatialBlend = 1;
+        if (playNow) audioObj.GetComponent<AudioSource>().Play();
         if (destroyAfterFinished)
         {
             if (audioClip)
             {
                 // Removed once one pass of the clip has had time to finish.
-                Destroy(go2, audioClip.length);
+                Destroy(audioObj, audioClip.length);
             }
             else
             {
                 // With no clip there is nothing to wait for, so the object is removed right away.
-                Destroy(go2);
+                Destroy(audioObj);
             }
         }
 
-        return go2.GetComponent<AudioSource>();
+        return audioObj.GetComponent<AudioSource>();
     }
 }

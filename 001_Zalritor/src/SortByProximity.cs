@@ -15,27 +15,27 @@ public static class SortByProximity
     public static List<GameObject> Sort(Transform activeTF, bool clusterToParents = false, float clusterSize = 0f)
     {
         if (activeTF == null) {return null;}
-        List<GameObject> tempEnemies = activeTF.GetAllChildren();
+        List<GameObject> remaining = activeTF.GetAllChildren();
         activeTF.GetAllChildren();
         List<GameObject> objsByProx = new List<GameObject>();
 
 
-        mgExtensions.getClosestGameObj(activeTF.position, tempEnemies);
+        mgExtensions.getClosestGameObj(activeTF.position, remaining);
         var activeTFpos = activeTF.position;
         // Stays null unless clustering, which is why the non-clustering mode always returns null.
-        List<GameObject> tfList = null;
+        List<GameObject> clusterObjs = null;
         if (clusterToParents){
-            tfList = new List<GameObject>();
+            clusterObjs = new List<GameObject>();
         }
 
-        while (tempEnemies.Count > 0)
+        while (remaining.Count > 0)
         {
-            List<GameObject> withinRange = mgExtensions.getObjsWithinRadius(tempEnemies[0].transform.position, tempEnemies, clusterSize);
+            List<GameObject> withinRange = mgExtensions.getObjsWithinRadius(remaining[0].transform.position, remaining, clusterSize);
             // An empty group would remove nothing and loop forever, so the method returns at once
             // and skips the reparenting loop below.
             if(withinRange.Count == 0)
             {
-                return tfList;
+                return clusterObjs;
             }
 
             Transform clusterTF = null;
@@ -44,7 +44,7 @@ public static class SortByProximity
                 // The group starts under its first member's parent, but the final loop moves it
                 // under activeTF anyway.
                 clusterTF.parent = withinRange[0].transform.parent;
-                tfList.Add(clusterTF.gameObject);
+                clusterObjs.Add(clusterTF.gameObject);
                 objsByProx.Add(clusterTF.gameObject);
             }
 
@@ -52,7 +52,7 @@ public static class SortByProximity
             {
                 // Removing members shrinks the working list on every pass, and that is what ends
                 // the while loop.
-                tempEnemies.Remove(m);
+                remaining.Remove(m);
                 if (clusterToParents){
                     m.transform.parent = clusterTF;
                 }else{
@@ -69,7 +69,7 @@ public static class SortByProximity
             g.transform.SetAsLastSibling();
         }
 
-        return tfList;
+        return clusterObjs;
     }
 
     public class DistanceSort : IComparer<GameObject>

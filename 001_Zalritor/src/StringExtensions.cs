@@ -26,9 +26,9 @@ public static class StringExtensions
 		ret = Regex.Replace(ret, @"(.)(?<=\1\1)", ""); //remove repeated char. ie: huhhh -> huh.
 		ret = Regex.Replace(ret, @""".", "");
 		// The text gets shorter only if at least one listed word matched, ignoring case.
-		int w = Regex.Replace(ret, badWords, "", RegexOptions.IgnoreCase).Length;
+		int cleanedLength = Regex.Replace(ret, badWords, "", RegexOptions.IgnoreCase).Length;
 
-        if (w != ret.Length)
+        if (cleanedLength != ret.Length)
         {
             return Regex.Replace(ret, badWords, " " + replaceWith + " ", RegexOptions.IgnoreCase);
         }
@@ -49,13 +49,13 @@ public static class StringExtensions
 
     public static int CountAlphaNumeric(this string txt)
     {
-        int a = 0;
+        int count = 0;
         foreach (var t in txt)
         {
             if (alphaNumerics.Contains(t))
-                a++;
+                count++;
         }
-        return a;
+        return count;
     }
 
     //char array manual implementation of ie: u  h -> u h

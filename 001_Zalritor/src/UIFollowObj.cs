@@ -31,7 +31,7 @@ public class UIFollowObj : MonoBehaviour
 			canvas = transform.GetComponentInParent<Canvas>();
 		if ( canvas == null )
 			canvas = FindObjectOfType<Canvas>();
-		canvasRect = canvas.GetComponent<RectTransform>();;
+		canvasRect = canvas.GetComponent<RectTransform>();
 		rect = GetComponent<RectTransform>();
 		cam = Camera.main;
 		camTF = cam.transform;
@@ -44,8 +44,8 @@ public class UIFollowObj : MonoBehaviour
 		if ( camTF.InverseTransformPoint( followTF.position ).z > 0 ) {
 			var dist = Vector3.Distance( followTF.position, camTF.position );
 			var pos = followTF.position  + ( useCamLocalOffsetY ? camTF.up : Vector3.up ) * height * (1+dist*distRaiseYCoef);
-			Vector2 ViewportPosition=RectTransformUtility.WorldToScreenPoint(cam, pos);
-			rect.anchoredPosition = ViewportPosition - canvasRect.sizeDelta/2;
+			Vector2 screenPos=RectTransformUtility.WorldToScreenPoint(cam, pos);
+			rect.anchoredPosition = screenPos - canvasRect.sizeDelta/2;
 			
 			// At 1000 units the scale is 1 − 0.3 = 0.7. From 2000 units on, it stays at minScale
 			// 0.4.

@@ -34,12 +34,12 @@ namespace HoleIO
 		}
 
 		Waypoint getClosestWaypoint(Vector3 pos) {
-			float minDist = float.PositiveInfinity;
+			float minDistSqr = float.PositiveInfinity;
 			Waypoint closest = null;
 
 			for (int i = 0; i < WaypointManager.waypoints.Count; i++) {
-				float dist = (pos - WaypointManager.waypoints[i].transform.position).sqrMagnitude;
-				if (dist < minDist) { minDist = dist; closest = WaypointManager.waypoints[i]; }
+				float distSqr = (pos - WaypointManager.waypoints[i].transform.position).sqrMagnitude;
+				if (distSqr < minDistSqr) { minDistSqr = distSqr; closest = WaypointManager.waypoints[i]; }
 			}
 
 			return closest;

@@ -327,7 +327,6 @@ namespace Zalritor
 
         void Update()
 		{
-            var soldier = this.soldier;
 			if (soldier.player.curEntity.isAlive == false)
 				return;
 

@@ -145,10 +145,10 @@ namespace Zalritor {
 				hasNavBot = true;
 			}
 
-			int layer1 = 1 << LayerMask.NameToLayer( "Ground" );
-			int layer2 = 1 << LayerMask.NameToLayer( "Default" );
+			int groundLayer = 1 << LayerMask.NameToLayer( "Ground" );
+			int defaultLayer = 1 << LayerMask.NameToLayer( "Default" );
 			
-			layerMask = layer1 | layer2;
+			layerMask = groundLayer | defaultLayer;
 
 			cFrame = id;
 
@@ -257,7 +257,7 @@ namespace Zalritor {
 					case IntentMode.GetInFront:
 						botTargetPos = g.client.tf.position + g.client.tf.forward * getInFrontMinDist * ((g.client.curEntity.curVelMag + 1));
 						if (staggerInFrontPos != 0)
-							botTargetPos += g.client.tf.right * (((float)(id - BotManager.s.totalBots / 2)) * staggerInFrontPos);
+							botTargetPos += g.client.tf.right * ((id - BotManager.s.totalBots / 2) * staggerInFrontPos);
 						botTargetPos.y = g.client.tf.position.y + 20; //target above player
 						if (car.health < 80 || distToAimTarget < 800) {
 							intentMode = IntentMode.ShootAt;
@@ -314,12 +314,11 @@ namespace Zalritor {
 							if (needContinueCheck) {
 								timeOfLastRaycast = Time.time;
 								RaycastHit hit;
-								hit = new RaycastHit() ;
 
 								Vector3 hitVecDir = (tf.forward + Vector3.down/4).normalized;
-								Ray ray1 = new Ray(tf.position, hitVecDir );
+								Ray ray = new Ray(tf.position, hitVecDir );
 								float distN = 0;
-								if (Physics.Raycast( ray1, out hit, scanDist, layerMask ) &&
+								if (Physics.Raycast( ray, out hit, scanDist, layerMask ) &&
 								    hit.collider) {
 									if (hit.collider.transform.root.gameObject != Base.blue.gameObject &&
 									    hit.collider.transform.root.gameObject != Base.red.gameObject) {
@@ -457,24 +456,23 @@ namespace Zalritor {
 		}
 
 		float getBestTurnDir (float distToCollisionForward) {
-			Vector3 hitVecDir = (tf.forward + tf.right/5).normalized;
-			Ray ray1 = new Ray(tf.position, hitVecDir );
+			Vector3 rightDir = (tf.forward + tf.right/5).normalized;
+			Ray rightRay = new Ray(tf.position, rightDir );
 
-			Vector3 hit2VecDir = (tf.forward - tf.right/5).normalized;
-			Ray ray2 = new Ray(tf.position, hit2VecDir );
+			Vector3 leftDir = (tf.forward - tf.right/5).normalized;
+			Ray leftRay = new Ray(tf.position, leftDir );
 			RaycastHit hit;
-			hit = new RaycastHit() ;
 
 			float rightDist = 0, leftDist = 0;
 			bool rightFound = false, leftFound = false;
-			if (Physics.Raycast( ray2, out hit, scanDist, layerMask ) && hit.collider ) {
+			if (Physics.Raycast( leftRay, out hit, scanDist, layerMask ) && hit.collider ) {
 				if (BotManager.s.dbMode) {
 					db.line( tf.position, hit.point, 1 , cFrame + "-L");
 				}
 				leftFound = true;
 				leftDist = Vector3.Distance(tf.position, hit.point);
 			}
-			if (Physics.Raycast( ray1, out hit, scanDist, layerMask ) && hit.collider ) {
+			if (Physics.Raycast( rightRay, out hit, scanDist, layerMask ) && hit.collider ) {
 				if (BotManager.s.dbMode) {
 					db.line( tf.position, hit.point, 1 , cFrame + "-R");
 				}

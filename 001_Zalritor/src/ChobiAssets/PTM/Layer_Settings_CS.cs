@@ -23,7 +23,7 @@ namespace ChobiAssets.PTM
 		public const int Layer_Mask = ~((1 << Reinforce_Layer) | (1 << 2) | (1 << Bullet_Layer) | (1 << Extra_Collider_Layer));
 		public const int Aiming_Layer_Mask = ~((1 << Reinforce_Layer) | (1 << 2) | (1 << Bullet_Layer) | (1 << Wheels_Layer) | (1 << Extra_Collider_Layer));
 		public const int Anti_Slipping_Layer_Mask = ~((1 << Reinforce_Layer) | (1 << 2) | (1 << Extra_Collider_Layer) | (1 << Body_Layer));
-		public const int Detect_Body_Layer_Mask = 1 << 23;
+		public const int Detect_Body_Layer_Mask = 1 << Body_Layer;
 
 		public static void Layers_Collision_Settings()
 		{

@@ -17,7 +17,7 @@ namespace ChobiAssets.PTM
         void Update_Layer_Settings()
         {
             // Body with the Rigidbody.
-            GetComponentInChildren<Rigidbody>().gameObject.layer = 23;
+            GetComponentInChildren<Rigidbody>().gameObject.layer = Layer_Settings_CS.Body_Layer;
 
             // RoadWheels
             var roadWheels = GetComponentsInChildren<Create_RoadWheel_CS>();
@@ -30,11 +30,11 @@ namespace ChobiAssets.PTM
                 {
                     if (part.GetComponent<Drive_Wheel_CS>())
                     {
-                        part.gameObject.layer = 10;
+                        part.gameObject.layer = Layer_Settings_CS.Wheels_Layer;
                     }
                     else
                     {
-                        part.gameObject.layer = 1;
+                        part.gameObject.layer = Layer_Settings_CS.Reinforce_Layer;
                     }
                 }
             }
@@ -47,11 +47,11 @@ namespace ChobiAssets.PTM
                 {
                     if (part.GetComponent<Drive_Wheel_CS>())
                     {
-                        part.gameObject.layer = 10;
+                        part.gameObject.layer = Layer_Settings_CS.Wheels_Layer;
                     }
                     else
                     {
-                        part.gameObject.layer = 1;
+                        part.gameObject.layer = Layer_Settings_CS.Reinforce_Layer;
                     }
                 }
             }
@@ -66,7 +66,7 @@ namespace ChobiAssets.PTM
                 {
                     if (part.GetComponent<Drive_Wheel_CS>() || part.GetComponent<Static_Wheel_CS>())
                     {
-                        part.gameObject.layer = 10;
+                        part.gameObject.layer = Layer_Settings_CS.Wheels_Layer;
                     }
                 }
             }
@@ -80,7 +80,7 @@ namespace ChobiAssets.PTM
                 {
                     if (part.GetComponent<Drive_Wheel_CS>() || part.GetComponent<Static_Wheel_CS>())
                     {
-                        part.gameObject.layer = 10;
+                        part.gameObject.layer = Layer_Settings_CS.Wheels_Layer;
                     }
                 }
             }
@@ -92,7 +92,7 @@ namespace ChobiAssets.PTM
                 Transform[] wheelParts = wheel.GetComponentsInChildren<Transform>();
                 foreach (Transform part in wheelParts)
                 {
-                    part.gameObject.layer = 10;
+                    part.gameObject.layer = Layer_Settings_CS.Wheels_Layer;
                 }
             }
             // SwingBalls
@@ -105,7 +105,7 @@ namespace ChobiAssets.PTM
                     // Parts already on layer 2 keep it; everything else under a swing ball gets 1.
                     if (part.gameObject.layer != 2)
                     {
-                        part.gameObject.layer = 1;
+                        part.gameObject.layer = Layer_Settings_CS.Reinforce_Layer;
                     }
                 }
             }
@@ -118,7 +118,7 @@ namespace ChobiAssets.PTM
                 SphereCollider[] trackParts = track.GetComponentsInChildren<SphereCollider>();
                 foreach (SphereCollider part in trackParts)
                 {
-                    part.gameObject.layer = 1;
+                    part.gameObject.layer = Layer_Settings_CS.Reinforce_Layer;
                 }
             }
         }
