@@ -187,7 +187,7 @@ namespace Zalritor
 			}
 			// Optimized cars not owned by this client skip all contact work but still report zero
 			// dirt force.
-			if ((bool)car.player && !car.player.isClient && car.optimized)
+			if (car.player && !car.player.isClient && car.optimized)
 			{
 				dirtForce = 0f;
 				return;
@@ -200,16 +200,15 @@ namespace Zalritor
 			wheelVelo = car.rb.GetPointVelocity(wheelGraphic.transform.position);
 			localVel = tf.InverseTransformDirection(wheelVelo);
 			skidGroundSpeed = Mathf.Abs(localVel.x);
-			Vector3 vector = Vector3.zero;
-			Vector3 zero = Vector3.zero;
-			float num = 0f;
+			Vector3 contactPoint = Vector3.zero;
+			float contactForce = 0f;
 			onRoadOrGround = false;
 			onGround = false;
 			onRoad = false;
 			touchingTerrain = false;
 			if (!car.useRayCol)
 			{
-				WheelHit hit = default(WheelHit);
+				WheelHit hit;
 				if (wheelCol.GetGroundHit(out hit))
 				{
 					isGrounded = true;
@@ -219,7 +218,7 @@ namespace Zalritor
 						onGround = layer == LayerMask.NameToLayer("Ground");
 						onRoad = false;
 						touchingTerrain = onGround;
-						if ((bool)Optimizer.s?.t)
+						if (Optimizer.s?.t)
 						{
 							// When an Optimizer terrain exists, terrain contact means hitting that
 							// object instead of the Ground layer.
@@ -229,25 +228,24 @@ namespace Zalritor
 						{
 							onRoadOrGround = true;
 						}
-						vector = hit.point;
-						num = hit.force;
-						zero = hit.normal;
+						contactPoint = hit.point;
+						contactForce = hit.force;
 						if (car.pentityType == PentityType.Jet && !car.jetParams.isOnRunway && !car.player.isBot)
 						{
 							// Contact force scaled by the ratio of vertical to horizontal relative
 							// speed; damage is applied only on the client when it passes the
 							// threshold.
-							float num2 = -(num * car.colliderDamageCoef * car.relativeVelocity.y / car.relativeVelocity.newY(0f).magnitude) * 1E-07f;
-							if (num2 < 0f - car.jetParams.wheelDmgThresh && car.player.isClient)
+							float landingDmg = -(contactForce * car.colliderDamageCoef * car.relativeVelocity.y / car.relativeVelocity.newY(0f).magnitude) * 1E-07f;
+							if (landingDmg < -car.jetParams.wheelDmgThresh && car.player.isClient)
 							{
-								car.addHealth(num2 * car.jetParams.wheelDmgCoef, PlayerEntity.InjuryCause.Suicide);
+								car.addHealth(landingDmg * car.jetParams.wheelDmgCoef, PlayerEntity.InjuryCause.Suicide);
 							}
 						}
 						if (controlWheelsEnabled)
 						{
-							wheelPosGoal = tf.InverseTransformPoint(vector + tf.up * wheelCol.radius);
+							wheelPosGoal = tf.InverseTransformPoint(contactPoint + tf.up * wheelCol.radius);
 							// Keeps the graphic between its rest height and maxReach below it.
-							wheelPosGoal.y = Mathf.Clamp(wheelPosGoal.y, 0f - maxReach, 0f);
+							wheelPosGoal.y = Mathf.Clamp(wheelPosGoal.y, -maxReach, 0f);
 							if (car.isUniCar)
 							{
 								wheelPosGoal.y += wheelCol.radius * 0.4f;
@@ -275,16 +273,16 @@ namespace Zalritor
 			{
 				// Pull scales with the wheel's height above the centre of mass and with speed,
 				// only while one to three wheels touch and this one does not.
-				float num3 = (tf.position.y - car.centerOfMass.tf.position.y) * downwardVelForce * car.curVelMag * 0.01f;
-				car.rb.AddForceAtPosition(-tf.up * num3, tf.position, ForceMode.Acceleration);
-				float num4 = Mathf.Abs(tf.position.y - car.centerOfMass.tf.position.y) * angularDamping;
+				float downPull = (tf.position.y - car.centerOfMass.tf.position.y) * downwardVelForce * car.curVelMag * 0.01f;
+				car.rb.AddForceAtPosition(-tf.up * downPull, tf.position, ForceMode.Acceleration);
+				float angDamp = Mathf.Abs(tf.position.y - car.centerOfMass.tf.position.y) * angularDamping;
 				// Capping at 1 keeps the multiplier between 0 and 1 so spin is damped, never
 				// reversed; height 2 with damping 0.1 keeps 80% of the angular velocity.
-				if (num4 > 1f)
+				if (angDamp > 1f)
 				{
-					num4 = 1f;
+					angDamp = 1f;
 				}
-				car.rb.angularVelocity *= 1f - num4;
+				car.rb.angularVelocity *= 1f - angDamp;
 			}
 			// Example: slip 4, speed 20, pressure 3 gives 27; forward speed 20 removes 0.4 and the
 			// constant 7 more, leaving 19.6.
@@ -296,15 +294,15 @@ namespace Zalritor
 			if (onGround && skidChunksEnabled && localVel.magnitude > 3f && dirtForce > 10f && Random.Range(1f, 1000f / debriChunkFreq) < dirtForce)
 			{
 				Vector3 position = Game.getRndVector(radius * 0.4f) + wheelGraphic.transform.position - car.tf.forward * radius;
-				float num5 = Random.Range(0.025f, 0.1f);
-				num5 += dirtForce * car.rb.mass * 1E-06f * debriChunkSize;
-				if (num5 > skidChunkMaxSize)
+				float chunkSize = Random.Range(0.025f, 0.1f);
+				chunkSize += dirtForce * car.rb.mass * 1E-06f * debriChunkSize;
+				if (chunkSize > skidChunkMaxSize)
 				{
-					num5 = skidChunkMaxSize;
+					chunkSize = skidChunkMaxSize;
 				}
-				Vector3 vector2 = wheelVelo * 0.9f + wheelVelo * skidGroundSpeed * 0.0025f + car.tf.up * springPressure * 0.05f;
-				vector2 += car.rb.linearVelocity;
-				DebriManager.s.spawnDebri(position, num5, vector2 * skidChunkVelMag);
+				Vector3 chunkVel = wheelVelo * 0.9f + wheelVelo * skidGroundSpeed * 0.0025f + car.tf.up * springPressure * 0.05f;
+				chunkVel += car.rb.linearVelocity;
+				DebriManager.s.spawnDebri(position, chunkSize, chunkVel * skidChunkVelMag);
 			}
 			if (controlWheelsEnabled && wheelGraphic.gameObject.activeInHierarchy)
 			{
@@ -316,9 +314,9 @@ namespace Zalritor
 		{
 			if (!car.isBraking || isSteerWheel)
 			{
-				// Forward speed over radius is radians per second; 57.29578 converts to degrees
+				// Forward speed over radius is radians per second; Rad2Deg converts them to degrees
 				// for this frame's turn. Braked non-steering wheels stop spinning.
-				wheelGraphic.Rotate((float)rotDir * Vector3.right * (localVel.z / radius) * Time.deltaTime * 57.29578f);
+				wheelGraphic.Rotate(rotDir * Vector3.right * (localVel.z / radius) * Time.deltaTime * Mathf.Rad2Deg);
 			}
 			if (isSteerWheel)
 			{
