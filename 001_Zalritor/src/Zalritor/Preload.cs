@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-namespace Zalritor // Preload
+namespace Zalritor
 {
     class Preload : MonoBehaviour
     {

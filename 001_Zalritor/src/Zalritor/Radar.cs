@@ -35,15 +35,15 @@ namespace Zalritor
 				return;
 			}
 
-			RadarIcon ic = Instantiate( radarIconPrefab );
-			ic.transform.parent = this.transform;
+			RadarIcon icon = Instantiate( radarIconPrefab );
+			icon.transform.parent = this.transform;
 
 			var clr = otherPlayer.teamNameEnum == TeamName.Blue
 						? GameData.s.settings.colorTeamBlue
 						: GameData.s.settings.colorTeamRed;
 			
-			ic.init( this, otherPlayer.tf, clr );
-			icons.Add( otherPlayer, ic );
+			icon.init( this, otherPlayer.tf, clr );
+			icons.Add( otherPlayer, icon );
 		}
 		
 		void removeIcon( Player otherPlayer )

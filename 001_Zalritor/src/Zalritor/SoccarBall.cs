@@ -174,8 +174,8 @@ namespace Zalritor {
 
             if (vol >= 0.2f)
             {
-                int cToPlay = Mathf.RoundToInt((bounceSounds.Length - 1) * vol);
-                asrc.PlayOneShot(bounceSounds[cToPlay], vol);
+                int soundIndex = Mathf.RoundToInt((bounceSounds.Length - 1) * vol);
+                asrc.PlayOneShot(bounceSounds[soundIndex], vol);
             }
 
 

@@ -95,9 +95,9 @@ public class SuperChat : MonoBehaviour {
 			www.Dispose ();
 			yield break;
 		}
-		string MOD = www.text();
-		isMod = MOD == "true";
-		phpLogin.chatBanned = MOD == "chatBanned";
+		string modStatus = www.text();
+		isMod = modStatus == "true";
+		phpLogin.chatBanned = modStatus == "chatBanned";
 	}
 
 	public IEnumerator modCmd(MsgBtn msgBtn, string command) {
@@ -202,7 +202,7 @@ public class SuperChat : MonoBehaviour {
 				foreach (var d in newChatData) {
 					lastMsgID = d.id;
 					if (!phpLogin.blockedLogins.Contains(d.login)) {
-						GameObject msgBtnObj = Instantiate (msgBtnPrefab) as GameObject;  // instantiate MsgBtnPrefab
+						GameObject msgBtnObj = Instantiate (msgBtnPrefab);
 						msgBtnObj.transform.SetParent (msgBtnContainer.transform, false);
 						msgBtnObj.transform.localScale = Vector3.one;
 						msgBtnObj.transform.Find ("Msg").GetComponent<Text> ().text = d.msg;

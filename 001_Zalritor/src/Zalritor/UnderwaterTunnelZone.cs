@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Zalritor // UnderwaterTunnelZone
+namespace Zalritor
 {
     public class UnderwaterTunnelZone : MonoBehaviour
     {

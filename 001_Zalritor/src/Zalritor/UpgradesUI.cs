@@ -35,28 +35,24 @@ public class UpgradesUI : MonoBehaviour {
 
 		//make sure our array of upgrades is populated correctly
 		for (int i = 1; i <= Game.totalUpgrades; i++) { 
-			int targetingVar = phpLogin.getUpgradePref(Game.chosenCarNum, i);
-			tempUpgs[i-1] = targetingVar;
+			tempUpgs[i-1] = phpLogin.getUpgradePref(Game.chosenCarNum, i);
 		}
 		for (int i = 1; i <= Game.totalUpgrades; i++) {
 			//at this point, we want to use tempUpgs as our iterator when we look to set the dots and costs
 
-			int tI = tempUpgs[i - 1];
+			int upgradeLevel = tempUpgs[i - 1];
 			
 			dotsPanel.transform.GetChild(i - 1).
-						GetComponent<Image>().sprite = dotsImgs[tI];
+						GetComponent<Image>().sprite = dotsImgs[upgradeLevel];
 						
-			int thisCost  = Game.costForUpgrade(tI);
-			if (tI > 0) {
-				int lastCost = Game.costForUpgrade(tI - 1);
-			}
+			int thisCost  = Game.costForUpgrade(upgradeLevel);
 			string cost = "$" + thisCost.ToString();
-			if (tI >= GameData.s.settings.maxUpgradeLevelPerStat) {
+			if (upgradeLevel >= GameData.s.settings.maxUpgradeLevelPerStat) {
 				cost = "Maxed";
 			}
 			costsPanel.transform.GetChild(i-1).GetComponent<Text>().text = cost;
-			plusMinusPanel.transform.GetChild(i - 1).GetChild(0).gameObject.SetActive (tI > 0);
-			plusMinusPanel.transform.GetChild(i - 1).GetChild(1).gameObject.SetActive((phpLogin.curMotorBucks >= thisCost && tI < GameData.s.settings.maxUpgradeLevelPerStat));
+			plusMinusPanel.transform.GetChild(i - 1).GetChild(0).gameObject.SetActive (upgradeLevel > 0);
+			plusMinusPanel.transform.GetChild(i - 1).GetChild(1).gameObject.SetActive((phpLogin.curMotorBucks >= thisCost && upgradeLevel < GameData.s.settings.maxUpgradeLevelPerStat));
 		}
 	}
 
@@ -73,30 +69,29 @@ public class UpgradesUI : MonoBehaviour {
 
 		//populate the array
 		for (int i = 1; i <= Game.totalUpgrades; i++) { 
-			int targetingVar = phpLogin.getUpgradePref(Game.chosenCarNum, i);
-			tempUpgs[i-1] = targetingVar;
+			tempUpgs[i-1] = phpLogin.getUpgradePref(Game.chosenCarNum, i);
 		}
 
 		//BEGIN OPERATIONS
 		string formTag = phpLogin.formLogin + "." + Game.chosenCarNum.ToString() + "." + index.ToString();
-		int gTemp = tempUpgs[index -1]; //establish the current (pre-change) level of the target rating
+		int curLevel = tempUpgs[index -1]; //establish the current (pre-change) level of the target rating
 
-		int cost = Game.costForUpgrade (gTemp);
+		int cost = Game.costForUpgrade (curLevel);
 		int lastCost = 0;
-		if (gTemp > 0) {
-			lastCost = Game.costForUpgrade (gTemp - 1);
+		if (curLevel > 0) {
+			lastCost = Game.costForUpgrade (curLevel - 1);
 		}
-		if (gTemp > 0 & dirNeg) { // MINUS
-			PlayerPrefs.SetInt (formTag, gTemp - 1);
+		if (curLevel > 0 & dirNeg) { // MINUS
+			PlayerPrefs.SetInt (formTag, curLevel - 1);
 			phpLogin.curMotorBucks += lastCost; //refund
 			if (upgradeSnd != null) {
 				AudioSource.PlayClipAtPoint(upgradeSnd, Camera.main.transform.position);
 			}
 		}
-		if ((phpLogin.curMotorBucks >= cost) && (gTemp < GameData.s.settings.maxUpgradeLevelPerStat)) {
+		if ((phpLogin.curMotorBucks >= cost) && (curLevel < GameData.s.settings.maxUpgradeLevelPerStat)) {
 			if (dirPos) { // PLUS
 
-				PlayerPrefs.SetInt(formTag, (gTemp + 1));
+				PlayerPrefs.SetInt(formTag, (curLevel + 1));
 				phpLogin.curMotorBucks -= cost; // take the money for this increase operation
 				if (upgradeSnd != null) {
 					AudioSource.PlayClipAtPoint(upgradeSnd, Camera.main.transform.position);

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Zalritor // WakeSeg
+namespace Zalritor
 {
     class WakeSeg : MonoBehaviour
     {

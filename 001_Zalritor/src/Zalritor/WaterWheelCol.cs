@@ -72,7 +72,7 @@ namespace Zalritor
 			// Grip returns in tenths every 0.2 seconds: 10% at once, full after 1.8 seconds.
 			for (int i = 1; i <= 10; i++)
 			{
-				setStiffness((float)i / 10f);
+				setStiffness(i / 10f);
 				yield return new WaitForSeconds(0.2f);
 			}
 		}

@@ -103,7 +103,7 @@ namespace Zalritor
                 }
                 if (Muzzle)
                 {
-                    var MuzzleClone = Instantiate(Muzzle, gun.firePoint.position, transform.rotation) as GameObject;
+                    var MuzzleClone = Instantiate(Muzzle, gun.firePoint.position, transform.rotation);
                     MuzzleClone.transform.parent = gun.firePoint;
                     MuzzleClone.transform.LookAt(gun.aimPos);
                     Destroy(MuzzleClone, MuzzleLifeTime);
@@ -116,7 +116,7 @@ namespace Zalritor
                     {
                         firePos -= gun.firePoint.forward * 0.4f;
                     }
-                    var projObj = Instantiate(projectilePrefab, firePos, Quaternion.identity) as GameObject;
+                    var projObj = Instantiate(projectilePrefab, firePos, Quaternion.identity);
                     var proj = projObj.GetComponent<mgProjectile>();
 
                     //a missing direction is treated as a zero vector
@@ -143,9 +143,9 @@ namespace Zalritor
                     if (proj.rb != null) {
                         var frontCol = proj.rb.GetComponent<Collider>();
 
-                        foreach (Collider entityC1 in proj.player.curEntity.colliders) {
-                            if (entityC1.enabled) {
-                                Physics.IgnoreCollision(frontCol, entityC1);
+                        foreach (Collider col in proj.player.curEntity.colliders) {
+                            if (col.enabled) {
+                                Physics.IgnoreCollision(frontCol, col);
                             }
                         }
                     }
@@ -155,7 +155,7 @@ namespace Zalritor
                 if (shellObj && distToCamera < 60) {
                     var outVec = tf.up + tf.right;
 
-                    var shellClone = Instantiate(shellObj, tf.position + outVec, Random.rotation) as GameObject;
+                    var shellClone = Instantiate(shellObj, tf.position + outVec, Random.rotation);
                     shellClone.transform.localScale = new Vector3(shellScale, shellScale, shellScale);
                     var rb = shellClone.GetComponent<Rigidbody>();
                     rb.linearVelocity = gun.rb.linearVelocity;

@@ -112,8 +112,8 @@ namespace Zalritor
                 }
             }
 
-            int curXP = GameData.s.settings.reqLevelCars[curChosenNum - 1];
-            if (Game.curPlayerLevel < curXP)
+            int reqLevel = GameData.s.settings.reqLevelCars[curChosenNum - 1];
+            if (Game.curPlayerLevel < reqLevel)
                 curChoiceLocked = true;
 
             //special case for patriots - not available yet - use the number: 999999

@@ -733,7 +733,7 @@ namespace Zalritor
             // fx explode
             GameObject fx_explodeCloneObj = null;
 			if ( fx_explode ) {				
-				fx_explodeCloneObj = Instantiate(fx_explode, deathPos, Quaternion.identity) as GameObject;
+				fx_explodeCloneObj = Instantiate(fx_explode, deathPos, Quaternion.identity);
 
 				if ( deathCause == InjuryCause.Projectile && recentHitInfo != null && recentHitInfo.velocity != Vector3.zero ) {
 
@@ -766,7 +766,7 @@ namespace Zalritor
                             spawnPos = superWheels[i].transform.position + new Vector3(0, 1, 0);
                         }
 
-                        GameObject blastInst = Instantiate(blastObj, spawnPos, Quaternion.identity) as GameObject;
+                        GameObject blastInst = Instantiate(blastObj, spawnPos, Quaternion.identity);
 
                         if ( blastObjRndForce != 0 ) {
                             blastInst.GetComponent<Rigidbody>().AddForce((blastInst.transform.position - transform.position).normalized * blastObjRndForce);
@@ -1132,7 +1132,7 @@ namespace Zalritor
         int getClosestNextPointNum( int numAhead) {
 
 
-            float closestDistSqr = 999999f;
+            float closestDist = 999999f;
 			int closestPathNum = 0;
 
 
@@ -1140,9 +1140,9 @@ namespace Zalritor
 				
 				float distToPoint = Vector3.Distance(tf.position, Paths.s.points[ i ].position);
 				
-				if( distToPoint < closestDistSqr ) {
+				if( distToPoint < closestDist ) {
 					closestPathNum = i;
-					closestDistSqr = distToPoint;
+					closestDist = distToPoint;
 				}
 				
 				if(--numAhead <= 0) {
@@ -1740,20 +1740,20 @@ namespace Zalritor
                 int layerMaskGround = 1 << LayerMask.NameToLayer("Ground");
                 RaycastHit hit;
 
-                float ddist = 10;
+                float rayDist = 10;
                 Vector3 hitRayDir = -tf.up;
 				if( isJet ) {
-					ddist = 10000;
+					rayDist = 10000;
 					hitRayDir = Vector3.down;
 				}
 				
-                if ( Physics.Raycast(new Ray(tf.position, hitRayDir), out hit, ddist, layerMaskGround )) {
+                if ( Physics.Raycast(new Ray(tf.position, hitRayDir), out hit, rayDist, layerMaskGround )) {
 
                     if ( stickToGroundMag > 0 ) {
 
 						if( !isJet || hit.distance <= 10 ) {
-							Vector3 diffNrm = tf.position - hit.point;
-							if( diffNrm.sqrMagnitude < (3*3) && relativeVelocity.y > 0  ) {
+							Vector3 fromGround = tf.position - hit.point;
+							if( fromGround.sqrMagnitude < (3*3) && relativeVelocity.y > 0  ) {
 								rb.AddRelativeForce( ((Vector3.down) * stickToGroundMag) * curVelMag * 0.01f , ForceMode.VelocityChange );
 							}
 						}
@@ -1848,10 +1848,10 @@ namespace Zalritor
 					
 					
 					Quaternion curRot =tf.rotation;
-					Vector3 lookAtDir = tf.position + tf.forward;
-					lookAtDir.y = tf.position.y;
+					Vector3 lookAtPos = tf.position + tf.forward;
+					lookAtPos.y = tf.position.y;
 
-					tf.LookAt( lookAtDir, localPlanetUp);
+					tf.LookAt( lookAtPos, localPlanetUp);
 
 					tf.rotation = Quaternion.Slerp(curRot, tf.rotation, waterUprightSpringCoef);
 
@@ -1968,9 +1968,9 @@ namespace Zalritor
 						rb.linearVelocity *= jetParams.underwaterFrict;
 					}
 					
-					Vector3 onlyYvelocity = rb.linearVelocity.ClampY0();
+					Vector3 flatVelocity = rb.linearVelocity.ClampY0();
 					
-					float velocityMag = onlyYvelocity.magnitude;
+					float velocityMag = flatVelocity.magnitude;
 					if( velocityMag > 0 ) {
 						rotSpeed -= velocityMag * (0.0001f * jetParams.rotSpeedToVelCoef);
 					}
@@ -2175,10 +2175,10 @@ namespace Zalritor
                     if ( wheelsOnGround < 4 ) {
                         if ( wheelsOnGround == 0 ) {
 
-                            Vector3 lookAtDir = tf.position + tf.forward;
-                            lookAtDir.y = tf.position.y;
+                            Vector3 lookAtPos = tf.position + tf.forward;
+                            lookAtPos.y = tf.position.y;
 
-                            tf.LookAt(lookAtDir, localPlanetUp);
+                            tf.LookAt(lookAtPos, localPlanetUp);
 
                             tf.rotation = Quaternion.Slerp(preRot, tf.rotation, airUprightSpringCoef);
 						}

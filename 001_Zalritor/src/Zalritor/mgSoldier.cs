@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.Events;
 
-namespace Zalritor // mgSoldier
+namespace Zalritor
 {
     public class mgSoldier : PlayerEntity
     {
