@@ -1,7 +1,6 @@
 /*
  * Each frame sets an image's fill amount from where a value sits between two bounds.
  */
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,4 @@
-// The Synua.Core.SOA bases the SOA variables derive from (missing from the shipped files).
+// The Synua.Core.SOA bases the SOA variables derive from.
 using System;
 using UnityEngine;
 
