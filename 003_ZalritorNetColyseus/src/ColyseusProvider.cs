@@ -10,7 +10,6 @@ using Zalritor.Net.Colyseus.Wire;
 using SOA;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using SoaIntVar = SOA.IntVar;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 using Colyseus;
 
@@ -35,7 +34,7 @@ namespace Zalritor.Net.Colyseus
 
         private readonly string _endpoint;
         private readonly NetworkPrefabRegistry _prefabs;
-        private readonly SoaIntVar _sendRateVar;
+        private readonly IntVar _sendRateVar;
 
         // Colyseus client + room state
         private global::Colyseus.ColyseusClient _client;
@@ -97,7 +96,7 @@ namespace Zalritor.Net.Colyseus
         /// </summary>
         private readonly List<GameObject> _dispatchScratch = new List<GameObject>();
 
-        public ColyseusProvider(string endpoint, NetworkPrefabRegistry prefabs, SoaIntVar sendRateVar)
+        public ColyseusProvider(string endpoint, NetworkPrefabRegistry prefabs, IntVar sendRateVar)
         {
             _endpoint = endpoint;
             _prefabs = prefabs;
@@ -792,8 +791,8 @@ namespace Zalritor.Net.Colyseus
             foreach (var actor in removed)
             {
                 if (actor == _localActorId) continue;
-                var po = prev.TryGetValue(actor, out var p) ? p : new PhotonPlayer(actor, "", false);
-                DispatchPunMessage("OnPhotonPlayerDisconnected", po);
+                var leftPlayer = prev.TryGetValue(actor, out var p) ? p : new PhotonPlayer(actor, "", false);
+                DispatchPunMessage("OnPhotonPlayerDisconnected", leftPlayer);
             }
             foreach (var actor in added)
             {
@@ -892,7 +891,6 @@ namespace Zalritor.Net.Colyseus
         {
             if (view == null) return;
             // Gather all components on the GameObject, not just ObservedComponents.
-            var observed = view.ObservedComponents;  // may be null for register-only views
             var allComponents = view.gameObject.GetComponentsInChildren<MonoBehaviour>(true);
             var info = new PhotonMessageInfo(GetPlayerById(senderActorId), ServerTimestamp, view);
             bool anyInvoked = false;
@@ -902,12 +900,12 @@ namespace Zalritor.Net.Colyseus
                 if (c == null) continue;
                 var method = SelectRpcOverload(c.GetType(), methodName, argCount);
                 if (method == null) continue;
-                var alligned = AlignArgs(method.GetParameters(), args, info);
-                for (int i = 0; i < alligned.Length; i++)   // a PhotonPlayer travels as its actor id
-                    if (method.GetParameters()[i].ParameterType == typeof(PhotonPlayer) && alligned[i] != null && !(alligned[i] is PhotonPlayer))
-                        alligned[i] = GetPlayerById(Convert.ToInt32(alligned[i]));
+                var aligned = AlignArgs(method.GetParameters(), args, info);
+                for (int i = 0; i < aligned.Length; i++)   // a PhotonPlayer travels as its actor id
+                    if (method.GetParameters()[i].ParameterType == typeof(PhotonPlayer) && aligned[i] != null && !(aligned[i] is PhotonPlayer))
+                        aligned[i] = GetPlayerById(Convert.ToInt32(aligned[i]));
                 anyInvoked = true;
-                try { method.Invoke(c, alligned); }
+                try { method.Invoke(c, aligned); }
                 catch (Exception ex) { LogWarn($"RPC throw {c.GetType().Name}.{methodName}: {ex.GetBaseException().Message}"); }
             }
             if (!anyInvoked)
@@ -988,7 +986,7 @@ namespace Zalritor.Net.Colyseus
         }
 
         private static object[] WireArgs(object[] args) =>
-            args == null ? Array.Empty<object>() : Array.ConvertAll(args, a => a is PhotonPlayer p ? (object)p.ID : a);
+            args == null ? Array.Empty<object>() : Array.ConvertAll(args, a => a is PhotonPlayer p ? p.ID : a);
 
         // JToken (Newtonsoft payload materialized by the SDK) → declared
         // CLR type via ToObject; numbers to an enum via Enum.ToObject, anything else via Convert.ChangeType,
