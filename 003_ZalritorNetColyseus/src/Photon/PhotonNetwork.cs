@@ -9,7 +9,7 @@ using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 public static class PhotonNetwork
 {
-    static INetworkProvider P => NetworkProvider.Current;
+    static INetworkProvider Provider => NetworkProvider.Current;
 
     /// <summary>The objects that get the network callbacks by SendMessage; none while null.</summary>
     public static HashSet<GameObject> SendMonoMessageTargets;
@@ -20,51 +20,51 @@ public static class PhotonNetwork
     public static int sendRate { get; set; } = 20;
     public static int sendRateOnSerialize { get; set; } = 10;
 
-    public static bool connected => P?.IsConnected ?? false;
-    public static bool connectedAndReady => P?.IsConnectedAndReady ?? false;
-    public static ConnectionState connectionState => P?.ConnectionState ?? ConnectionState.Disconnected;
-    public static ClientState connectionStateDetailed => P?.ConnectionStateDetailed ?? ClientState.Disconnected;
-    public static bool inRoom => P?.InRoom ?? false;
-    public static bool isMasterClient => P?.IsMasterClient ?? false;
-    public static Room room => P?.CurrentRoom;
-    public static PhotonPlayer player => P?.LocalPlayer;
-    public static PhotonPlayer[] playerList => P?.PlayerList ?? Array.Empty<PhotonPlayer>();
-    public static PhotonPlayer[] otherPlayers => P?.OtherPlayers ?? Array.Empty<PhotonPlayer>();
+    public static bool connected => Provider?.IsConnected ?? false;
+    public static bool connectedAndReady => Provider?.IsConnectedAndReady ?? false;
+    public static ConnectionState connectionState => Provider?.ConnectionState ?? ConnectionState.Disconnected;
+    public static ClientState connectionStateDetailed => Provider?.ConnectionStateDetailed ?? ClientState.Disconnected;
+    public static bool inRoom => Provider?.InRoom ?? false;
+    public static bool isMasterClient => Provider?.IsMasterClient ?? false;
+    public static Room room => Provider?.CurrentRoom;
+    public static PhotonPlayer player => Provider?.LocalPlayer;
+    public static PhotonPlayer[] playerList => Provider?.PlayerList ?? Array.Empty<PhotonPlayer>();
+    public static PhotonPlayer[] otherPlayers => Provider?.OtherPlayers ?? Array.Empty<PhotonPlayer>();
     public static PhotonPlayer masterClient => isMasterClient ? player : playerList.FirstOrDefault(p => p.IsMasterClient);
     /// <summary>Players in the listed rooms (at least those of the own room).</summary>
     public static int countOfPlayers => Math.Max(room?.PlayerCount ?? 0, GetRoomList().Sum(r => r.PlayerCount));
-    public static double time => P?.Time ?? 0;
-    public static int ServerTimestamp => P?.ServerTimestamp ?? 0;
+    public static double time => Provider?.Time ?? 0;
+    public static int ServerTimestamp => Provider?.ServerTimestamp ?? 0;
 
     public static bool ConnectUsingSettings(string gameVersion)
     {
-        if (P == null) return false;
-        P.ConnectUsingSettings(gameVersion);
+        if (Provider == null) return false;
+        Provider.ConnectUsingSettings(gameVersion);
         return true;
     }
-    public static void Disconnect() => P?.Disconnect();
+    public static void Disconnect() => Provider?.Disconnect();
     public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
     {
-        if (P == null || !P.IsConnected || P.InRoom) return false;
-        P.CreateRoom(roomName, roomOptions, typedLobby);
+        if (Provider == null || !Provider.IsConnected || Provider.InRoom) return false;
+        Provider.CreateRoom(roomName, roomOptions, typedLobby);
         return true;
     }
     public static bool JoinRoom(string roomName)
     {
-        if (P == null || !P.IsConnected || P.InRoom) return false;
-        P.JoinRoom(roomName);
+        if (Provider == null || !Provider.IsConnected || Provider.InRoom) return false;
+        Provider.JoinRoom(roomName);
         return true;
     }
     public static bool LeaveRoom()
     {
-        if (P == null || !P.InRoom) return false;
-        P.LeaveRoom();
+        if (Provider == null || !Provider.InRoom) return false;
+        Provider.LeaveRoom();
         return true;
     }
-    public static RoomInfo[] GetRoomList() => P?.GetRoomList() ?? Array.Empty<RoomInfo>();
-    public static int GetPing() => P?.GetPing() ?? 0;
+    public static RoomInfo[] GetRoomList() => Provider?.GetRoomList() ?? Array.Empty<RoomInfo>();
+    public static int GetPing() => Provider?.GetPing() ?? 0;
     public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group, object[] data)
-        => P?.Instantiate(prefabName, position, rotation, group, data);
+        => Provider?.Instantiate(prefabName, position, rotation, group, data);
 }
 
 public class ServerSettings
